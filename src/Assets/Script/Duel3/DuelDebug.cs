@@ -1,0 +1,11 @@
+using UnityEngine;
+
+public class DuelDebug : MonoBehaviour {
+
+  public GameObject m_ItemPrefab ;
+	
+  // デバッグメニュー
+  public void OnClick( int id ) {
+
+  }
+}
