@@ -753,7 +753,7 @@ public class DuelDisplay : MonoBehaviour
 				}
 
 				SceneChanger.Instance.TransitOut(
-					GameMode.Instance.IsQuest() ? SceneChanger.eScene.BattleParticipateQuest : SceneChanger.eScene.ResultDuel,
+					GameMode.Instance.IsQuest() ? SceneChanger.eScene.Quest : SceneChanger.eScene.Arena,
 					wait, true);
 				m_Phase = Phase.End;
 			}
@@ -1421,8 +1421,8 @@ public class DuelDisplay : MonoBehaviour
 		{
 			if (m_EffectUsetarget == null)
 			{
-				if (spellTarget == (int)EvviTor.Spell.Target.Opposite_player ||
-					spellTarget == (int)EvviTor.Spell.Target.Myself_player)
+				if (spellTarget == (int)EvviTor.SpellTarget.Enemy ||
+					spellTarget == (int)EvviTor.SpellTarget.Self)
 				{
 					m_EffectUsetarget = Instantiate(m_EffectUsetargetPlayerPrefab) as GameObject;
 				}
@@ -1431,7 +1431,7 @@ public class DuelDisplay : MonoBehaviour
 					m_EffectUsetarget = Instantiate(m_EffectUsetargetPrefab) as GameObject;
 				}
 			}
-			if (spellTarget == (int)EvviTor.Spell.Target.Myside_2frontline)
+			if (spellTarget == (int)EvviTor.SpellTarget.Twin)
 			{
 				if (m_EffectUsetarget2 == null)
 				{
@@ -1453,9 +1453,9 @@ public class DuelDisplay : MonoBehaviour
             float height = 10f;
             float scaleX = 1f;
 
-            if(spellTarget == (int)EvviTor.Spell.Target.Opposite_player)
+            if(spellTarget == (int)EvviTor.SpellTarget.Enemy)
             {
-                spellTarget = (int)EvviTor.Spell.Target.Myself_player;
+                spellTarget = (int)EvviTor.SpellTarget.Self;
                 scaleX = -scaleX;
             }
 
@@ -1464,13 +1464,13 @@ public class DuelDisplay : MonoBehaviour
                 scaleX = -scaleX;
             }
 
-			if (spellTarget == (int)EvviTor.Spell.Target.Myself_player)
+			if (spellTarget == (int)EvviTor.SpellTarget.Self)
 			{
                 pos.x = AdjustPositionX(-62f * scaleX);
 				pos.y = 12f;
 				pos.z = 0f;
 			}
-            else if(spellTarget == (int)EvviTor.Spell.Target.Counter)
+            else if(spellTarget == (int)EvviTor.SpellTarget.InsideWhole)
             {
                 pos.x = AdjustPositionX(-25f * scaleX);
 				pos.y = 0f;

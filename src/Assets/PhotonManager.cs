@@ -192,7 +192,7 @@ public class PhotonManager : Photon.MonoBehaviour {
 	private bool m_maxCcu = false;
 	private float m_ccuTime = 0f;
 	
-	private int m_lowRate = PlayerData.c_initialRating;
+	private int m_lowRate = Const.InitRate;
 
 	// Update is called once per frame
 	private void Update() {

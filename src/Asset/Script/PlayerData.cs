@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Runtime.InteropServices;
 using System.Text;
-using EvviTor;
+using static EvviTor;
 using NCMB;
 using UnityEngine;
 

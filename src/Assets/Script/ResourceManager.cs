@@ -1468,12 +1468,12 @@ public class ResourceManager : MonoBehaviour, IValidater
 					int bk = StringConverter.GetInt(sv, blockIdx, 0);
 					int n = StringConverter.GetInt(sv, nIdx, 1);
 					int r = StringConverter.GetInt(sv, rIdx, 1);
-					int sr = StringConverter.GetInt(sv, srIdx, 1);
+					int srLvl = StringConverter.GetInt(sv, srIdx, 1);
 					int ur = StringConverter.GetInt(sv, urIdx, 1);
 					if(grade <= 0){
 						continue;
 					}
-					m_cepter.Add(grade, new CepterData(grade, expTotal, bk, n, r, sr, ur));
+					m_cepter.Add(grade, new CepterData(grade, expTotal, bk, n, r, srLvl, ur));
 				}
 			}
 			IList<CepterData> il = m_cepter.Values;

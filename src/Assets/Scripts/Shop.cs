@@ -190,7 +190,7 @@ public class Shop : LanguageBehaviour
 				}
 				m_pendings.Clear();
 				// 保存
-				mBaaSAgent.Instance.SaveRequest();
+				mBaaSAgent.Instance.SaveRequest(false);
 			}
 			break;
 

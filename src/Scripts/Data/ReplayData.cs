@@ -74,7 +74,7 @@ public class ReplayDataList
                 aInfo,
                 bInfo,
                 bytes,
-                leftWin ? PlayerData.eResult.WIN : PlayerData.eResult.LOSE,
+                leftWin ? PlayerData.eResult.Win : PlayerData.eResult.Lose,
                 false,
                 false
             )

@@ -812,7 +812,7 @@ public class Login : LanguageBehaviour {
 			break;
 		case ePhase.ConfirmRanking:
 			if(mBaaSManager.Reachable()) {
-				if(m_mbaas.CountData(m_rankName)) {
+				if(m_mbaas.CountData(m_rankName, string.Empty, 0)) {
 					m_phase = ePhase.WaitConfirmRanking;
 				}
 			} else {

@@ -1,7 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
 using System;
-using MaskBattle;
 using System.Runtime.InteropServices;
 using NCMB;
 

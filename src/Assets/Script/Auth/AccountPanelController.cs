@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.UI;
-using MaskBattle;
 
 public class AccountPanelController : LanguageBehaviour
 {

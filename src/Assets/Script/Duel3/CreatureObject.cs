@@ -131,7 +131,7 @@ public class CreatureObject : MonoBehaviour {
     m_CardId = creature.m_CardId ;
 
     // 表示フラグ
-    bool visible = ( creature.m_EffectBit & ((uint)EvviTor.Creature.EffectType.Invisible) ) == 0 ;
+    bool visible = ( creature.m_EffectBit & ((uint)EvviTor.DisplayEffectBit.NoDisplay) ) == 0 ;
 
     // 召喚エフェクト
     if( visible ) {
@@ -153,7 +153,7 @@ public class CreatureObject : MonoBehaviour {
 
       // 透明度の初期値
       float alpha = 1.0f ;
-      if( (creature.m_EffectBit & ((uint)EvviTor.Creature.EffectType.Bossfight)) != 0 ) {
+      if( (creature.m_EffectBit & ((uint)EvviTor.DisplayEffectBit.Invisible)) != 0 ) {
         // ボス専用効果で半透明表示
         alpha = 0.5f ;
       }
@@ -171,7 +171,7 @@ public class CreatureObject : MonoBehaviour {
 
       //------------------------------------------------------
       // 非表示なら処理終了
-      if( (creature.m_EffectBit & ((uint)EvviTor.Creature.EffectType.Invisible)) != 0 ) {
+      if( (creature.m_EffectBit & ((uint)EvviTor.DisplayEffectBit.NoDisplay)) != 0 ) {
 
         // 非アクティブ化
         if( gameObject.activeSelf ) {
@@ -237,7 +237,7 @@ public class CreatureObject : MonoBehaviour {
       }
 
       // エフェクト更新
-      bool supported = (creature.m_EffectBit & ((uint)EvviTor.Creature.EffectType.Support)) != 0 ;
+      bool supported = (creature.m_EffectBit & ((uint)EvviTor.DisplayEffectBit.Support)) != 0 ;
       float flashCount = m_FlashCount ; 
       // ダメージを受けたら点滅
       if( m_Hp > creature.m_Hp ) {
@@ -284,7 +284,7 @@ public class CreatureObject : MonoBehaviour {
       // 透明度は50%に（ボスバトル） or 通常は100%
       float alpha ;
       // ボスバトル用エフェクトは50％
-      if( (creature.m_EffectBit & ((uint)EvviTor.Creature.EffectType.Bossfight)) != 0 ){
+      if( (creature.m_EffectBit & ((uint)EvviTor.DisplayEffectBit.Invisible)) != 0 ){
         alpha = 0.5f ;
       }
       else {
@@ -373,12 +373,12 @@ public class CreatureObject : MonoBehaviour {
       //------------------------------------------------------
       // スキルエフェクトの描画更新
       UpdateEffect(
-          (creature.m_EffectBit & (uint)EvviTor.Creature.EffectType.Paralyzed) != 0, 
+          (creature.m_EffectBit & (uint)EvviTor.DisplayEffectBit.Paralyze) != 0, 
           ref m_EffectParalyze, m_EffectParalyzePrefab, true) ;
       UpdateEffect(
-          (creature.m_EffectBit & (uint)(EvviTor.Creature.EffectType.Angry | EvviTor.Creature.EffectType.Guard)) != 0,
+          (creature.m_EffectBit & (uint)EvviTor.DisplayEffectBit.PowerUp) != 0,
           ref m_EffectPowerUp, m_EffectPowerUpPrefab) ;
-      UpdateEffect((creature.m_EffectBit & (uint)EvviTor.Creature.EffectType.Regenerate) != 0,  
+      UpdateEffect((creature.m_EffectBit & (uint)EvviTor.DisplayEffectBit.Regenerate) != 0,  
           ref m_EffectRegenerate, m_EffectRegeneratePrefab ) ;
 
       return true ;

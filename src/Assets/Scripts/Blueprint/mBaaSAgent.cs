@@ -372,7 +372,7 @@ public class mBaaSAgent : MonoBehaviour
             return false;
         }
 
-        if(GameMode.Instance.GetQuit() != GameMode.eQuit.Non){
+        if(GameMode.Instance.GetQuit() != GameMode.eQuit.None){
             return false;
         }
 

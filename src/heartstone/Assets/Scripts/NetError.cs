@@ -46,7 +46,7 @@ public class NetError : MonoBehaviour {
 			Off();
 			return;
 		}
-		if(err == mBaaSManager.eError.Network || mBaaSManager.Reachable() || err == mBaaSManager.eError.Nothing) {
+		if(err == mBaaSManager.eError.Network || mBaaSManager.Reachable() || err == mBaaSManager.eError.None) {
 			s_err = err;
 			s_on = true;
 			gameObject.SetActive(true);

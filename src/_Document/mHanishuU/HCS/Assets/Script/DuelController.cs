@@ -1,5 +1,4 @@
 using UnityEngine;
-using BattleRequestType = PhotonManager.BattleRequestType;
 
 public class DuelController : MonoBehaviour
 {

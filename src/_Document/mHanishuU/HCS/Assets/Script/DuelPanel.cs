@@ -110,7 +110,7 @@ public class DuelPanel : MessagePanel
       return;
     }
 
-    _On(s, !cancel, cancel);
+    _On(s, !cancel, cancel, false, string.Empty, true);
 
     m_time = Time.realtimeSinceStartup;
     SetupTips();

@@ -101,9 +101,9 @@ public class EditBook : LanguageBehaviour
 
                 SoundManager.SePlay(SoundId.SN_SYS_ButtonOKLite);
 
-                card.SetCard(m_changeCard.GetCard(), false);
+                card.SetCard(m_changeCard.GetCard(), false, -1, false);
                 Book book = PlayerData.Instance.GetCurrentBook();
-                if (!book.SetId(card.GetIndex(), card.GetCard().GetId()))
+                if (!book.SetId(card.GetIndex(), card.GetCard().GetId(), false))
                 {
                   SetCheat();
                   return;
@@ -233,7 +233,7 @@ public class EditBook : LanguageBehaviour
 
     m_change = true;
     SelectPanel();
-    m_changeCard.SetCard(c);
+    m_changeCard.SetCard(c, false, -1, false);
     return true;
   }
 

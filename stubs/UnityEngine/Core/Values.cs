@@ -1,0 +1,304 @@
+// Part of the Unity stand-in (core): Color, Color32, Rect, Bounds, Ray, Plane, Mathf and a deterministic Random.
+using System;
+using System.Globalization;
+
+namespace UnityEngine
+{
+	[Serializable]
+	public struct Color : IEquatable<Color>
+	{
+		public float r, g, b, a;
+		public Color(float r, float g, float b, float a) { this.r = r; this.g = g; this.b = b; this.a = a; }
+		public Color(float r, float g, float b) : this(r, g, b, 1f) { }
+
+		public static Color white { get { return new Color(1f, 1f, 1f, 1f); } }
+		public static Color black { get { return new Color(0f, 0f, 0f, 1f); } }
+		public static Color red { get { return new Color(1f, 0f, 0f, 1f); } }
+		public static Color green { get { return new Color(0f, 1f, 0f, 1f); } }
+		public static Color blue { get { return new Color(0f, 0f, 1f, 1f); } }
+		public static Color yellow { get { return new Color(1f, 0.921568632f, 0.0156862754f, 1f); } }
+		public static Color cyan { get { return new Color(0f, 1f, 1f, 1f); } }
+		public static Color magenta { get { return new Color(1f, 0f, 1f, 1f); } }
+		public static Color gray { get { return new Color(0.5f, 0.5f, 0.5f, 1f); } }
+		public static Color grey { get { return gray; } }
+		public static Color clear { get { return new Color(0f, 0f, 0f, 0f); } }
+
+		public float this[int i]
+		{
+			get { switch (i) { case 0: return r; case 1: return g; case 2: return b; case 3: return a; } throw new IndexOutOfRangeException("Invalid Color index!"); }
+			set { switch (i) { case 0: r = value; break; case 1: g = value; break; case 2: b = value; break; case 3: a = value; break; default: throw new IndexOutOfRangeException("Invalid Color index!"); } }
+		}
+		public float grayscale { get { return 0.299f * r + 0.587f * g + 0.114f * b; } }
+
+		public static Color Lerp(Color x, Color y, float t) { return LerpUnclamped(x, y, Mathf.Clamp01(t)); }
+		public static Color LerpUnclamped(Color x, Color y, float t) { return new Color(x.r + (y.r - x.r) * t, x.g + (y.g - x.g) * t, x.b + (y.b - x.b) * t, x.a + (y.a - x.a) * t); }
+
+		public static Color operator +(Color x, Color y) { return new Color(x.r + y.r, x.g + y.g, x.b + y.b, x.a + y.a); }
+		public static Color operator -(Color x, Color y) { return new Color(x.r - y.r, x.g - y.g, x.b - y.b, x.a - y.a); }
+		public static Color operator *(Color x, Color y) { return new Color(x.r * y.r, x.g * y.g, x.b * y.b, x.a * y.a); }
+		public static Color operator *(Color x, float d) { return new Color(x.r * d, x.g * d, x.b * d, x.a * d); }
+		public static Color operator *(float d, Color x) { return x * d; }
+		public static Color operator /(Color x, float d) { return new Color(x.r / d, x.g / d, x.b / d, x.a / d); }
+		public static bool operator ==(Color x, Color y) { return (Vector4)x == (Vector4)y; }
+		public static bool operator !=(Color x, Color y) { return !(x == y); }
+		public static implicit operator Vector4(Color c) { return new Vector4(c.r, c.g, c.b, c.a); }
+		public static implicit operator Color(Vector4 v) { return new Color(v.x, v.y, v.z, v.w); }
+
+		public bool Equals(Color o) { return r == o.r && g == o.g && b == o.b && a == o.a; }
+		public override bool Equals(object o) { return o is Color && Equals((Color)o); }
+		public override int GetHashCode() { return ((Vector4)this).GetHashCode(); }
+		public override string ToString()
+		{
+			return string.Format(CultureInfo.InvariantCulture, "RGBA({0:F3}, {1:F3}, {2:F3}, {3:F3})", r, g, b, a);
+		}
+	}
+
+	[Serializable]
+	public struct Color32
+	{
+		public byte r, g, b, a;
+		public Color32(byte r, byte g, byte b, byte a) { this.r = r; this.g = g; this.b = b; this.a = a; }
+
+		static byte B(float v) { return (byte)Math.Round(Mathf.Clamp01(v) * 255f); }
+		public static implicit operator Color32(Color c) { return new Color32(B(c.r), B(c.g), B(c.b), B(c.a)); }
+		public static implicit operator Color(Color32 c) { return new Color(c.r / 255f, c.g / 255f, c.b / 255f, c.a / 255f); }
+		public static Color32 Lerp(Color32 x, Color32 y, float t) { return Color.Lerp(x, y, t); }
+		public override string ToString() { return string.Format("RGBA({0}, {1}, {2}, {3})", r, g, b, a); }
+	}
+
+	[Serializable]
+	public struct Rect : IEquatable<Rect>
+	{
+		float m_x, m_y, m_w, m_h;
+		public Rect(float x, float y, float width, float height) { m_x = x; m_y = y; m_w = width; m_h = height; }
+		public Rect(Vector2 position, Vector2 size) : this(position.x, position.y, size.x, size.y) { }
+
+		public static Rect zero { get { return new Rect(0f, 0f, 0f, 0f); } }
+		public static Rect MinMaxRect(float xmin, float ymin, float xmax, float ymax) { return new Rect(xmin, ymin, xmax - xmin, ymax - ymin); }
+
+		public float x { get { return m_x; } set { m_x = value; } }
+		public float y { get { return m_y; } set { m_y = value; } }
+		public float width { get { return m_w; } set { m_w = value; } }
+		public float height { get { return m_h; } set { m_h = value; } }
+		public Vector2 position { get { return new Vector2(m_x, m_y); } set { m_x = value.x; m_y = value.y; } }
+		public Vector2 size { get { return new Vector2(m_w, m_h); } set { m_w = value.x; m_h = value.y; } }
+		public Vector2 center
+		{
+			get { return new Vector2(m_x + m_w / 2f, m_y + m_h / 2f); }
+			set { m_x = value.x - m_w / 2f; m_y = value.y - m_h / 2f; }
+		}
+		public Vector2 min { get { return new Vector2(xMin, yMin); } }
+		public Vector2 max { get { return new Vector2(xMax, yMax); } }
+		public float xMin { get { return Math.Min(m_x, m_x + m_w); } set { float old = xMax; m_x = value; m_w = old - m_x; } }
+		public float yMin { get { return Math.Min(m_y, m_y + m_h); } set { float old = yMax; m_y = value; m_h = old - m_y; } }
+		public float xMax { get { return Math.Max(m_x, m_x + m_w); } set { m_w = value - m_x; } }
+		public float yMax { get { return Math.Max(m_y, m_y + m_h); } set { m_h = value - m_y; } }
+
+		public bool Contains(Vector2 p) { return p.x >= xMin && p.x < xMax && p.y >= yMin && p.y < yMax; }
+		public bool Contains(Vector3 p) { return Contains((Vector2)p); }
+		public bool Overlaps(Rect o) { return o.xMax > xMin && o.xMin < xMax && o.yMax > yMin && o.yMin < yMax; }
+
+		public static bool operator ==(Rect a, Rect b) { return a.Equals(b); }
+		public static bool operator !=(Rect a, Rect b) { return !a.Equals(b); }
+		public bool Equals(Rect o) { return m_x == o.m_x && m_y == o.m_y && m_w == o.m_w && m_h == o.m_h; }
+		public override bool Equals(object o) { return o is Rect && Equals((Rect)o); }
+		public override int GetHashCode() { return m_x.GetHashCode() ^ (m_w.GetHashCode() << 2) ^ (m_y.GetHashCode() >> 2) ^ (m_h.GetHashCode() >> 1); }
+		public override string ToString()
+		{
+			return string.Format(CultureInfo.InvariantCulture, "(x:{0:F2}, y:{1:F2}, width:{2:F2}, height:{3:F2})", m_x, m_y, m_w, m_h);
+		}
+	}
+
+	[Serializable]
+	public struct Bounds
+	{
+		Vector3 m_center, m_extents;
+		public Bounds(Vector3 center, Vector3 size) { m_center = center; m_extents = size * 0.5f; }
+
+		public Vector3 center { get { return m_center; } set { m_center = value; } }
+		public Vector3 size { get { return m_extents * 2f; } set { m_extents = value * 0.5f; } }
+		public Vector3 extents { get { return m_extents; } set { m_extents = value; } }
+		public Vector3 min { get { return m_center - m_extents; } set { SetMinMax(value, max); } }
+		public Vector3 max { get { return m_center + m_extents; } set { SetMinMax(min, value); } }
+		public void SetMinMax(Vector3 mn, Vector3 mx) { m_extents = (mx - mn) * 0.5f; m_center = mn + m_extents; }
+		public void Encapsulate(Vector3 p) { SetMinMax(Vector3.Min(min, p), Vector3.Max(max, p)); }
+		public bool Contains(Vector3 p)
+		{
+			Vector3 a = min, b = max;
+			return p.x >= a.x && p.x <= b.x && p.y >= a.y && p.y <= b.y && p.z >= a.z && p.z <= b.z;
+		}
+
+		/// <summary>Slab test; distance along the ray to the entry point (0 when the origin is inside).</summary>
+		public bool IntersectRay(Ray ray, out float distance)
+		{
+			distance = 0f;
+			double tmin = double.NegativeInfinity, tmax = double.PositiveInfinity;
+			Vector3 o = ray.origin, d = ray.direction, a = min, b = max;
+			for (int i = 0; i < 3; i++)
+			{
+				if (Math.Abs(d[i]) < 1e-12)
+				{
+					if (o[i] < a[i] || o[i] > b[i]) return false;
+					continue;
+				}
+				double t1 = (a[i] - o[i]) / d[i], t2 = (b[i] - o[i]) / d[i];
+				if (t1 > t2) { double s = t1; t1 = t2; t2 = s; }
+				tmin = Math.Max(tmin, t1);
+				tmax = Math.Min(tmax, t2);
+				if (tmin > tmax) return false;
+			}
+			if (tmax < 0) return false;
+			distance = (float)Math.Max(tmin, 0.0);
+			return true;
+		}
+		public bool IntersectRay(Ray ray) { float d; return IntersectRay(ray, out d); }
+		public override string ToString() { return "Center: " + m_center + ", Extents: " + m_extents; }
+	}
+
+	public struct Ray
+	{
+		Vector3 m_origin, m_direction;
+		public Ray(Vector3 origin, Vector3 direction) { m_origin = origin; m_direction = direction.normalized; }
+		public Vector3 origin { get { return m_origin; } set { m_origin = value; } }
+		public Vector3 direction { get { return m_direction; } set { m_direction = value.normalized; } }
+		public Vector3 GetPoint(float distance) { return m_origin + m_direction * distance; }
+		public override string ToString() { return "Origin: " + m_origin + ", Dir: " + m_direction; }
+	}
+
+	public struct Plane
+	{
+		Vector3 m_normal;
+		float m_distance;
+		public Plane(Vector3 inNormal, float d) { m_normal = inNormal.normalized; m_distance = d; }
+		public Plane(Vector3 inNormal, Vector3 inPoint) { m_normal = inNormal.normalized; m_distance = -Vector3.Dot(m_normal, inPoint); }
+		public Plane(Vector3 a, Vector3 b, Vector3 c) : this(Vector3.Cross(b - a, c - a), a) { }
+		public Vector3 normal { get { return m_normal; } set { m_normal = value; } }
+		public float distance { get { return m_distance; } set { m_distance = value; } }
+		public float GetDistanceToPoint(Vector3 p) { return Vector3.Dot(m_normal, p) + m_distance; }
+		public bool GetSide(Vector3 p) { return GetDistanceToPoint(p) > 0f; }
+
+		/// <summary>As Unity: false when the ray is parallel (enter 0) or points away (enter negative).</summary>
+		public bool Raycast(Ray ray, out float enter)
+		{
+			float vdot = Vector3.Dot(ray.direction, m_normal);
+			float ndot = -Vector3.Dot(ray.origin, m_normal) - m_distance;
+			if (Mathf.Approximately(vdot, 0f)) { enter = 0f; return false; }
+			enter = ndot / vdot;
+			return enter > 0f;
+		}
+	}
+
+	public static class Mathf
+	{
+		public const float PI = (float)Math.PI;
+		public const float Infinity = float.PositiveInfinity;
+		public const float NegativeInfinity = float.NegativeInfinity;
+		public const float Deg2Rad = PI * 2f / 360f;
+		public const float Rad2Deg = 1f / Deg2Rad;
+		public static readonly float Epsilon = float.Epsilon;
+
+		public static float Sin(float f) { return (float)Math.Sin(f); }
+		public static float Cos(float f) { return (float)Math.Cos(f); }
+		public static float Tan(float f) { return (float)Math.Tan(f); }
+		public static float Asin(float f) { return (float)Math.Asin(f); }
+		public static float Acos(float f) { return (float)Math.Acos(f); }
+		public static float Atan(float f) { return (float)Math.Atan(f); }
+		public static float Atan2(float y, float x) { return (float)Math.Atan2(y, x); }
+		public static float Sqrt(float f) { return (float)Math.Sqrt(f); }
+		public static float Abs(float f) { return Math.Abs(f); }
+		public static int Abs(int v) { return Math.Abs(v); }
+		public static float Pow(float f, float p) { return (float)Math.Pow(f, p); }
+		public static float Exp(float p) { return (float)Math.Exp(p); }
+		public static float Log(float f) { return (float)Math.Log(f); }
+		public static float Log(float f, float p) { return (float)Math.Log(f, p); }
+		public static float Log10(float f) { return (float)Math.Log10(f); }
+		public static float Sign(float f) { return f >= 0f ? 1f : -1f; }
+
+		public static float Min(float a, float b) { return a < b ? a : b; }
+		public static int Min(int a, int b) { return a < b ? a : b; }
+		public static float Min(params float[] values) { float m = values.Length > 0 ? values[0] : 0f; foreach (float v in values) if (v < m) m = v; return m; }
+		public static int Min(params int[] values) { int m = values.Length > 0 ? values[0] : 0; foreach (int v in values) if (v < m) m = v; return m; }
+		public static float Max(float a, float b) { return a > b ? a : b; }
+		public static int Max(int a, int b) { return a > b ? a : b; }
+		public static float Max(params float[] values) { float m = values.Length > 0 ? values[0] : 0f; foreach (float v in values) if (v > m) m = v; return m; }
+		public static int Max(params int[] values) { int m = values.Length > 0 ? values[0] : 0; foreach (int v in values) if (v > m) m = v; return m; }
+
+		// Unity rounds halves to even (it calls Math.Round)
+		public static float Round(float f) { return (float)Math.Round(f); }
+		public static int RoundToInt(float f) { return (int)Math.Round(f); }
+		public static float Floor(float f) { return (float)Math.Floor(f); }
+		public static int FloorToInt(float f) { return (int)Math.Floor(f); }
+		public static float Ceil(float f) { return (float)Math.Ceiling(f); }
+		public static int CeilToInt(float f) { return (int)Math.Ceiling(f); }
+
+		public static float Clamp(float v, float min, float max) { return v < min ? min : v > max ? max : v; }
+		public static int Clamp(int v, int min, int max) { return v < min ? min : v > max ? max : v; }
+		public static float Clamp01(float v) { return v < 0f ? 0f : v > 1f ? 1f : v; }
+		public static float Lerp(float a, float b, float t) { return a + (b - a) * Clamp01(t); }
+		public static float LerpUnclamped(float a, float b, float t) { return a + (b - a) * t; }
+		public static float InverseLerp(float a, float b, float v) { return a != b ? Clamp01((v - a) / (b - a)) : 0f; }
+		public static float MoveTowards(float current, float target, float maxDelta)
+		{
+			return Math.Abs(target - current) <= maxDelta ? target : current + Sign(target - current) * maxDelta;
+		}
+		public static float Repeat(float t, float length) { return Clamp(t - Floor(t / length) * length, 0f, length); }
+		public static float PingPong(float t, float length) { t = Repeat(t, length * 2f); return length - Math.Abs(t - length); }
+		public static float SmoothStep(float from, float to, float t)
+		{
+			t = Clamp01(t);
+			t = -2f * t * t * t + 3f * t * t;
+			return to * t + from * (1f - t);
+		}
+		public static float DeltaAngle(float current, float target)
+		{
+			float d = Repeat(target - current, 360f);
+			return d > 180f ? d - 360f : d;
+		}
+		public static bool Approximately(float a, float b)
+		{
+			return Math.Abs(b - a) < Math.Max(1E-06f * Math.Max(Math.Abs(a), Math.Abs(b)), Epsilon * 8f);
+		}
+		public static bool IsPowerOfTwo(int v) { return v > 0 && (v & (v - 1)) == 0; }
+		public static int NextPowerOfTwo(int v) { int p = 1; while (p < v) p <<= 1; return p; }
+	}
+
+	/// <summary>Deterministic xorshift128 generator, seeded from a fixed seed (EngineLoop.Reset seeds it again).</summary>
+	public static class Random
+	{
+		internal const int DefaultSeed = 20170401;
+		static uint s_x, s_y, s_z, s_w;
+		static int s_seed;
+
+		static Random() { InitState(DefaultSeed); }
+
+		public static void InitState(int seed)
+		{
+			s_seed = seed;
+			s_x = (uint)seed;
+			s_y = s_x * 1812433253u + 1u;
+			s_z = s_y * 1812433253u + 1u;
+			s_w = s_z * 1812433253u + 1u;
+		}
+		[Obsolete] public static int seed { get { return s_seed; } set { InitState(value); } }
+
+		static uint Next()
+		{
+			uint t = s_x ^ (s_x << 11);
+			s_x = s_y; s_y = s_z; s_z = s_w;
+			return s_w = s_w ^ (s_w >> 19) ^ t ^ (t >> 8);
+		}
+
+		/// <summary>[0, 1] inclusive, as Unity.</summary>
+		public static float value { get { return (Next() & 0x7FFFFF) / 8388607f; } }
+
+		/// <summary>Integer in [min, max) (min when max &lt;= min).</summary>
+		public static int Range(int min, int max)
+		{
+			if (max <= min) return min;
+			return (int)(min + Next() % (uint)(max - min));
+		}
+		/// <summary>Float in [min, max] inclusive.</summary>
+		public static float Range(float min, float max) { return min + (max - min) * value; }
+
+	}
+}

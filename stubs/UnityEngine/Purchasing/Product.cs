@@ -1,0 +1,82 @@
+// Stand-in for Unity IAP (UnityEngine.Purchasing): products, their definitions and store metadata.
+namespace UnityEngine.Purchasing
+{
+	public enum ProductType
+	{
+		Consumable,
+		NonConsumable,
+		Subscription
+	}
+
+	public class ProductDefinition
+	{
+		public ProductDefinition(string id, string storeSpecificId, ProductType type)
+		{
+			this.id = id;
+			this.storeSpecificId = storeSpecificId;
+			this.type = type;
+		}
+
+		public string id { get; private set; }
+		public string storeSpecificId { get; private set; }
+		public ProductType type { get; private set; }
+	}
+
+	public class ProductMetadata
+	{
+		public ProductMetadata(string priceString, string title, string description, string currencyCode, decimal localizedPrice)
+		{
+			localizedPriceString = priceString;
+			localizedTitle = title;
+			localizedDescription = description;
+			isoCurrencyCode = currencyCode;
+			this.localizedPrice = localizedPrice;
+		}
+
+		public string localizedPriceString { get; private set; }
+		public string localizedTitle { get; private set; }
+		public string localizedDescription { get; private set; }
+		public string isoCurrencyCode { get; private set; }
+		public decimal localizedPrice { get; private set; }
+	}
+
+	public class Product
+	{
+		internal Product(ProductDefinition definition, ProductMetadata metadata)
+		{
+			this.definition = definition;
+			this.metadata = metadata;
+			availableToPurchase = true;
+		}
+
+		public ProductDefinition definition { get; private set; }
+		public ProductMetadata metadata { get; internal set; }
+		public bool availableToPurchase { get; internal set; }
+		// set when the store delivers a paid purchase; null otherwise
+		public string transactionID { get; internal set; }
+		public string receipt { get; internal set; }
+		public bool hasReceipt { get { return !string.IsNullOrEmpty(receipt); } }
+	}
+
+	public class ProductCollection
+	{
+		private readonly System.Collections.Generic.List<Product> m_products;
+
+		internal ProductCollection(System.Collections.Generic.List<Product> products)
+		{
+			m_products = products;
+		}
+
+		public Product[] all { get { return m_products.ToArray(); } }
+
+		public Product WithID(string id)
+		{
+			foreach (Product p in m_products) {
+				if (p.definition.id == id) {
+					return p;
+				}
+			}
+			return null;
+		}
+	}
+}

@@ -1,0 +1,140 @@
+// Part of the Unity stand-in (UI): UnityEngine.EventSystems — UIBehaviour, EventSystem with a rectangle raycast
+// over the UI Graphics, pointer event data and the handler interfaces that the UI classes implement.
+using System.Collections.Generic;
+using UnityEngine.UI;
+
+namespace UnityEngine.EventSystems
+{
+	/// <summary>Base of every UI component: the messages as protected virtuals, as in Unity UI.</summary>
+	public abstract class UIBehaviour : MonoBehaviour
+	{
+		protected virtual void Awake() { }
+		protected virtual void OnEnable() { }
+		protected virtual void Start() { }
+		protected virtual void OnDisable() { }
+		protected virtual void OnDestroy() { }
+
+		public virtual bool IsActive() { return isActiveAndEnabled; }
+	}
+
+	public interface IEventSystemHandler { }
+	public interface IPointerClickHandler : IEventSystemHandler { void OnPointerClick(PointerEventData eventData); }
+
+	public class BaseEventData
+	{
+		protected readonly EventSystem m_EventSystem;
+		bool m_Used;
+
+		public BaseEventData(EventSystem eventSystem) { m_EventSystem = eventSystem; }
+
+		public bool used { get { return m_Used; } }
+		public void Use() { m_Used = true; }
+		public virtual void Reset() { m_Used = false; }
+	}
+
+	public class PointerEventData : BaseEventData
+	{
+		public enum InputButton { Left = 0, Right = 1, Middle = 2 }
+
+		public PointerEventData(EventSystem eventSystem) : base(eventSystem) { button = InputButton.Left; }
+
+		public int pointerId { get; set; }
+		public Vector2 position { get; set; }
+		public Vector2 pressPosition { get; set; }
+		public Vector2 delta { get; set; }
+		public InputButton button { get; set; }
+		public int clickCount { get; set; }
+		public bool dragging { get; set; }
+	}
+
+	public struct RaycastResult
+	{
+		public GameObject gameObject;
+		public float distance;
+		public float index;
+		public int depth;
+		public int sortingOrder;
+		public Vector3 worldPosition;
+		public Vector2 screenPosition;
+
+		public bool isValid { get { return gameObject != null; } }
+		public void Clear() { this = default(RaycastResult); }
+		public override string ToString() { return isValid ? "Name: " + gameObject.name + " index: " + index : ""; }
+	}
+
+	/// <summary>
+	/// The scene's EventSystem. RaycastAll hits every active, enabled Graphic with raycastTarget whose
+	/// RectTransform world rectangle (GetWorldCorners, in screen pixels) holds the pointer position,
+	/// topmost first: higher Canvas sortingOrder first, then later in hierarchy order (drawn later) first.
+	/// </summary>
+	public class EventSystem : UIBehaviour
+	{
+		static readonly List<EventSystem> s_Systems = new List<EventSystem>();
+
+		public static EventSystem current
+		{
+			get { s_Systems.RemoveAll(e => e == null); return s_Systems.Count > 0 ? s_Systems[0] : null; }
+			set
+			{
+				int i = s_Systems.IndexOf(value);
+				if (i > 0) { s_Systems.RemoveAt(i); s_Systems.Insert(0, value); }
+			}
+		}
+
+		int m_DragThreshold = 5;
+		public int pixelDragThreshold { get { return m_DragThreshold; } set { m_DragThreshold = value; } }
+		public GameObject currentSelectedGameObject { get; private set; }
+		public void SetSelectedGameObject(GameObject selected) { currentSelectedGameObject = selected; }
+
+		protected override void OnEnable() { base.OnEnable(); s_Systems.Add(this); }
+		protected override void OnDisable() { s_Systems.Remove(this); base.OnDisable(); }
+
+		public void RaycastAll(PointerEventData eventData, List<RaycastResult> raycastResults)
+		{
+			raycastResults.Clear();
+			List<GameObject> order = GameObject.LiveInHierarchyOrder();
+			List<int> hits = new List<int>();
+			for (int i = 0; i < order.Count; i++)
+			{
+				if (!order[i].activeInHierarchy) continue;
+				foreach (Graphic g in order[i].GetComponents<Graphic>())
+				{
+					if (!g.enabled || !g.raycastTarget) continue;
+					if (!RectTransformUtility.RectangleContainsScreenPoint(g.rectTransform, eventData.position)) continue;
+					hits.Add(i);
+					break;
+				}
+			}
+			// drawn last = on top: higher canvas sortingOrder first, then later in hierarchy order first
+			hits.Sort((a, b) =>
+			{
+				int sa = SortingOrder(order[a]), sb = SortingOrder(order[b]);
+				return sa != sb ? sb.CompareTo(sa) : b.CompareTo(a);
+			});
+			foreach (int i in hits)
+			{
+				RaycastResult r = new RaycastResult();
+				r.gameObject = order[i];
+				r.index = raycastResults.Count;
+				r.depth = Depth(order[i].transform);
+				r.sortingOrder = SortingOrder(order[i]);
+				r.screenPosition = eventData.position;
+				r.worldPosition = new Vector3(eventData.position.x, eventData.position.y, 0f);
+				raycastResults.Add(r);
+			}
+		}
+
+		static int SortingOrder(GameObject go)
+		{
+			Canvas c = UIFind.InParents<Canvas>(go.transform);
+			return c != null ? c.sortingOrder : 0;
+		}
+
+		static int Depth(Transform t)
+		{
+			int d = 0;
+			for (t = t.parent; t != null; t = t.parent) d++;
+			return d;
+		}
+	}
+}
