@@ -139,6 +139,11 @@ public static partial class Host
 
 		// the duel screen: EvviTor and DuelDisplay on "Main Camera" (PMAgent finds EvviTor there)
 		cam.SetActive(false);
+		// the duel camera: above the board, looking down, lanes running up the portrait screen (cepter 0 below)
+		cam.transform.position = new Vector3(0f, 140f, 0f);
+		cam.transform.rotation = Quaternion.Euler(90f, 90f, 0f);
+		// script execution order: DuelDisplay.Start (hides the first-hide list) before EvviTor.Start (shows it)
+		DuelDisplay d = cam.AddComponent<DuelDisplay>();
 		EvviTor ev = cam.AddComponent<EvviTor>();
 		DuelReplay replay = Prefab("ReplayUI").AddComponent<DuelReplay>();
 		replay.gameObject.AddComponent<Canvas>();
@@ -153,7 +158,6 @@ public static partial class Host
 		PersistentCall.Wire(Child(replay.gameObject, "PauseButton"), replay, "OnPause");
 		ev.m_ReplayUIPrefab = replay.gameObject;
 
-		DuelDisplay d = cam.AddComponent<DuelDisplay>();
 		GameObject hand = Child(area, "HandPanel");
 		Add<ToggleGroup>(hand);
 		d.m_HandPanel = hand;
@@ -301,6 +305,11 @@ public static partial class Host
 				go.AddComponent<Animator>().enabled = false;
 			}
 		}
+		// the ground of both lanes (x -50..50, z -36..36, top at y 0), which a touch's ray hits
+		BoxCollider ground = new GameObject("Ground").AddComponent<BoxCollider>();
+		ground.transform.SetParent(board.transform, false);
+		ground.center = new Vector3(0f, -0.5f, 0f);
+		ground.size = new Vector3(100f, 1f, 72f);
 		return board;
 	}
 
@@ -472,16 +481,19 @@ public static partial class Host
 		GameObject card = new GameObject("BookCard", typeof(RectTransform));
 		card.transform.SetParent(s_prefabs.transform, false);
 		Size(card, 120, 180);
+		// laid out by BookPanel from the panel's top-left corner
+		RectTransform cardRt = (RectTransform)card.transform;
+		cardRt.anchorMin = cardRt.anchorMax = cardRt.pivot = new Vector2(0f, 1f);
 		card.tag = "Card";
 		CardInBook(card);
 		Set(bp, "m_cardPrefab", card);
 		Set(bp, "m_offsetY", 0f);
 		GameObject selector = Child(bookPanel, "BookSelector");
-		Add<ToggleGroup>(selector);
+		ToggleGroup books = Add<ToggleGroup>(selector);
 		selector.AddComponent<BookSelector>();
 		for (int i = 1; i <= 3; i++) {
 			GameObject t = Child(selector, "Book" + i + "Toggle");
-			Add<Toggle>(t);
+			Add<Toggle>(t).group = books;
 			ToggleColor tc = Add<ToggleColor>(t);
 			Set(tc, "m_selectColor", new Color(1f, 0.9f, 0.5f, 1f));
 			Set(tc, "m_normalColor", Color.white);

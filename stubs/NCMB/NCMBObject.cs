@@ -150,6 +150,7 @@ namespace NCMB
 	public class NCMBUser : NCMBObject
 	{
 		private static NCMBUser s_current;
+		private static string s_currentFile;	// 会員を覚えた端末 (データファイル): 別の端末には居ない
 		private string m_session;
 		private string m_password;
 
@@ -157,12 +158,12 @@ namespace NCMB
 
 		public static NCMBUser CurrentUser
 		{
-			get { return s_current; }
+			get { return s_currentFile == NCMBServer.DataFile ? s_current : null; }
 		}
 
 		internal static string Session
 		{
-			get { return s_current != null ? s_current.m_session : null; }
+			get { return CurrentUser != null ? s_current.m_session : null; }
 		}
 
 		public string UserName
@@ -185,6 +186,7 @@ namespace NCMB
 					if (e == null) {
 						m_session = (string)((JsonObject)result)["sessionToken"];
 						s_current = this;
+						s_currentFile = NCMBServer.DataFile;
 					}
 					Done(result as JsonObject, true, e, callback);
 				});
@@ -207,6 +209,7 @@ namespace NCMB
 					if (e == null) {
 						user.m_session = (string)((JsonObject)result)["sessionToken"];
 						s_current = user;
+						s_currentFile = NCMBServer.DataFile;
 					}
 					user.Done(result as JsonObject, true, e, callback);
 				});

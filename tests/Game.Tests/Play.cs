@@ -3,6 +3,7 @@ using System;
 using System.IO;
 using System.Reflection;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -54,14 +55,106 @@ public static class Play
 		return login;
 	}
 
+	// A new player: behind the checks, the notice, the name, the presents; log-in goes on to the first
+	// quest duel (Main scene). Returns when the Main scene is up.
+	public static void SignUp(string name = "テスト")
+	{
+		Login login = BehindChecks();
+		Assert.True(Host.Run(600, () => Phase(login) == "Announce") < 600);
+		Host.Click("MessageArea/OkButton");
+		Assert.True(Host.Run(600, () => Host.Find("InputNamePanel") != null) < 600);
+		Host.Type("InputNamePanel/NameInputField", name);
+		Host.Click("InputNamePanel/OkButton");
+		Host.Run(3000, () => {
+			Host.Click("PresentPanel/OkButton");
+			Host.Click("MessageArea/OkButton");
+			return Host.SceneName == "Main";
+		});
+		Assert.Equal("Main", Host.SceneName);
+	}
+
+	// goes to a menu scene as the tab bar does
+	public static void ToScene(SceneChanger.eScene scene)
+	{
+		SceneChanger.Instance.TransitOut(scene);
+		Assert.True(Host.Run(600, () => Host.SceneName == scene.ToString()) < 600);
+		Host.Run(60);
+	}
+
+	// the duel in the Main scene: the engine front-end and the world it last read
+	public static EvviTor Evvi()
+	{
+		return UnityEngine.Object.FindObjectOfType<EvviTor>();
+	}
+
+	public static EvviTor.World World()
+	{
+		return Field<EvviTor.World>(Evvi(), "m_World");
+	}
+
+	// a hand card tapped, then a touch on a lane (0: display z +18, 1: z -18) at display x (-50 my base .. +50)
+	public static void PlayCard(int slot, int route, float x)
+	{
+		GameObject[] hand = Field<GameObject[]>(Evvi().GetComponent<DuelDisplay>(), "m_HandButtonList");
+		hand[slot].GetComponent<HandToggle>().OnPointerClick(new PointerEventData(EventSystem.current));
+		Vector3 p = Camera.main.WorldToScreenPoint(new Vector3(x, 0f, route == 0 ? 18f : -18f));
+		Host.Touch(Host.MakeTouch(new Vector2(p.x, p.y), TouchPhase.Ended));
+	}
+
+	// A duel in the Main scene played as a player does: the start messages paged through, then (if play) every
+	// card as soon as it is playable: a creature onto the lane where an enemy comes nearest (else the lanes by
+	// turns), a blast onto that enemy, a heal when HP runs low. Returns the result effect's name when it shows.
+	public static string PlayDuel(bool play)
+	{
+		Assert.True(Host.Run(1200, () => { Host.Click("EffectStartMessage(Clone)/OkButton"); return Evvi() != null && World().m_Time > 0; }) < 1200);
+		string[] ends = { "EffectWon(Clone)", "EffectLost(Clone)", "EffectDrawn(Clone)" };
+		string end = null;
+		Host.Run(12000, () => {
+			end = Array.Find(ends, e => Host.Find(e) != null);
+			Host.Touch();
+			EvviTor.World w = World();
+			if (end != null || !play || w.IsGameOver()) {
+				return end != null;
+			}
+			float[] near = { 100f, 100f };
+			foreach (EvviTor.Creature c in w.m_Cepter[1].m_Creature) {
+				if (c.m_CardId >= 0 && c.m_Hp > 0f && c.m_PositionX + 50f < near[c.m_Route]) {
+					near[c.m_Route] = c.m_PositionX + 50f;
+				}
+			}
+			bool threat = near[0] < 100f || near[1] < 100f;
+			int route = threat ? (near[0] <= near[1] ? 0 : 1) : (w.m_Time / 600) % 2;
+			EvviTor.Creature me = w.m_Cepter[0].m_SelfCreature;
+			for (int i = 0; i < 4; i++) {
+				if (w.m_MenuItemState[i] != 0) {
+					continue;
+				}
+				EvviTor.CardData card = Evvi().m_CardData[w.m_Cepter[0].m_Hand[i].m_BaseId];
+				int target = card.m_SpellTarget;
+				if (card.IsCreature() || target == (int)EvviTor.SpellTarget.Enemy || (target == (int)EvviTor.SpellTarget.Self && me.m_Hp < me.m_Mhp * 0.6f)) {
+					PlayCard(i, route, 0f);
+					break;
+				}
+				if ((target == (int)EvviTor.SpellTarget.Normal || target == (int)EvviTor.SpellTarget.Inside) && threat) {
+					PlayCard(i, route, near[route] - 50f);
+					break;
+				}
+			}
+			return false;
+		});
+		Host.Touch();
+		Assert.NotNull(end);
+		return end;
+	}
+
 	public static bool Screen(string part)
 	{
 		return Host.ScreenTexts().Exists(t => t.Contains(part));
 	}
 
-	// every exception the game logged
+	// every exception and error the game logged (but Language's date-format look-up, which throws off Android)
 	public static string Errors()
 	{
-		return string.Join("\n", Host.Log.FindAll(l => l.StartsWith("[Exception]") || l.StartsWith("[Error]")));
+		return string.Join("\n", Host.Log.FindAll(l => (l.StartsWith("[Exception]") || l.StartsWith("[Error]")) && !l.Contains("Language.Awake")));
 	}
 }

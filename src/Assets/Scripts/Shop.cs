@@ -415,7 +415,7 @@ public class Shop : LanguageBehaviour
 					// 通常へ
 					m_phase = ePhase.None;
 					// 保存中はリセットできないようにする
-					SystemTimer.Instance.DisableReset( true );
+					SystemTimer.Instance.DisableReset( false );
 				}else{
 					BuyStore();
 				}
@@ -840,6 +840,8 @@ public class Shop : LanguageBehaviour
 	{
 		if( product.transactionID != null ){
 			m_pendings[product.transactionID] = product;
+			m_isCardPack = false;
+			m_card = -1;
 		}
 	}
 	

@@ -270,7 +270,8 @@ namespace UnityEngine
 			{
 				if (g.name != parts[0] || !g.activeInHierarchy) continue;
 				Transform t = g.m_transform;
-				for (int i = 1; i < parts.Length && t != null; i++) t = t.FindActiveChild(parts[i]);
+				// as Unity: the first part is an active object, the rest is a path below it (Transform.Find: inactive ones too)
+				for (int i = 1; i < parts.Length && t != null; i++) t = t.FindChildNamed(parts[i]);
 				if (t != null) return t.m_gameObject;
 			}
 			return null;

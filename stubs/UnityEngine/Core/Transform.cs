@@ -75,11 +75,6 @@ namespace UnityEngine
 			foreach (Transform c in m_children) if (c.m_gameObject.name == n && !c.m_destroyed) return c;
 			return null;
 		}
-		internal Transform FindActiveChild(string n)
-		{
-			foreach (Transform c in m_children) if (c.m_gameObject.name == n && c.m_gameObject.activeInHierarchy) return c;
-			return null;
-		}
 
 		/// <summary>Path lookup ('/' separated). A part that nothing created is made as a blank placeholder child
 		/// (scenes are not written): a RectTransform under a RectTransform.</summary>
@@ -194,8 +189,9 @@ namespace UnityEngine
 		public Vector2 sizeDelta { get { return m_sizeDelta; } set { m_sizeDelta = value; } }
 		public Vector2 pivot { get { return m_pivot; } set { m_pivot = value; } }
 
-		/// <summary>A root RectTransform in the scene is a screen canvas: Screen.width x Screen.height, bottom-left corner at 0,0.</summary>
-		bool IsCanvasRoot { get { return m_parent == null && m_gameObject != null && !m_gameObject.m_asset; } }
+		/// <summary>A root RectTransform in the scene with a Canvas is a screen canvas: Screen.width x Screen.height, bottom-left corner at 0,0
+		/// (without one, as in Unity, its rect is its sizeDelta).</summary>
+		bool IsCanvasRoot { get { return m_parent == null && m_gameObject != null && !m_gameObject.m_asset && m_gameObject.GetComponent<Canvas>() != null; } }
 
 		Rect ParentRect
 		{

@@ -1,0 +1,258 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Text.Json.Nodes;
+using NCMB.Internal;
+using UnityEngine;
+using Xunit;
+
+public class LoginTests
+{
+	const string MaintenanceId = "MtMvgqNDNbn7dL0N";
+
+	// the stand-in server's clock set to a JST wall-clock time (the game counts in JST)
+	static void ServerClock(DateTime jst)
+	{
+		NCMBServer.TimeOffset = jst.AddHours(-9) - DateTime.UtcNow;
+	}
+
+	static void PutMaintenance(params object[] keyValues)
+	{
+		var fields = new Dictionary<string, object>();
+		for (int i = 0; i < keyValues.Length; i += 2) {
+			fields[(string)keyValues[i]] = keyValues[i + 1];
+		}
+		NCMBServer.PutAdminObject("Maintenance", MaintenanceId, fields);
+	}
+
+	// the rows of a class on the stand-in server
+	static JsonArray Rows(string className)
+	{
+		JsonObject root = (JsonObject)JsonNode.Parse(File.ReadAllText(NCMBServer.DataFile));
+		return root["classes"][className] as JsonArray ?? new JsonArray();
+	}
+
+	// runs the Login scene on to the next scene, closing each present and message
+	static void LogInToTheGame(List<string> seen = null)
+	{
+		Host.Run(3000, () => {
+			if (seen != null) {
+				seen.AddRange(Host.ScreenTexts());
+			}
+			Host.Click("PresentPanel/OkButton");
+			Host.Click("MessageArea/OkButton");
+			return Host.SceneName != "Login";
+		});
+		Host.Run(60);
+	}
+
+	[Fact]
+	public void MaintenanceStopsTheLogInAndIsCheckedAgainInMenuScenes()
+	{
+		try {
+			// the server time is taken; a maintenance under way shows its message and OK quits
+			ServerClock(new DateTime(2030, 6, 10, 12, 0, 0));
+			Play.Start();
+			PutMaintenance("mainte", 1, "date", new DateTime(2030, 6, 10, 2, 0, 0, DateTimeKind.Utc));
+			Login login = Play.BehindDeviceCheck();
+			Assert.True(Host.Run(600, () => Play.Phase(login) == "Maintenance") < 600);
+			Assert.True(SystemTimer.Instance.IsReady());
+			Assert.True(Math.Abs((SystemTimer.Instance.Now() - new DateTime(2030, 6, 10, 12, 0, 0)).TotalMinutes) < 1);
+			Assert.True(Play.Screen("現在、メンテナンスを行っています"));
+			Host.Click("MessageArea/OkButton");
+			Host.Run(60);
+			Assert.True(Host.IsQuit);
+
+			// no maintenance: log-in goes on; a maintenance set later is found in a menu scene
+			Play.Start();
+			Play.SignUp();
+			PutMaintenance("mainte", 1, "date", new DateTime(2030, 6, 10, 2, 0, 0, DateTimeKind.Utc));
+			Play.ToScene(SceneChanger.eScene.Quest);
+			Assert.True(Host.Run(600, () => Play.Screen("メンテナンスが始まります")) < 600);
+			Host.Click("MessageArea/OkButton");
+			Host.Run(60);
+			Assert.True(Host.IsQuit);
+		} finally {
+			NCMBServer.TimeOffset = TimeSpan.Zero;
+		}
+	}
+
+	[Fact]
+	public void ANewerRequiredVersionOrAComingMaintenanceDecideTheLogIn()
+	{
+		try {
+			ServerClock(new DateTime(2030, 6, 10, 12, 0, 0));
+			// a newer version required since verDate: the update message with the store link, OK quits
+			Play.Start();
+			PutMaintenance("verDate", new DateTime(2030, 6, 1, 0, 0, 0, DateTimeKind.Utc), "ver1", "1.0.0", "ver2", "1.0.1");
+			Login login = Play.BehindDeviceCheck();
+			Assert.True(Host.Run(600, () => Play.Phase(login) == "Maintenance") < 600);
+			Assert.True(Play.Screen("アプリの最新バージョンが公開されました"));
+			Host.Click("MessageArea/OkButton");
+			Host.Run(60);
+			Assert.True(Host.IsQuit);
+
+			// the newer version only from a later verDate, and a maintenance still to come: log-in goes on
+			Play.Start();
+			PutMaintenance("verDate", new DateTime(2030, 7, 1, 0, 0, 0, DateTimeKind.Utc), "ver1", "1.0.0", "ver2", "1.0.1");
+			PutMaintenance("mainte", 1, "date", new DateTime(2030, 6, 11, 0, 0, 0, DateTimeKind.Utc));
+			login = Play.BehindDeviceCheck();
+			Assert.True(Host.Run(600, () => Play.Phase(login) == "InitLogin") < 600);
+			Assert.False(Play.Screen("メンテナンス"));
+		} finally {
+			NCMBServer.TimeOffset = TimeSpan.Zero;
+		}
+	}
+
+	[Fact]
+	public void NewPlayerSignsUpAndTheFirstQuestDuelStarts()
+	{
+		Play.Start();
+		Login login = Play.BehindChecks();
+		Assert.True(Host.Run(600, () => Play.Phase(login) == "Announce") < 600);
+		Assert.True(Play.Screen("無料で最後まで遊べます"));
+		Host.Click("MessageArea/OkButton");
+		Assert.True(Host.Run(600, () => Host.Find("InputNamePanel") != null) < 600);
+
+		// an empty name is not taken
+		Host.Type("InputNamePanel/NameInputField", "  ");
+		Host.Click("InputNamePanel/OkButton");
+		Host.Run(60);
+		Assert.Equal("InputName", Play.Phase(login));
+		Assert.NotNull(Host.Find("InputNamePanel"));
+
+		Host.Type("InputNamePanel/NameInputField", "ハニオ");
+		Host.Click("InputNamePanel/OkButton");
+		// today's login bonus, then the present
+		Assert.True(Host.Run(600, () => Host.Find("PresentPanel") != null) < 600);
+		Assert.True(Play.Screen("ログインボーナス"));
+		Host.Click("PresentPanel/OkButton");
+		Assert.True(Play.Screen("サービス開始記念のGPです"));
+		Host.Click("PresentPanel/OkButton");
+		Assert.True(Host.Run(600, () => Host.SceneName == "Main") < 600);
+		Host.Run(60);
+
+		// the first quest duel
+		Assert.Equal(GameMode.eMode.Single, GameMode.Instance.GetMode());
+		Assert.Equal(0, PlayerData.Instance.GetCurrentStageIdx());
+
+		// the player: name, GP from the bonus and the present, the news with NEW, the starter books
+		PlayerData pd = PlayerData.Instance;
+		Assert.Equal("ハニオ", pd.GetDisplayName());
+		Assert.Equal(200, pd.GetGp());
+		Assert.Equal(3, ResourceManager.Instance.GetNewsList().Count);
+		Assert.True(pd.HasNewAnnounce());
+		bool cheat;
+		BookData begin = ResourceManager.Instance.GetBookData("book_begin", out cheat);
+		for (int b = 0; b < 3; b++) {
+			for (int i = 0; i < begin.Count(); i++) {
+				Assert.Equal(begin.GetCard(i).m_id, pd.GetBook(b).GetId(i));
+			}
+		}
+
+		// on the server: the user and its PlayerData row, saved as the player holds it
+		JsonObject user = (JsonObject)Assert.Single(Rows("user"));
+		JsonObject row = (JsonObject)Assert.Single(Rows("PlayerData"));
+		Assert.Equal("ハニオ", (string)user["displayname"]);
+		Assert.Equal((string)row["objectId"], (string)user["playerData"]);
+		Assert.Equal((string)user["objectId"], (string)row["id"]);
+		Assert.Equal("ハニオ", (string)row["displayname"]);
+		Assert.Equal(200, (int)row["gp"]);
+		Assert.Equal(pd.GetJsonString(pd.GetBook(0)), (string)row["book1"]);
+		Assert.Equal(pd.GetJsonString(pd.GetBook(2)), (string)row["book3"]);
+
+		// Preferences: the user's name and password kept, the log-in enabled
+		Assert.Equal((string)user["userName"], Preferences.Instance.GetName());
+		Assert.Equal(Preferences.Instance.GetSignIn(), (string)row["memory"]);
+		Assert.Equal(1, PlayerPrefs.GetInt("PrefsEnable", 0));
+		Assert.Equal("", Play.Errors());
+	}
+
+	[Fact]
+	public void ReturningPlayerLogsInTheNextDayToTheSavedScene()
+	{
+		try {
+			ServerClock(new DateTime(2030, 6, 9, 12, 0, 0));
+			string dir = Play.Start();
+			Play.SignUp("ハニオ");
+			// the player leaves the news for the book editor: the scene is saved with the data
+			Play.ToScene(SceneChanger.eScene.Announce);
+			Play.ToScene(SceneChanger.eScene.Book);
+			Assert.True(Host.Run(600, () => !mBaaSAgent.Instance.IsExecuting()) < 600);
+			Assert.Equal(200, PlayerData.Instance.GetGp());
+
+			// the next day: ranking exp doubled by the admin
+			NCMBServer.PutAdminObject("Exp6", null, new Dictionary<string, object> { { "day", 10 }, { "times", 2 } });
+			ServerClock(new DateTime(2030, 6, 10, 12, 0, 0));
+			Host.Start(dir);
+			Host.Run(3);
+			Play.BehindChecks();
+			var seen = new List<string>();
+			LogInToTheGame(seen);
+
+			Assert.Equal("Book", Host.SceneName);
+			PlayerData pd = PlayerData.Instance;
+			Assert.Equal("ハニオ", pd.GetDisplayName());
+			Assert.Contains("ログインボーナス", seen);
+			Assert.DoesNotContain("サービス開始記念のGPです", seen);
+			Assert.Equal(300, pd.GetGp());
+			Assert.Equal(2, pd.GetRankingExp());
+			Assert.Equal(1, pd.GetRank());
+			Assert.Equal(3, ResourceManager.Instance.GetNewsList().Count);
+			Assert.False(pd.HasNewAnnounce());
+
+			// saved, and the day's backup (PlayerData{day%5}) written
+			Assert.Equal(300, (int)Assert.Single(Rows("PlayerData"))["gp"]);
+			JsonObject backup = (JsonObject)Assert.Single(Rows("PlayerData0"));
+			Assert.Equal("ハニオ", (string)backup["displayname"]);
+			Assert.Equal("", Play.Errors());
+		} finally {
+			NCMBServer.TimeOffset = TimeSpan.Zero;
+		}
+	}
+
+	[Fact]
+	public void AtTheDailyResetTheGameLogsInAgainAndClearsTheRanking()
+	{
+		try {
+			ServerClock(new DateTime(2030, 6, 9, 12, 0, 0));
+			string dir = Play.Start();
+			Play.SignUp();
+			// back before the reset (04:00 JST), still on the 9th; the game checks for a new day every 600 s and
+			// finds it from 04:00 + PlayerNo%15 minutes on: the log-in is timed so that one or two checks later
+			// come just after that
+			DateTime found = new DateTime(2030, 6, 10, 4, 0, 0).AddMinutes(PlayerData.Instance.GetPlayerNo() % 15 + 1.5);
+			int checks = found.AddSeconds(-600 - 30) < new DateTime(2030, 6, 10, 3, 59, 30) ? 1 : 2;
+			ServerClock(found.AddSeconds(-600 * checks - 10));
+			Host.Start(dir);
+			Host.Run(3);
+			Play.BehindChecks();
+			LogInToTheGame();
+			Assert.Equal("Quest", Host.SceneName);
+			Assert.Equal(9, PlayerData.Instance.GetDay());
+			Assert.Equal(200, PlayerData.Instance.GetGp());
+			Assert.False(PlayerData.Instance.IsClearedRanking());
+
+			// the player stays in the menu (the player info) past the reset: the game clears the ranking
+			// and logs in again (the server's clock moved on with the game's)
+			Play.ToScene(SceneChanger.eScene.Player);
+			Assert.True(Host.Run(36000 * checks + 3000, () => GameMode.Instance.GetQuit() == GameMode.eQuit.Login) < 36000 * checks + 3000);
+			Assert.True(Play.Screen("データ更新のため再接続します"));
+			Assert.True(PlayerData.Instance.IsClearedRanking());
+			ServerClock(SystemTimer.Instance.Now());
+			Host.Click("MessageArea/OkButton");
+			Assert.True(Host.Run(600, () => Host.SceneName == "Login") < 600);
+			Host.Run(3);
+			Play.BehindChecks();
+			var seen = new List<string>();
+			LogInToTheGame(seen);
+			Assert.Equal(PlayerData.Instance.GetScene().ToString(), Host.SceneName);
+			Assert.Equal(10, PlayerData.Instance.GetDay());
+			Assert.Contains("ログインボーナス", seen);
+			Assert.Equal(300, PlayerData.Instance.GetGp());
+			Assert.Equal("", Play.Errors());
+		} finally {
+			NCMBServer.TimeOffset = TimeSpan.Zero;
+		}
+	}
+}

@@ -1,0 +1,135 @@
+using System;
+using System.IO;
+using System.Text.Json;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+public class QuestTests
+{
+	static string TextAt(string path)
+	{
+		return Host.Find(path).GetComponent<Text>().text;
+	}
+
+	// the player's PlayerData row as the NCMB stand-in's server holds it
+	static JsonElement ServerPlayerData()
+	{
+		JsonDocument doc = JsonDocument.Parse(File.ReadAllText(NCMB.Internal.NCMBServer.DataFile));
+		JsonElement rows = doc.RootElement.GetProperty("classes").GetProperty("PlayerData");
+		Assert.Equal(1, rows.GetArrayLength());
+		return rows[0];
+	}
+
+	[Fact]
+	public void QuestDuelEndsOnTheSavedRewardScreenThenTheUnlockedQuestsAreListedAndPlayable()
+	{
+		Play.Start();
+		Play.SignUp("ハニオ");
+		int exp0 = PlayerData.Instance.GetExp();
+		int gp0 = PlayerData.Instance.GetGp();
+
+		// the first quest duel, left to the AI, ends and the game goes back to the Quest scene
+		Assert.True(Host.Run(12000, () => { Host.Click("EffectStartMessage(Clone)/OkButton"); return Host.SceneName == "Quest"; }) < 12000);
+		Host.Run(120);
+		Assert.True(Play.Screen("クエスト1"));
+		Assert.True(Play.Screen("敗北"));
+		int exp = PlayerData.Instance.GetExp();
+		Assert.True(exp > exp0);
+		Assert.Equal("+ " + (exp - exp0), TextAt("PlayerPanel/NewExpText"));
+		Assert.Equal("+ " + (PlayerData.Instance.GetGp() - gp0), TextAt("GpPanel/NewGpText"));
+		Assert.StartsWith("+ ", TextAt("CardPanel/expupText"));
+		Assert.Equal(exp.ToString(), ServerPlayerData().GetProperty("exp").ToString());
+		Assert.Equal(exp.ToString(), TextAt("HeaderPanel/ExpText"));
+
+		// the reward screen closes onto the quest list: the first quest open, the later ones locked
+		Assert.True(Host.Click("ExpPanel/NextButton"));
+		Host.Run(60);
+		Assert.Null(Host.Find("RewardPanel"));
+		foreach (string name in new string[] { "はじまりの野原", "土笛の丘", "埴輪の森", "勾玉の川原", "大古墳の門" }) {
+			Assert.True(Play.Screen(name));
+		}
+		Button[] plays = Array.ConvertAll(UnityEngine.Object.FindObjectsOfType<QuestItemController>(), q => q.transform.Find("PlayButton").GetComponent<Button>());
+		Assert.Equal(5, plays.Length);
+		Assert.Single(plays, b => b.interactable);
+		Assert.True(Host.Click("QuestItem(Clone)/PlayButton"));
+		Assert.True(Host.Run(600, () => Host.SceneName == "Main") < 600);
+		Assert.Equal("", Play.Errors());
+	}
+
+	[Fact]
+	public void AWonQuestGivesTheFirstClearCardSavedThenItsBookMessageLeadsToTheBookAndTheNextQuestOpens()
+	{
+		Play.Start();
+		Play.SignUp("ハニオ");
+		int exp0 = PlayerData.Instance.GetExp();
+		int gp0 = PlayerData.Instance.GetGp();
+		Assert.Equal("EffectWon(Clone)", Play.PlayDuel(true));
+		Assert.True(Host.Run(600, () => Host.SceneName == "Quest") < 600);
+		Host.Run(120);
+		Assert.True(Play.Screen("クエスト1"));
+		Assert.True(Play.Screen("初勝利"));
+		int exp = PlayerData.Instance.GetExp();
+		int gp = PlayerData.Instance.GetGp();
+		Assert.Equal("+ " + (exp - exp0), TextAt("PlayerPanel/NewExpText"));
+		Assert.Equal("+ " + (gp - gp0), TextAt("GpPanel/NewGpText"));
+		Assert.Equal(exp.ToString(), ServerPlayerData().GetProperty("exp").ToString());
+		Assert.Equal(gp.ToString(), ServerPlayerData().GetProperty("gp").ToString());
+
+		// the first-clear card (ハニワ槍兵), then the quest's book message leads to the Book scene
+		Assert.True(Host.Click("ExpPanel/NextButton"));
+		Host.Run(60);
+		Assert.Equal("ハニワ槍兵", TextAt("CardPanel/RewardCardPanel/CardNameText"));
+		Assert.True(Host.Click("CardPanel/NextButton"));
+		Assert.True(Host.Run(600, () => Host.SceneName == "Book") < 600);
+		Host.Run(60);
+		Assert.True(Play.Screen("ハニワ槍兵を手に入れました"));
+		Host.Click("MessageArea/OkButton");
+		Host.Run(60);
+
+		// the second quest is open now
+		Play.ToScene(SceneChanger.eScene.Quest);
+		Button[] plays = Array.ConvertAll(UnityEngine.Object.FindObjectsOfType<QuestItemController>(), q => q.transform.Find("PlayButton").GetComponent<Button>());
+		Assert.Equal(2, Array.FindAll(plays, b => b.interactable).Length);
+		Assert.Equal("", Play.Errors());
+	}
+
+	[Fact]
+	public void TabsMoveBetweenTheMenuScenesUnderAHeaderOfNameLevelExpAndGp()
+	{
+		Play.Start();
+		Play.SignUp("ハニオ");
+		Play.ToScene(SceneChanger.eScene.Book);
+		Assert.Equal("ハニオ", TextAt("HeaderPanel/PlayerNameText"));
+		Assert.Equal("レベル" + PlayerData.Instance.GetLevel(), TextAt("HeaderPanel/LevelText"));
+		Assert.Equal(PlayerData.Instance.GetExp().ToString(), TextAt("HeaderPanel/ExpText"));
+		Assert.Equal(PlayerData.Instance.GetGp().ToString(), TextAt("HeaderPanel/GpText"));
+		// a new player: Arena and Shop stay locked, the current tab is shown selected
+		Assert.Null(Host.Find("TabPanel/DuelButton"));
+		Assert.NotNull(Host.Find("TabPanel/duel_disable"));
+		Assert.Null(Host.Find("TabPanel/ShopButton"));
+		Assert.NotNull(Host.Find("TabPanel/book_select"));
+		// badges: the starter cards are NEW, the quests not yet cleared, the news unread
+		Assert.NotNull(Host.Find("TabPanel/book_select/deck_new_a"));
+		Assert.NotNull(Host.Find("TabPanel/SingleButton/boost"));
+		Assert.NotNull(Host.Find("TabPanel/AnnounceButton/NewImage"));
+
+		foreach (string[] hop in new string[][] {
+			new string[] { "SingleButton", "Quest" }, new string[] { "AnnounceButton", "Announce" },
+			new string[] { "PlayerButton", "Player" }, new string[] { "BookButton", "Book" } }) {
+			Assert.True(Host.Click("TabPanel/" + hop[0]), hop[0]);
+			Assert.True(Host.Run(600, () => Host.SceneName == hop[1]) < 600, hop[1]);
+			Host.Run(60);
+		}
+		Assert.Null(Host.Find("TabPanel/AnnounceButton/NewImage"));
+		// the arena opened: Arena and Shop tabs move too
+		PlayerData.Instance.SetArena();
+		Play.ToScene(SceneChanger.eScene.Quest);
+		foreach (string[] hop in new string[][] { new string[] { "ShopButton", "Shop" }, new string[] { "DuelButton", "Arena" } }) {
+			Assert.True(Host.Click("TabPanel/" + hop[0]), hop[0]);
+			Assert.True(Host.Run(600, () => Host.SceneName == hop[1]) < 600, hop[1]);
+			Host.Run(60);
+		}
+		Assert.Equal("", Play.Errors());
+	}
+}
