@@ -3,7 +3,8 @@
  * data behind SpriteMesh. Own code written from the callers, with small deterministic rules:
  *
  *  - Cards 0..50 (GetCardData): 0..30 creatures, 31..49 spells, 50 the cepter itself. Cost,
- *    HP, power, speed, range and spell kind follow from the id (card_stats), +10 % per level.
+ *    HP, power, speed, range and spell kind follow from the id (card_stats), +10 % per level; the
+ *    master data's card table (cardNew.bytes) shows the same cost, power, HP, movement and range.
  *  - SetupDuel: both books (shuffled with the seed), levels, HP (0 = 300 x 1.1^(level-1)) and
  *    the seed. Hands of four; the next card comes from the book 18 frames after a play, the
  *    played card goes to the back of the book.
@@ -17,7 +18,9 @@
  *  - An input for a frame that has already been simulated (a late PvP input) makes the engine
  *    re-simulate from the start with the sorted input log (time, cepter, arrival).
  *  - The AI of a cepter (cepter 1 when SetupDuel's enemyAi is set, else SetCepterAi) picks a
- *    card, waits until it can pay, and then sets m_AiDecision* in that world only.
+ *    card, waits until it can pay, and then sets m_AiDecision* in that world only. Its parameter
+ *    (PrepareSetupAiParam; 1 in the first quests .. 5 in the top arena) is its strength: it thinks
+ *    again every 4.25 s at 1, a second quicker a step, every 0.25 s at 5.
  *  - The result: when a cepter's HP is gone, or at 10800 frames (m_Timeup, more HP wins).
  *  - Replay bytes (GetReplayData) = the setup plus the input log; SetupReplay plays them back.
  *
@@ -977,7 +980,7 @@ static void ai_think(Duel *d, int i)
 	int32_t near[2], pos;
 
 	if (!d->ai[i] || d->replay || !d->started || st->result >= 0 || st->time < d->aiNext[i]) return;
-	d->aiNext[i] = st->time + 15 + (d->su.aiParam[i] & 3) * 10;
+	d->aiNext[i] = st->time + 15 + (5 - clamp32(d->su.aiParam[i], 1, 5)) * 60;	/* AI 1 (weakest) .. 5 */
 	for (k = 0; k < s->handNum; k++) {
 		if (s->hand[k].serial == d->aiSerial[i]) hp = k;
 	}

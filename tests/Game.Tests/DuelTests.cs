@@ -1,21 +1,10 @@
 using System;
 using UnityEngine;
-using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
 
 public class DuelTests
 {
-	static EvviTor Evvi()
-	{
-		return UnityEngine.Object.FindObjectOfType<EvviTor>();
-	}
-
-	static EvviTor.World World()
-	{
-		return Play.Field<EvviTor.World>(Evvi(), "m_World");
-	}
-
 	static int ActiveCreatureObjects()
 	{
 		return Array.FindAll(UnityEngine.Object.FindObjectsOfType<CreatureObject>(), c => c.gameObject.activeInHierarchy).Length;
@@ -24,7 +13,7 @@ public class DuelTests
 	static int Units(int cepter)
 	{
 		int n = 0;
-		foreach (EvviTor.Creature c in World().m_Cepter[cepter].m_Creature) {
+		foreach (EvviTor.Creature c in Play.World().m_Cepter[cepter].m_Creature) {
 			if (c.m_CardId >= 0) {
 				n++;
 			}
@@ -38,37 +27,35 @@ public class DuelTests
 		Play.Start();
 		Play.SignUp("ハニオ");
 		// the quest's start message, page by page, then "Ready": the duel clock starts
-		Assert.True(Host.Run(1200, () => { Host.Click("EffectStartMessage(Clone)/OkButton"); return World().m_Time > 0; }) < 1200);
+		Assert.True(Host.Run(1200, () => { Host.Click("EffectStartMessage(Clone)/OkButton"); return Play.World().m_Time > 0; }) < 1200);
 		Assert.True(Play.Screen("ハニオ"));
 		Assert.True(Play.Screen("ハニワ兵長"));
 		Assert.True(Play.Screen("3:00"));
 		Assert.Equal("5", Host.Find("ManaPanel/Mana").GetComponent<Text>().text);
 		Assert.Equal("300", Host.Find("Life0/LifeText").GetComponent<Text>().text);
 		Assert.Equal("150", Host.Find("Life1/LifeText").GetComponent<Text>().text);
-		GameObject[] hand = Play.Field<GameObject[]>(Evvi().GetComponent<DuelDisplay>(), "m_HandButtonList");
+		GameObject[] hand = Play.Field<GameObject[]>(Play.Evvi().GetComponent<DuelDisplay>(), "m_HandButtonList");
 		Assert.Equal(4, Array.FindAll(hand, h => h.activeInHierarchy).Length);
 
 		// a playable card tapped in the hand, then a touch on lane 0 (display z +18) in my half
 		int slot = -1;
 		Assert.True(Host.Run(600, () => {
-			EvviTor.World w = World();
+			EvviTor.World w = Play.World();
 			slot = -1;
 			for (int i = 0; i < 4 && slot < 0; i++) {
-				if (w.m_MenuItemState[i] == 0 && Evvi().m_CardData[w.m_Cepter[0].m_Hand[i].m_BaseId].IsCreature()) {
+				if (w.m_MenuItemState[i] == 0 && Play.Evvi().m_CardData[w.m_Cepter[0].m_Hand[i].m_BaseId].IsCreature()) {
 					slot = i;
 				}
 			}
 			return slot >= 0;
 		}) < 600);
 		int mana = int.Parse(Host.Find("ManaPanel/Mana").GetComponent<Text>().text);
-		hand[slot].GetComponent<HandToggle>().OnPointerClick(new PointerEventData(EventSystem.current));
-		Vector3 p = Camera.main.WorldToScreenPoint(new Vector3(-30f, 0f, 18f));
-		Host.Touch(Host.MakeTouch(new Vector2(p.x, p.y), TouchPhase.Ended));
+		Play.PlayCard(slot, 0, -30f);
 		Assert.True(Host.Run(60, () => Units(0) > 0) < 60);
 		Host.Touch();
 		Host.Run(1);
-		Assert.Equal(0, World().m_Cepter[0].m_Creature[0].m_Route);
-		Assert.True(World().m_Cepter[0].m_Creature[0].m_PositionX < 0f);
+		Assert.Equal(0, Play.World().m_Cepter[0].m_Creature[0].m_Route);
+		Assert.True(Play.World().m_Cepter[0].m_Creature[0].m_PositionX < 0f);
 		Assert.True(ActiveCreatureObjects() >= 1);
 		Assert.True(int.Parse(Host.Find("ManaPanel/Mana").GetComponent<Text>().text) < mana);
 		Assert.NotNull(Host.Find("NextHand"));
