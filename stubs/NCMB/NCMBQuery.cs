@@ -27,7 +27,6 @@ namespace NCMB
 
 		public string ErrorCode { get; set; }
 
-		public NCMBException() {}
 		public NCMBException(string errorCode, string message) : base(message)
 		{
 			ErrorCode = errorCode;
@@ -105,7 +104,7 @@ namespace NCMB
 	// クラウドスクリプト: このサーバーにはスクリプトが置かれていないので、実行は「見つからない」で返る
 	public class NCMBScript
 	{
-		public enum MethodType { POST, PUT, GET, DELETE }
+		public enum MethodType { }
 
 		private readonly string m_name;
 

@@ -30,16 +30,12 @@ public enum PhotonTargets {
 	Others,
 	MasterClient,
 	AllBuffered,
-	OthersBuffered,
 	AllViaServer,
 	AllBufferedViaServer,
 }
 
 // Photon Cloud regions (the game connects to jp; none means "best region")
 public enum CloudRegionCode {
-	eu = 0,
-	us = 1,
-	asia = 2,
 	jp = 3,
 	none = 4,
 }
@@ -128,8 +124,6 @@ public class RoomOptions {
 }
 
 public class TypedLobby {
-	public string Name = string.Empty;
-	public LobbyType Type = LobbyType.Default;
 }
 
 // Named by IPunObservable (src/External/NCMB/Runtime); nothing in the game serializes views

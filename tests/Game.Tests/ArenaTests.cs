@@ -109,6 +109,41 @@ public class ArenaTests
 		Assert.Equal("", Play.Errors());
 	}
 
+	[Fact]
+	public void RankingDuelWithNoPowerLeftAsksToSpendATicketAndStartsOnlyOnConfirmation()
+	{
+		ToArena();
+		for (int i = 0; i < 3; i++) {
+			Assert.True(PlayerData.Instance.UsePower());
+		}
+		// no power and no ticket: the button does nothing
+		Assert.True(Host.Click("RankingButton"));
+		Host.Run(120);
+		Assert.Null(Host.Find("MessageArea/OkButton"));
+		Assert.Equal("Arena", Host.SceneName);
+		// one ticket (as the shop credits it): asked first; cancel keeps it, OK spends it and match-making starts
+		Assert.True(PlayerData.Instance.GetItem(-1, 2, 1, false, out _));
+		Host.Run(30);
+		Assert.Equal("0", Text("panel_r/PowerText"));
+		Assert.True(Host.Click("RankingButton"));
+		Host.Run(30);
+		Assert.True(Play.Screen("回復薬を使用してパワーを回復しますか？"));
+		Assert.True(Host.Click("MessageArea/CancelButton"));
+		Host.Run(120);
+		Assert.Equal(1, PlayerData.Instance.GetTicket());
+		Assert.Equal("Arena", Host.SceneName);
+		Assert.True(Host.Click("RankingButton"));
+		Host.Run(30);
+		Assert.True(Host.Click("MessageArea/OkButton"));
+		Assert.True(Host.Run(600, () => Host.SceneName == "Main") < 600);
+		Assert.True(Host.Run(600, () => PmPhase() == "MatchMakeWait" && PhotonNetwork.inRoom) < 600);
+		Assert.Equal(GameMode.eMode.RankingDuel, GameMode.Instance.GetMode());
+		// the ticket refilled the power (the duel, once it starts, spends one as in the power path)
+		Assert.Equal(0, PlayerData.Instance.GetTicket());
+		Assert.Equal(3, PlayerData.Instance.GetPower());
+		Assert.Equal("", Play.Errors());
+	}
+
 	static object Call(object o, string method, params object[] args)
 	{
 		return o.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).Invoke(o, args);

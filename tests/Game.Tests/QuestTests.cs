@@ -62,6 +62,10 @@ public class QuestTests
 	{
 		Play.Start();
 		Play.SignUp("ハニオ");
+		// exp one short of level 2 (cepter_grade: 30), so the win levels up
+		Assert.Equal(1, PlayerData.Instance.GetLevel());
+		Assert.Equal(30, ResourceManager.Instance.GetCepterData(1, out _).GetNextExp());
+		Assert.True(Play.Field<PlayerDataBase>(PlayerData.Instance, "m_d").AddExp(29 - PlayerData.Instance.GetExp(), -1));
 		int exp0 = PlayerData.Instance.GetExp();
 		int gp0 = PlayerData.Instance.GetGp();
 		Assert.Equal("EffectWon(Clone)", Play.PlayDuel(true));
@@ -76,21 +80,34 @@ public class QuestTests
 		Assert.Equal(exp.ToString(), ServerPlayerData().GetProperty("exp").ToString());
 		Assert.Equal(gp.ToString(), ServerPlayerData().GetProperty("gp").ToString());
 
-		// the first-clear card (ハニワ槍兵), then the quest's book message leads to the Book scene
+		// the first-clear card (ハニワ槍兵)
 		Assert.True(Host.Click("ExpPanel/NextButton"));
 		Host.Run(60);
 		Assert.Equal("ハニワ槍兵", TextAt("CardPanel/RewardCardPanel/CardNameText"));
+		// then the level-up (level 2: HP and attack up, saved) and its unlock, the daily quest
 		Assert.True(Host.Click("CardPanel/NextButton"));
+		Host.Run(60);
+		Assert.Equal("レベル2", TextAt("LevelUpPanel/LevelText"));
+		Assert.Equal("300 330 10 11", string.Join(" ", Array.ConvertAll(new string[] { "HpText", "HpNewText", "AtkText", "AtkNewText" }, t => TextAt("LevelUpPanel/" + t))));
+		Assert.Equal("レベル2", TextAt("HeaderPanel/LevelText"));
+		Assert.Equal("2", ServerPlayerData().GetProperty("lvl").ToString());
+		Assert.True(Host.Click("LevelUpPanel/NextButton"));
+		Host.Run(60);
+		Assert.NotNull(Host.Find("OpenPanel/NewQuestText"));
+		Assert.Null(Host.Find("OpenPanel/UnlockCardText"));
+		Assert.True(Play.Screen("今日の腕だめし"));
+		// the quest's book message leads to the Book scene
+		Assert.True(Host.Click("OpenPanel/NextButton"));
 		Assert.True(Host.Run(600, () => Host.SceneName == "Book") < 600);
 		Host.Run(60);
 		Assert.True(Play.Screen("ハニワ槍兵を手に入れました"));
 		Host.Click("MessageArea/OkButton");
 		Host.Run(60);
 
-		// the second quest is open now
+		// the second quest and the daily quest are open now
 		Play.ToScene(SceneChanger.eScene.Quest);
 		Button[] plays = Array.ConvertAll(UnityEngine.Object.FindObjectsOfType<QuestItemController>(), q => q.transform.Find("PlayButton").GetComponent<Button>());
-		Assert.Equal(2, Array.FindAll(plays, b => b.interactable).Length);
+		Assert.Equal(3, Array.FindAll(plays, b => b.interactable).Length);
 		Assert.Equal("", Play.Errors());
 	}
 

@@ -131,10 +131,7 @@ public class Preferences : MonoBehaviour
 		m_tamper = false;
 		m_exist = false;
 		if (save) {
-			PlayerPrefs.DeleteKey(c_keyName);
-			PlayerPrefs.DeleteKey(c_keyPass);
-			PlayerPrefs.DeleteKey(c_keyEnable);
-			PlayerPrefs.DeleteKey(c_keyCheck);
+			Write(string.Empty, string.Empty, false);
 			PlayerPrefs.Save();
 		}
 	}

@@ -41,14 +41,6 @@ namespace NCMB.Internal
 			return id;
 		}
 
-		// 別の端末が同じ会員でログインした: それまでのセッションの要求は E401001 になる
-		public static void LogInFromAnotherDevice(string userObjectId)
-		{
-			NCMBStore store = NCMBStore.Open();
-			store.NewSession(userObjectId);
-			store.Save();
-		}
-
 		internal static string[] DateHeader()
 		{
 			return new[] { Now.ToString("r", CultureInfo.InvariantCulture) };
@@ -346,15 +338,6 @@ namespace NCMB.Internal
 				user.Remove("sessionToken");
 				m_dirty = true;
 			}
-		}
-
-		internal void NewSession(string userObjectId)
-		{
-			JsonObject user = Row(UserClass, userObjectId);
-			if (user == null)
-				throw new ArgumentException("No such user: " + userObjectId);
-			user["sessionToken"] = RandomString(24);
-			m_dirty = true;
 		}
 
 		// ---- データストア ----

@@ -53,15 +53,11 @@ namespace UnityEngine
 		public static void SetInt(string key, int value) { Set(key, 'i', value.ToString(CultureInfo.InvariantCulture)); }
 		public static void SetFloat(string key, float value) { Set(key, 'f', value.ToString("R", CultureInfo.InvariantCulture)); }
 		public static void SetString(string key, string value) { Set(key, 's', value ?? ""); }
-		public static int GetInt(string key) { return GetInt(key, 0); }
 		public static int GetInt(string key, int defaultValue) { string v = Get(key, 'i'); return v != null ? int.Parse(v, CultureInfo.InvariantCulture) : defaultValue; }
-		public static float GetFloat(string key) { return GetFloat(key, 0f); }
 		public static float GetFloat(string key, float defaultValue) { string v = Get(key, 'f'); return v != null ? float.Parse(v, CultureInfo.InvariantCulture) : defaultValue; }
-		public static string GetString(string key) { return GetString(key, ""); }
 		public static string GetString(string key, string defaultValue) { return Get(key, 's') ?? defaultValue; }
 		public static bool HasKey(string key) { return Values.ContainsKey(key); }
 		public static void DeleteKey(string key) { if (Values.Remove(key)) Save(); }
-		public static void DeleteAll() { Values.Clear(); Save(); }
 	}
 
 	public class TextAsset : Object
@@ -92,7 +88,6 @@ namespace UnityEngine
 		}
 
 		public static Object Load(string path) { return Load(path, typeof(Object)); }
-		public static T Load<T>(string path) where T : Object { return (T)Load(path, typeof(T)); }
 		public static Object Load(string path, Type systemTypeInstance)
 		{
 			Type t = systemTypeInstance ?? typeof(Object);
@@ -135,7 +130,6 @@ namespace UnityEngine
 			}
 			return r.ToArray();
 		}
-		public static T[] FindObjectsOfTypeAll<T>() where T : Object { return Array.ConvertAll(FindObjectsOfTypeAll(typeof(T)), o => (T)o); }
 	}
 
 	/// <summary>Reads local files only: "file://path" and "jar:file://&lt;dataPath&gt;!/assets/&lt;f&gt;" (= dataPath/StreamingAssets/f).
@@ -182,15 +176,10 @@ namespace UnityEngine
 			return Encoding.UTF8.GetString(b);
 		}
 
-		public string url { get { return m_url; } }
 		public bool isDone { get { return EngineLoop.s_frame > m_frame; } }
-		public float progress { get { return isDone ? 1f : 0f; } }
 		public override bool keepWaiting { get { return !isDone; } }
-		public string error { get { return isDone ? m_error : null; } }
 		public byte[] bytes { get { return isDone && m_bytes != null ? m_bytes : new byte[0]; } }
-		public int bytesDownloaded { get { return bytes.Length; } }
 		public string text { get { return isDone ? Decode(m_bytes) : ""; } }
-		public Dictionary<string, string> responseHeaders { get { return new Dictionary<string, string>(); } }
 		public void Dispose() { }
 	}
 }

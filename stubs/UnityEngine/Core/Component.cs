@@ -1,4 +1,4 @@
-// Part of the Unity stand-in (core): Component, Behaviour and MonoBehaviour (coroutines, print).
+// Part of the Unity stand-in (core): Component, Behaviour and MonoBehaviour (coroutines).
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -70,8 +70,6 @@ namespace UnityEngine
 
 	public partial class MonoBehaviour : Behaviour
 	{
-		public static void print(object message) { Debug.Log(message); }
-
 		// ---- coroutines ----
 		public Coroutine StartCoroutine(IEnumerator routine)
 		{
@@ -83,8 +81,5 @@ namespace UnityEngine
 			}
 			return EngineLoop.StartCoroutine(this, routine);
 		}
-		public void StopCoroutine(Coroutine routine) { if (routine != null && routine.m_owner == this) routine.m_done = true; }
-		public void StopCoroutine(IEnumerator routine) { EngineLoop.StopCoroutines(this, c => c.m_routine == routine); }
-		public void StopAllCoroutines() { EngineLoop.StopCoroutines(this, c => true); }
 	}
 }

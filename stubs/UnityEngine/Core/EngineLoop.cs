@@ -92,6 +92,7 @@ namespace UnityEngine
 			Input.ResetState();
 			Screen.ResetState();
 			PlayerPrefs.Unload();
+			Purchasing.StandardPurchasingModule.TakePayment();   // a payment granted before the reset does not carry over
 		}
 
 		// ================= messages =================
@@ -275,13 +276,6 @@ namespace UnityEngine
 			s_quit = true;
 			foreach (Component c in LiveComponents())
 				if (!c.m_destroyed) Send(c, "OnApplicationQuit");
-		}
-
-		/// <summary>OnApplicationPause(paused) to every live component (Unity sends it when the app goes to the background).</summary>
-		internal static void Pause(bool paused)
-		{
-			foreach (Component c in LiveComponents())
-				if (!c.m_destroyed) Send(c, "OnApplicationPause", paused);
 		}
 
 		// ================= coroutines =================

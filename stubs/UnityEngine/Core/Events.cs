@@ -20,10 +20,6 @@ namespace UnityEngine.Events
 		protected void RemoveCall(Delegate d) { int i = m_calls.LastIndexOf(d); if (i >= 0) m_calls.RemoveAt(i); }
 		protected Delegate[] Calls() { return m_calls.ToArray(); }
 
-		public void RemoveAllListeners() { m_calls.Clear(); }
-		public int GetPersistentEventCount() { return 0; }
-		internal int ListenerCount { get { return m_calls.Count; } }
-
 		/// <summary>A copy holding no runtime listeners (what Instantiate gives the copy of a component).</summary>
 		internal UnityEventBase CloneEmpty()
 		{
@@ -45,7 +41,6 @@ namespace UnityEngine.Events
 	public class UnityEvent<T0> : UnityEventBase
 	{
 		public void AddListener(UnityAction<T0> call) { AddCall(call); }
-		public void RemoveListener(UnityAction<T0> call) { RemoveCall(call); }
 		public void Invoke(T0 arg0) { foreach (Delegate d in Calls()) ((UnityAction<T0>)d)(arg0); }
 	}
 
@@ -53,15 +48,12 @@ namespace UnityEngine.Events
 	public class UnityEvent<T0, T1> : UnityEventBase
 	{
 		public void AddListener(UnityAction<T0, T1> call) { AddCall(call); }
-		public void RemoveListener(UnityAction<T0, T1> call) { RemoveCall(call); }
 		public void Invoke(T0 arg0, T1 arg1) { foreach (Delegate d in Calls()) ((UnityAction<T0, T1>)d)(arg0, arg1); }
 	}
 
 	[Serializable]
 	public class UnityEvent<T0, T1, T2> : UnityEventBase
 	{
-		public void AddListener(UnityAction<T0, T1, T2> call) { AddCall(call); }
-		public void RemoveListener(UnityAction<T0, T1, T2> call) { RemoveCall(call); }
 		public void Invoke(T0 arg0, T1 arg1, T2 arg2) { foreach (Delegate d in Calls()) ((UnityAction<T0, T1, T2>)d)(arg0, arg1, arg2); }
 	}
 }

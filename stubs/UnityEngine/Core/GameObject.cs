@@ -20,7 +20,6 @@ namespace UnityEngine
 
 		public int layer { get; set; }
 
-		public GameObject() : this("New Game Object") { }
 		public GameObject(string name)
 		{
 			this.name = name;
@@ -70,7 +69,6 @@ namespace UnityEngine
 		}
 
 		internal GameObject RootObject { get { return m_transform.root.m_gameObject; } }
-		internal bool IsAsset { get { return RootObject.m_asset; } }
 
 		public GameObject gameObject { get { return this; } }
 		public Transform transform { get { return m_transform; } }
@@ -92,7 +90,6 @@ namespace UnityEngine
 				return p == null ? !m_asset : p.m_gameObject.activeInHierarchy;
 			}
 		}
-		[Obsolete] public bool active { get { return activeInHierarchy; } set { SetActive(value); } }
 
 		public void SetActive(bool value)
 		{

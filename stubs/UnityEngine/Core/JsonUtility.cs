@@ -31,11 +31,6 @@ namespace UnityEngine
 			Fill(obj, type, tree as Dictionary<string, object>);
 			return obj;
 		}
-		public static void FromJsonOverwrite(string json, object objectToOverwrite)
-		{
-			if (string.IsNullOrEmpty(json) || objectToOverwrite == null) return;
-			Fill(objectToOverwrite, objectToOverwrite.GetType(), new Parser(json).ParseRoot() as Dictionary<string, object>);
-		}
 
 		// ---- which fields ----
 		static readonly Dictionary<Type, FieldInfo[]> s_fields = new Dictionary<Type, FieldInfo[]>();

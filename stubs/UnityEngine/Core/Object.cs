@@ -10,8 +10,7 @@ namespace UnityEngine
 	[Flags]
 	public enum HideFlags
 	{
-		None = 0, HideInHierarchy = 1, HideInInspector = 2, DontSaveInEditor = 4, NotEditable = 8,
-		DontSaveInBuild = 16, DontUnloadUnusedAsset = 32, DontSave = 52, HideAndDontSave = 61
+		HideInHierarchy = 1, HideAndDontSave = 61
 	}
 
 	public partial class Object
@@ -28,8 +27,6 @@ namespace UnityEngine
 			get { return m_name; }
 			set { m_name = value ?? ""; }
 		}
-
-		public int GetInstanceID() { return m_instanceId; }
 
 		static bool IsNull(Object o) { return ReferenceEquals(o, null) || o.m_destroyed; }
 
@@ -94,15 +91,9 @@ namespace UnityEngine
 
 		// ---- Instantiate ----
 		public static Object Instantiate(Object original) { return CloneInto(original, null, false, null, null); }
-		public static Object Instantiate(Object original, Transform parent) { return CloneInto(original, parent, false, null, null); }
-		public static Object Instantiate(Object original, Transform parent, bool instantiateInWorldSpace) { return CloneInto(original, parent, instantiateInWorldSpace, null, null); }
 		public static Object Instantiate(Object original, Vector3 position, Quaternion rotation) { return CloneInto(original, null, false, position, rotation); }
-		public static Object Instantiate(Object original, Vector3 position, Quaternion rotation, Transform parent) { return CloneInto(original, parent, true, position, rotation); }
 		public static T Instantiate<T>(T original) where T : Object { return (T)Instantiate((Object)original); }
-		public static T Instantiate<T>(T original, Transform parent) where T : Object { return (T)Instantiate((Object)original, parent); }
-		public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object { return (T)Instantiate((Object)original, parent, worldPositionStays); }
 		public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object { return (T)Instantiate((Object)original, position, rotation); }
-		public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object { return (T)Instantiate((Object)original, position, rotation, parent); }
 
 		/// <summary>A fresh copy of this object's engine state (new id, not destroyed).</summary>
 		internal Object CloneShallow()

@@ -42,9 +42,7 @@ namespace UnityEngine
 		internal RaycastHit(Collider c, Vector3 point, float distance) { m_collider = c; m_point = point; m_distance = distance; }
 		public Vector3 point { get { return m_point; } set { m_point = value; } }
 		public float distance { get { return m_distance; } set { m_distance = value; } }
-		public Collider collider { get { return m_collider; } }
 		public Transform transform { get { return m_collider != null ? m_collider.transform : null; } }
-		public Vector3 normal { get; set; }
 	}
 
 	public static class Physics
@@ -61,7 +59,6 @@ namespace UnityEngine
 				if (!any || h.distance < hitInfo.distance) { hitInfo = h; any = true; }
 			return any;
 		}
-		public static bool Raycast(Ray ray) { RaycastHit h; return Raycast(ray, out h); }
 		public static bool Raycast(Ray ray, float maxDistance) { RaycastHit h; return Raycast(ray, out h, maxDistance); }
 
 		public static RaycastHit[] RaycastAll(Ray ray, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers)

@@ -55,18 +55,12 @@ namespace UnityEngine
 		}
 		public int childCount { get { return m_children.Count; } }
 		public Transform GetChild(int index) { return m_children[index]; }
-		public int GetSiblingIndex() { return m_parent != null ? m_parent.m_children.IndexOf(this) : 0; }
 		public void SetSiblingIndex(int index)
 		{
 			if (m_parent == null) return;
 			List<Transform> l = m_parent.m_children;
 			l.Remove(this);
 			l.Insert(Math.Max(0, Math.Min(index, l.Count)), this);
-		}
-		public bool IsChildOf(Transform p)
-		{
-			for (Transform t = this; t != null; t = t.m_parent) if (t == p) return true;
-			return false;
 		}
 		public IEnumerator GetEnumerator() { return m_children.ToArray().GetEnumerator(); }
 
@@ -106,7 +100,6 @@ namespace UnityEngine
 			get { return m_localPosition; }
 			set { m_localPosition = value; }
 		}
-		public Quaternion localRotation { get { return m_localRotation; } set { m_localRotation = value; } }
 		public Vector3 localScale { get { return m_localScale; } set { m_localScale = value; } }
 		public Vector3 localEulerAngles
 		{
@@ -139,7 +132,6 @@ namespace UnityEngine
 			Vector3 q = localPosition + m_localRotation * Vector3.Scale(m_localScale, p);
 			return m_parent == null ? q : m_parent.TransformPoint(q);
 		}
-		public Vector3 TransformPoint(float x, float y, float z) { return TransformPoint(new Vector3(x, y, z)); }
 		public Vector3 InverseTransformPoint(Vector3 p)
 		{
 			Vector3 q = m_parent == null ? p : m_parent.InverseTransformPoint(p);
@@ -147,8 +139,6 @@ namespace UnityEngine
 			return new Vector3(Div(q.x, m_localScale.x), Div(q.y, m_localScale.y), Div(q.z, m_localScale.z));
 		}
 		public Vector3 TransformDirection(Vector3 d) { return rotation * d; }
-		public Vector3 InverseTransformDirection(Vector3 d) { return Quaternion.Inverse(rotation) * d; }
-		public Vector3 TransformVector(Vector3 v) { return rotation * Vector3.Scale(lossyScale, v); }
 
 		static float Div(float a, float b) { return b == 0f ? 0f : a / b; }
 
@@ -159,11 +149,6 @@ namespace UnityEngine
 			position += relativeTo == Space.World ? translation : TransformDirection(translation);
 		}
 		public void Translate(float x, float y, float z) { Translate(new Vector3(x, y, z), Space.Self); }
-		public void Translate(float x, float y, float z, Space relativeTo) { Translate(new Vector3(x, y, z), relativeTo); }
-		public void Translate(Vector3 translation, Transform relativeTo)
-		{
-			position += relativeTo != null ? relativeTo.TransformDirection(translation) : translation;
-		}
 	}
 
 	public partial class RectTransform : Transform
@@ -181,11 +166,6 @@ namespace UnityEngine
 		public Vector2 anchorMin { get { return m_anchorMin; } set { m_anchorMin = value; } }
 		public Vector2 anchorMax { get { return m_anchorMax; } set { m_anchorMax = value; } }
 		public Vector2 anchoredPosition { get { return m_anchoredPosition; } set { m_anchoredPosition = value; } }
-		public Vector3 anchoredPosition3D
-		{
-			get { return new Vector3(m_anchoredPosition.x, m_anchoredPosition.y, m_localPosition.z); }
-			set { m_anchoredPosition = value; m_localPosition.z = value.z; }
-		}
 		public Vector2 sizeDelta { get { return m_sizeDelta; } set { m_sizeDelta = value; } }
 		public Vector2 pivot { get { return m_pivot; } set { m_pivot = value; } }
 

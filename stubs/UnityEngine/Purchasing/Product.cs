@@ -3,9 +3,7 @@ namespace UnityEngine.Purchasing
 {
 	public enum ProductType
 	{
-		Consumable,
-		NonConsumable,
-		Subscription
+		Consumable
 	}
 
 	public class ProductDefinition
@@ -55,7 +53,6 @@ namespace UnityEngine.Purchasing
 		// set when the store delivers a paid purchase; null otherwise
 		public string transactionID { get; internal set; }
 		public string receipt { get; internal set; }
-		public bool hasReceipt { get { return !string.IsNullOrEmpty(receipt); } }
 	}
 
 	public class ProductCollection
@@ -66,8 +63,6 @@ namespace UnityEngine.Purchasing
 		{
 			m_products = products;
 		}
-
-		public Product[] all { get { return m_products.ToArray(); } }
 
 		public Product WithID(string id)
 		{

@@ -113,18 +113,6 @@ namespace UnityEngine.Purchasing
 			}
 		}
 
-		public void InitiatePurchase(string productId)
-		{
-			Product p = m_products.WithID(productId);
-			if (p == null) {
-				Product unknown = new Product(new ProductDefinition(productId, productId, ProductType.Consumable), MakeMetadata(productId));
-				unknown.availableToPurchase = false;
-				PurchasingPump.Later(() => m_listener.OnPurchaseFailed(unknown, PurchaseFailureReason.ProductUnavailable));
-				return;
-			}
-			InitiatePurchase(p);
-		}
-
 		public void InitiatePurchase(Product product)
 		{
 			if (product == null || !m_list.Contains(product) || !product.availableToPurchase) {

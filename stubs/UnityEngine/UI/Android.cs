@@ -13,11 +13,8 @@ namespace UnityEngine
 		}
 
 		protected AndroidJavaObject() { }
-		public AndroidJavaObject(string className, params object[] args) { throw NoJavaVM("new " + className); }
 
-		public void Call(string methodName, params object[] args) { throw NoJavaVM(methodName); }
 		public ReturnType Call<ReturnType>(string methodName, params object[] args) { throw NoJavaVM(methodName); }
-		public void CallStatic(string methodName, params object[] args) { throw NoJavaVM(methodName); }
 		public ReturnType CallStatic<ReturnType>(string methodName, params object[] args) { throw NoJavaVM(methodName); }
 		public FieldType Get<FieldType>(string fieldName) { throw NoJavaVM(fieldName); }
 		public FieldType GetStatic<FieldType>(string fieldName) { throw NoJavaVM(fieldName); }
@@ -33,7 +30,6 @@ namespace UnityEngine
 	public static class AndroidJNI
 	{
 		public static int AttachCurrentThread() { return 0; }
-		public static int DetachCurrentThread() { return 0; }
 		public static int PushLocalFrame(int capacity) { return 0; }
 		public static IntPtr PopLocalFrame(IntPtr ptr) { return IntPtr.Zero; }
 

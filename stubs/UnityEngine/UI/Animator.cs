@@ -14,10 +14,6 @@ namespace UnityEngine
 
 		public float normalizedTime { get { return m_NormalizedTime; } }
 		public float length { get { return m_Length; } }
-		public float speed { get { return m_Speed; } }
-		public int shortNameHash { get { return m_Hash; } }
-		public int fullPathHash { get { return m_Hash; } }
-		public bool IsName(string name) { return Animator.StringToHash(name) == m_Hash; }
 	}
 
 	public class Animator : Behaviour
@@ -41,12 +37,6 @@ namespace UnityEngine
 			}
 		}
 
-		public float speed
-		{
-			get { return m_Speed; }
-			set { Freeze(); m_Speed = value; Thaw(); }
-		}
-
 		float CurrentTime()
 		{
 			return m_Running ? m_StateTime + (Time.time - m_Since) * m_Speed : m_StateTime;
@@ -62,11 +52,8 @@ namespace UnityEngine
 			if (!gameObject.activeInHierarchy) { m_State = 0; m_StateTime = 0f; }
 		}
 
-		public void Play(string stateName) { Play(StringToHash(stateName), -1, float.NegativeInfinity); }
 		public void Play(string stateName, int layer) { Play(StringToHash(stateName), layer, float.NegativeInfinity); }
 		public void Play(string stateName, int layer, float normalizedTime) { Play(StringToHash(stateName), layer, normalizedTime); }
-		public void Play(int stateNameHash) { Play(stateNameHash, -1, float.NegativeInfinity); }
-		public void Play(int stateNameHash, int layer) { Play(stateNameHash, layer, float.NegativeInfinity); }
 
 		/// <summary>Hash 0 means the current state; a normalizedTime of -infinity restarts another state
 		/// from 0 and leaves the current one running.</summary>
@@ -84,8 +71,6 @@ namespace UnityEngine
 		}
 
 		public void CrossFade(string stateName, float transitionDuration) { CrossFade(StringToHash(stateName), transitionDuration, -1, float.NegativeInfinity); }
-		public void CrossFade(string stateName, float transitionDuration, int layer) { CrossFade(StringToHash(stateName), transitionDuration, layer, float.NegativeInfinity); }
-		public void CrossFade(string stateName, float transitionDuration, int layer, float normalizedTime) { CrossFade(StringToHash(stateName), transitionDuration, layer, normalizedTime); }
 
 		/// <summary>No blending here: the new state starts at once.</summary>
 		public void CrossFade(int stateNameHash, float transitionDuration, int layer, float normalizedTime)

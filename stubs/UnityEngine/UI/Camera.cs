@@ -5,7 +5,7 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-	public enum TransparencySortMode { Default = 0, Perspective = 1, Orthographic = 2, CustomAxis = 3 }
+	public enum TransparencySortMode { Orthographic = 2 }
 
 	public sealed class Camera : Behaviour
 	{
@@ -16,10 +16,6 @@ namespace UnityEngine
 		public bool orthographic { get; set; }
 		public float orthographicSize { get; set; } = 5f;
 		public float nearClipPlane { get; set; } = 0.3f;
-		public float farClipPlane { get; set; } = 1000f;
-		public float depth { get; set; }
-		public Color backgroundColor { get; set; } = new Color(0.19f, 0.3f, 0.47f, 0f);
-		public int cullingMask { get; set; } = -1;
 		public TransparencySortMode transparencySortMode { get; set; }
 
 		/// <summary>Normalized viewport rectangle on the screen.</summary>
@@ -37,8 +33,6 @@ namespace UnityEngine
 		{
 			get { return new Rect(m_Rect.x * Screen.width, m_Rect.y * Screen.height, m_Rect.width * Screen.width, m_Rect.height * Screen.height); }
 		}
-		public int pixelWidth { get { return (int)pixelRect.width; } }
-		public int pixelHeight { get { return (int)pixelRect.height; } }
 		public float aspect
 		{
 			get { Rect p = pixelRect; return p.height > 0f ? p.width / p.height : 1f; }
@@ -131,19 +125,6 @@ namespace UnityEngine
 		public Vector3 WorldToScreenPoint(Vector3 position)
 		{
 			return ViewportToScreenPoint(WorldToViewportPoint(position));
-		}
-
-		/// <summary>The point at distance z (from the screen position's z) in front of the camera.</summary>
-		public Vector3 ViewportToWorldPoint(Vector3 position)
-		{
-			float h = HalfHeightAt(position.z);
-			Vector3 local = new Vector3((position.x * 2f - 1f) * h * aspect, (position.y * 2f - 1f) * h, position.z);
-			return transform.position + transform.rotation * local;
-		}
-
-		public Vector3 ScreenToWorldPoint(Vector3 position)
-		{
-			return ViewportToWorldPoint(ScreenToViewportPoint(position));
 		}
 	}
 }

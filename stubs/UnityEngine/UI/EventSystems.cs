@@ -12,7 +12,6 @@ namespace UnityEngine.EventSystems
 		protected virtual void OnEnable() { }
 		protected virtual void Start() { }
 		protected virtual void OnDisable() { }
-		protected virtual void OnDestroy() { }
 
 		public virtual bool IsActive() { return isActiveAndEnabled; }
 	}
@@ -27,30 +26,22 @@ namespace UnityEngine.EventSystems
 
 		public BaseEventData(EventSystem eventSystem) { m_EventSystem = eventSystem; }
 
-		public bool used { get { return m_Used; } }
-		public void Use() { m_Used = true; }
 		public virtual void Reset() { m_Used = false; }
 	}
 
 	public class PointerEventData : BaseEventData
 	{
-		public enum InputButton { Left = 0, Right = 1, Middle = 2 }
+		public enum InputButton { Left = 0 }
 
 		public PointerEventData(EventSystem eventSystem) : base(eventSystem) { button = InputButton.Left; }
 
-		public int pointerId { get; set; }
 		public Vector2 position { get; set; }
-		public Vector2 pressPosition { get; set; }
-		public Vector2 delta { get; set; }
 		public InputButton button { get; set; }
-		public int clickCount { get; set; }
-		public bool dragging { get; set; }
 	}
 
 	public struct RaycastResult
 	{
 		public GameObject gameObject;
-		public float distance;
 		public float index;
 		public int depth;
 		public int sortingOrder;
@@ -83,8 +74,6 @@ namespace UnityEngine.EventSystems
 
 		int m_DragThreshold = 5;
 		public int pixelDragThreshold { get { return m_DragThreshold; } set { m_DragThreshold = value; } }
-		public GameObject currentSelectedGameObject { get; private set; }
-		public void SetSelectedGameObject(GameObject selected) { currentSelectedGameObject = selected; }
 
 		protected override void OnEnable() { base.OnEnable(); s_Systems.Add(this); }
 		protected override void OnDisable() { s_Systems.Remove(this); base.OnDisable(); }

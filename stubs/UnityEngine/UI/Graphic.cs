@@ -7,16 +7,9 @@ using UnityEngine.EventSystems;
 
 namespace UnityEngine
 {
-	public enum RenderMode { ScreenSpaceOverlay = 0, ScreenSpaceCamera = 1, WorldSpace = 2 }
-
 	public sealed class Canvas : Behaviour
 	{
-		public RenderMode renderMode { get; set; }
 		public int sortingOrder { get; set; }
-		public bool overrideSorting { get; set; }
-		public Camera worldCamera { get; set; }
-		public float planeDistance { get; set; } = 100f;
-		public float scaleFactor { get; set; } = 1f;
 	}
 
 	public static class RectTransformUtility
@@ -88,12 +81,7 @@ namespace UnityEngine.UI
 		readonly List<UIVertex> m_Verts = new List<UIVertex>();
 		readonly List<int> m_Indices = new List<int>();
 
-		public int currentVertCount { get { return m_Verts.Count; } }
-		public int currentIndexCount { get { return m_Indices.Count; } }
-
 		public void Clear() { m_Verts.Clear(); m_Indices.Clear(); }
-
-		public void AddVert(UIVertex v) { m_Verts.Add(v); }
 
 		public void AddVert(Vector3 position, Color32 color, Vector2 uv0)
 		{
@@ -119,8 +107,6 @@ namespace UnityEngine.UI
 			AddTriangle(start + 2, start + 3, start);
 		}
 
-		public void PopulateUIVertex(ref UIVertex vertex, int i) { vertex = m_Verts[i]; }
-		public void SetUIVertex(UIVertex vertex, int i) { m_Verts[i] = vertex; }
 		public void Dispose() { Clear(); }
 	}
 
@@ -136,7 +122,6 @@ namespace UnityEngine.UI
 		public virtual Color color { get { return m_Color; } set { m_Color = value; } }
 		public virtual bool raycastTarget { get { return m_RaycastTarget; } set { m_RaycastTarget = value; } }
 		public RectTransform rectTransform { get { return transform as RectTransform; } }
-		public Canvas canvas { get { return UIFind.InParents<Canvas>(transform); } }
 
 		protected override void OnEnable()
 		{
@@ -188,13 +173,11 @@ namespace UnityEngine.UI
 
 	public abstract class MaskableGraphic : Graphic
 	{
-		public bool maskable { get; set; } = true;
 	}
 
 	public class Text : MaskableGraphic
 	{
 		string m_Text = "";
-		Font m_Font;
 		int m_FontSize = 14;
 
 		public virtual string text
@@ -202,7 +185,6 @@ namespace UnityEngine.UI
 			get { return m_Text; }
 			set { m_Text = value ?? ""; }
 		}
-		public Font font { get { return m_Font; } set { m_Font = value; } }
 		public int fontSize { get { return m_FontSize; } set { m_FontSize = value; } }
 	}
 
@@ -215,13 +197,6 @@ namespace UnityEngine.UI
 
 	public class CanvasScaler : UIBehaviour
 	{
-		public enum ScaleMode { ConstantPixelSize, ScaleWithScreenSize, ConstantPhysicalSize }
-		public enum ScreenMatchMode { MatchWidthOrHeight = 0, Expand = 1, Shrink = 2 }
-
-		public ScaleMode uiScaleMode { get; set; }
-		public ScreenMatchMode screenMatchMode { get; set; }
-		public Vector2 referenceResolution { get; set; } = new Vector2(800, 600);
 		public float matchWidthOrHeight { get; set; }
-		public float scaleFactor { get; set; } = 1f;
 	}
 }

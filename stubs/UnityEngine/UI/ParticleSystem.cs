@@ -1,15 +1,13 @@
 // Part of the Unity stand-in (particles): ParticleSystem with its main and shape modules. No particle is
 // simulated: the modules are views on values kept in the ParticleSystem (so that setting them sticks, as
-// in Unity), and a system is alive from Play (on enable when playOnAwake) until its duration plus the
+// in Unity), and a system is alive from Play (on enable, as with playOnAwake) until its duration plus the
 // particles' start lifetime has passed, or Stop. With no effect data, a system lasts 1 s + 1 s and does not loop.
 
 namespace UnityEngine
 {
 	public enum ParticleSystemShapeType
 	{
-		Sphere = 0, SphereShell = 1, Hemisphere = 2, HemisphereShell = 3, Cone = 4, Box = 5, Mesh = 6,
-		ConeShell = 7, ConeVolume = 8, ConeVolumeShell = 9, Circle = 10, CircleEdge = 11, SingleSidedEdge = 12,
-		MeshRenderer = 13, SkinnedMeshRenderer = 14
+		Cone = 4
 	}
 
 	public class ParticleSystem : Component
@@ -27,9 +25,6 @@ namespace UnityEngine
 			readonly ParticleSystem m_System;
 			internal MainModule(ParticleSystem system) { m_System = system; }
 
-			public float duration { get { return m_System.m_Duration; } set { m_System.m_Duration = value; } }
-			public bool loop { get { return m_System.m_Loop; } set { m_System.m_Loop = value; } }
-			public bool playOnAwake { get { return m_System.m_PlayOnAwake; } set { m_System.m_PlayOnAwake = value; } }
 			public MinMaxCurve startLifetime { get { return m_System.m_StartLifetime; } set { m_System.m_StartLifetime = value; } }
 			public MinMaxCurve startSpeed { get { return m_System.m_StartSpeed; } set { m_System.m_StartSpeed = value; } }
 		}
@@ -45,8 +40,6 @@ namespace UnityEngine
 		}
 
 		float m_Duration = 1f;
-		bool m_Loop;
-		bool m_PlayOnAwake = true;
 		MinMaxCurve m_StartLifetime = 1f;
 		MinMaxCurve m_StartSpeed = 5f;
 		ParticleSystemShapeType m_ShapeType = ParticleSystemShapeType.Cone;
@@ -58,9 +51,7 @@ namespace UnityEngine
 		public MainModule main { get { return new MainModule(this); } }
 		public ShapeModule shape { get { return new ShapeModule(this); } }
 
-		public bool isPlaying { get { return IsAlive(); } }
-
-		void OnEnable() { if (m_PlayOnAwake) Play(); }
+		void OnEnable() { Play(); }
 		void OnDisable() { m_Playing = false; }
 
 		public void Play() { Play(true); }
@@ -72,7 +63,7 @@ namespace UnityEngine
 		public bool IsAlive(bool withChildren)
 		{
 			if (!m_Playing) return false;
-			return m_Loop || Time.time - m_StartTime < m_Duration + m_StartLifetime.constant;
+			return Time.time - m_StartTime < m_Duration + m_StartLifetime.constant;
 		}
 	}
 }

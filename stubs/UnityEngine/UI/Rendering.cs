@@ -1,5 +1,5 @@
 // Part of the Unity stand-in (rendering): Renderer, MeshRenderer, MeshFilter, Mesh, Material,
-// MaterialPropertyBlock, Shader, Texture, Texture2D, Sprite, TextMesh and Font. Nothing is drawn:
+// MaterialPropertyBlock, Shader, Texture, Texture2D, Sprite and TextMesh. Nothing is drawn:
 // values are kept and read back. As in Unity, Renderer.material and MeshFilter.mesh hand out the
 // renderer's / filter's own copy of the shared material / mesh.
 using System.Collections.Generic;
@@ -26,7 +26,6 @@ namespace UnityEngine
 		Dictionary<int, Texture> m_Textures = new Dictionary<int, Texture>();
 
 		public Material() { SetColor("_Color", Color.white); }
-		public Material(Shader shader) : this() { this.shader = shader; }
 		public Material(Material source)
 		{
 			name = source.name;
@@ -44,11 +43,8 @@ namespace UnityEngine
 		public void SetColor(int id, Color value) { m_Vectors[id] = new Vector4(value.r, value.g, value.b, value.a); }
 		public Color GetColor(string name) { return GetColor(Shader.PropertyToID(name)); }
 		public Color GetColor(int id) { Vector4 v = GetVector(id); return new Color(v.x, v.y, v.z, v.w); }
-		public void SetVector(string name, Vector4 value) { m_Vectors[Shader.PropertyToID(name)] = value; }
-		public Vector4 GetVector(string name) { return GetVector(Shader.PropertyToID(name)); }
 		public Vector4 GetVector(int id) { Vector4 v; return m_Vectors.TryGetValue(id, out v) ? v : Vector4.zero; }
 		public void SetFloat(string name, float value) { m_Floats[Shader.PropertyToID(name)] = value; }
-		public float GetFloat(string name) { float v; return m_Floats.TryGetValue(Shader.PropertyToID(name), out v) ? v : 0f; }
 		public void SetTexture(string name, Texture value) { m_Textures[Shader.PropertyToID(name)] = value; }
 		public Texture GetTexture(string name) { Texture t; return m_Textures.TryGetValue(Shader.PropertyToID(name), out t) ? t : null; }
 	}
@@ -57,11 +53,9 @@ namespace UnityEngine
 	{
 		Dictionary<int, Vector4> m_Vectors = new Dictionary<int, Vector4>();
 
-		public bool isEmpty { get { return m_Vectors.Count == 0; } }
 		public void Clear() { m_Vectors.Clear(); }
 		public void SetColor(string name, Color value) { SetColor(Shader.PropertyToID(name), value); }
 		public void SetColor(int nameID, Color value) { m_Vectors[nameID] = new Vector4(value.r, value.g, value.b, value.a); }
-		public void SetVector(int nameID, Vector4 value) { m_Vectors[nameID] = value; }
 		public Vector4 GetVector(int nameID) { Vector4 v; return m_Vectors.TryGetValue(nameID, out v) ? v : Vector4.zero; }
 		public Color GetColor(int nameID) { Vector4 v = GetVector(nameID); return new Color(v.x, v.y, v.z, v.w); }
 
@@ -75,12 +69,6 @@ namespace UnityEngine
 		MaterialPropertyBlock m_Block;
 
 		public bool enabled { get; set; } = true;
-
-		public Material sharedMaterial
-		{
-			get { return m_Shared; }
-			set { m_Shared = value; m_OwnCopy = false; }
-		}
 
 		/// <summary>The renderer's own copy of the shared material, made on first use (a new one if there is none).</summary>
 		public Material material
@@ -120,7 +108,6 @@ namespace UnityEngine
 		int[] m_Triangles = new int[0];
 
 		public Bounds bounds { get; set; }
-		public int vertexCount { get { return m_Vertices.Length; } }
 		public Vector3[] vertices { get { return (Vector3[])m_Vertices.Clone(); } set { m_Vertices = value != null ? (Vector3[])value.Clone() : new Vector3[0]; } }
 		public Vector2[] uv { get { return (Vector2[])m_Uv.Clone(); } set { m_Uv = value != null ? (Vector2[])value.Clone() : new Vector2[0]; } }
 		public Color32[] colors32 { get { return (Color32[])m_Colors32.Clone(); } set { m_Colors32 = value != null ? (Color32[])value.Clone() : new Color32[0]; } }
@@ -138,14 +125,6 @@ namespace UnityEngine
 		public void Clear()
 		{
 			m_Vertices = new Vector3[0]; m_Uv = new Vector2[0]; m_Colors32 = new Color32[0]; m_Triangles = new int[0];
-		}
-
-		public void RecalculateBounds()
-		{
-			if (m_Vertices.Length == 0) { bounds = new Bounds(Vector3.zero, Vector3.zero); return; }
-			Vector3 min = m_Vertices[0], max = m_Vertices[0];
-			foreach (Vector3 v in m_Vertices) { min = Vector3.Min(min, v); max = Vector3.Max(max, v); }
-			bounds = new Bounds((min + max) * 0.5f, max - min);
 		}
 	}
 
@@ -174,8 +153,7 @@ namespace UnityEngine
 
 	public enum TextureFormat
 	{
-		Alpha8 = 1, ARGB4444 = 2, RGB24 = 3, RGBA32 = 4, ARGB32 = 5, RGB565 = 7, R16 = 9, DXT1 = 10, DXT5 = 12,
-		RGBA4444 = 13, BGRA32 = 14
+		RGBA4444 = 13
 	}
 
 	public class Texture : Object
@@ -189,7 +167,6 @@ namespace UnityEngine
 	{
 		byte[] m_Data = new byte[0];
 
-		public Texture2D(int width, int height) : this(width, height, TextureFormat.RGBA32, true) { }
 		public Texture2D(int width, int height, TextureFormat format, bool mipmap)
 		{
 			m_Width = width;
@@ -199,14 +176,10 @@ namespace UnityEngine
 
 		public TextureFormat format { get; private set; }
 		public void LoadRawTextureData(byte[] data) { m_Data = data != null ? (byte[])data.Clone() : new byte[0]; }
-		public byte[] GetRawTextureData() { return (byte[])m_Data.Clone(); }
 		public void Apply() { }
-		public void Apply(bool updateMipmaps) { }
 	}
 
 	public sealed class Sprite : Object { }
-
-	public sealed class Font : Object { }
 
 	public sealed class TextMesh : Component
 	{

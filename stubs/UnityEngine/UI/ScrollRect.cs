@@ -10,8 +10,7 @@ namespace UnityEngine.UI
 {
 	public class ScrollRect : UIBehaviour
 	{
-		public enum MovementType { Unrestricted, Elastic, Clamped }
-		public enum ScrollbarVisibility { Permanent, AutoHide, AutoHideAndExpandViewport }
+		public enum MovementType { Elastic }
 		public class ScrollRectEvent : UnityEvent<Vector2> { }
 		public class ScrollRectClickedEvent : UnityEvent<Vector2, Vector2> { }
 
@@ -24,7 +23,6 @@ namespace UnityEngine.UI
 		MovementType m_MovementType = MovementType.Elastic;
 		Scrollbar m_HorizontalScrollbar;
 		Scrollbar m_VerticalScrollbar;
-		Vector2 m_Velocity;
 		Vector2 m_Normalized;            // kept while there is no content to move
 		ScrollRectEvent m_OnValueChanged = new ScrollRectEvent();
 		ScrollRectClickedEvent m_OnClicked = new ScrollRectClickedEvent();
@@ -37,21 +35,13 @@ namespace UnityEngine.UI
 		Vector2 m_PressPosition;
 
 		public RectTransform content { get { return m_Content; } set { m_Content = value; } }
-		public RectTransform viewport { get { return m_Viewport; } set { m_Viewport = value; } }
 		public bool horizontal { get { return m_Horizontal; } set { m_Horizontal = value; } }
 		public bool vertical { get { return m_Vertical; } set { m_Vertical = value; } }
 		public MovementType movementType { get { return m_MovementType; } set { m_MovementType = value; } }
-		public float elasticity { get; set; } = 0.1f;
-		public bool inertia { get; set; } = true;
-		public float decelerationRate { get; set; } = 0.135f;
-		public float scrollSensitivity { get; set; } = 1f;
 		public Scrollbar horizontalScrollbar { get { return m_HorizontalScrollbar; } set { m_HorizontalScrollbar = value; } }
 		public Scrollbar verticalScrollbar { get { return m_VerticalScrollbar; } set { m_VerticalScrollbar = value; } }
-		public Vector2 velocity { get { return m_Velocity; } set { m_Velocity = value; } }
 		public ScrollRectEvent onValueChanged { get { return m_OnValueChanged; } set { m_OnValueChanged = value; } }
 		public ScrollRectClickedEvent onClicked { get { return m_OnClicked; } set { m_OnClicked = value; } }
-
-		public void StopMovement() { m_Velocity = Vector2.zero; }
 
 		public Vector2 normalizedPosition
 		{

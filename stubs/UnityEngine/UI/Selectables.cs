@@ -36,18 +36,11 @@ namespace UnityEngine.UI
 
 	public class Selectable : UIBehaviour
 	{
-		public enum Transition { None, ColorTint, SpriteSwap, Animation }
-
 		bool m_Interactable = true;
 		ColorBlock m_Colors = ColorBlock.defaultColorBlock;
-		Transition m_Transition = Transition.ColorTint;
-		Graphic m_TargetGraphic;
 
 		public bool interactable { get { return m_Interactable; } set { m_Interactable = value; } }
 		public ColorBlock colors { get { return m_Colors; } set { m_Colors = value; } }
-		public Transition transition { get { return m_Transition; } set { m_Transition = value; } }
-		public Graphic targetGraphic { get { return m_TargetGraphic; } set { m_TargetGraphic = value; } }
-		public Image image { get { return m_TargetGraphic as Image; } set { m_TargetGraphic = value; } }
 
 		public virtual bool IsInteractable() { return m_Interactable; }
 	}
@@ -70,15 +63,12 @@ namespace UnityEngine.UI
 
 	public class Toggle : Selectable, IPointerClickHandler
 	{
-		public enum ToggleTransition { None, Fade }
 		public class ToggleEvent : UnityEvent<bool> { }
 
 		bool m_IsOn;
 		ToggleGroup m_Group;
 		ToggleEvent m_OnValueChanged = new ToggleEvent();
 
-		public ToggleTransition toggleTransition { get; set; } = ToggleTransition.Fade;
-		public Graphic graphic { get; set; }
 		public ToggleEvent onValueChanged { get { return m_OnValueChanged; } set { m_OnValueChanged = value; } }
 
 		public bool isOn
@@ -170,34 +160,21 @@ namespace UnityEngine.UI
 			foreach (Toggle t in m_Toggles) if (t.isOn) on.Add(t);
 			return on;
 		}
-
-		public void SetAllTogglesOff()
-		{
-			bool old = m_AllowSwitchOff;
-			m_AllowSwitchOff = true;
-			foreach (Toggle t in m_Toggles.ToArray()) t.isOn = false;
-			m_AllowSwitchOff = old;
-		}
 	}
 
 	public class InputField : Selectable
 	{
 		public delegate char OnValidateInput(string text, int charIndex, char addedChar);
-		public class SubmitEvent : UnityEvent<string> { }
 		public class OnChangeEvent : UnityEvent<string> { }
-		public enum LineType { SingleLine, MultiLineSubmit, MultiLineNewline }
+		public enum LineType { SingleLine }
 
 		string m_Text = "";
 		int m_CharacterLimit;
 		LineType m_LineType = LineType.SingleLine;
 		OnValidateInput m_OnValidateInput;
-		SubmitEvent m_OnEndEdit = new SubmitEvent();
 		OnChangeEvent m_OnValueChanged = new OnChangeEvent();
 
-		public int characterLimit { get { return m_CharacterLimit; } set { m_CharacterLimit = Math.Max(0, value); } }
-		public LineType lineType { get { return m_LineType; } set { m_LineType = value; } }
 		public OnValidateInput onValidateInput { get { return m_OnValidateInput; } set { m_OnValidateInput = value; } }
-		public SubmitEvent onEndEdit { get { return m_OnEndEdit; } set { m_OnEndEdit = value; } }
 		public OnChangeEvent onValueChanged { get { return m_OnValueChanged; } set { m_OnValueChanged = value; } }
 
 		/// <summary>As Unity's setter: line breaks dropped on a single line, each character passed through
