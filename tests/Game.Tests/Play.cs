@@ -16,6 +16,11 @@ public static class Play
 		if (dir == null) {
 			dir = Path.Combine(Path.GetTempPath(), "haniworld-test-" + Guid.NewGuid().ToString("N"));
 		}
+		// unless the test set it, the server's clock at noon (JST, the game's time) of today, away from the day change at 4:00
+		if (NCMB.Internal.NCMBServer.TimeOffset == TimeSpan.Zero) {
+			DateTime jst = DateTime.UtcNow.AddHours(9);
+			NCMB.Internal.NCMBServer.TimeOffset = jst.Date.AddHours(12) - jst;
+		}
 		Host.Start(dir);
 		Host.Run(3);
 		return dir;
