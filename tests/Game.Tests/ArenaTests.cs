@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.IO;
 using System.Reflection;
 using System.Text.Json.Nodes;
@@ -33,20 +34,6 @@ public class ArenaTests
 	static string PmPhase()
 	{
 		return Play.Field<object>(PhotonManager.Instance, "m_phase").ToString();
-	}
-
-	// the server's rows of a class (the NCMB stand-in's data file)
-	static List<JsonObject> Rows(string className)
-	{
-		var list = new List<JsonObject>();
-		JsonNode data = JsonNode.Parse(File.ReadAllText(NCMB.Internal.NCMBServer.DataFile));
-		JsonArray rows = data["classes"]?[className] as JsonArray;
-		if (rows != null) {
-			foreach (JsonNode r in rows) {
-				list.Add((JsonObject)r);
-			}
-		}
-		return list;
 	}
 
 	static string RankClass(int month)
@@ -102,7 +89,7 @@ public class ArenaTests
 
 		// the Rank row of this month and block holds the player's points
 		Host.Run(300);
-		JsonObject row = Rows(RankClass(PlayerData.Instance.GetMonth())).Find(r => (string)r["name"] == "テスト");
+		JsonNode row = Play.ServerRows(RankClass(PlayerData.Instance.GetMonth())).First(r => (string)r["name"] == "テスト");
 		Assert.NotNull(row);
 		Assert.Equal(PlayerData.Instance.GetRankPoint(), (int)row["score"]);
 		Assert.Equal(PlayerData.Instance.GetRate(), (int)row["rate"]);
@@ -206,7 +193,7 @@ public class ArenaTests
 
 		// the won replay is uploaded for the block, A (the owner) on the left
 		Host.Run(300);
-		JsonObject replay = Rows(string.Format("Replay{0:00}", PlayerData.Instance.GetRankBlock())).Find(r => (string)r["lname"] == "エー");
+		JsonNode replay = Play.ServerRows(string.Format("Replay{0:00}", PlayerData.Instance.GetRankBlock())).First(r => (string)r["lname"] == "エー");
 		Assert.NotNull(replay);
 		Assert.Equal("ビー", (string)replay["rname"]);
 		Assert.True((bool)replay["leftWin"]);

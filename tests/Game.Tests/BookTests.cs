@@ -45,12 +45,6 @@ public class BookTests
 		return new Vector2((v[0].x + v[2].x) / 2, (v[0].y + v[2].y) / 2);
 	}
 
-	static JsonNode ServerPlayerData()
-	{
-		JsonNode data = JsonNode.Parse(System.IO.File.ReadAllText(NCMB.Internal.NCMBServer.DataFile));
-		return data["classes"]["PlayerData"][0];
-	}
-
 	static void Click(Transform item, string path)
 	{
 		Button b = item.Find(path).GetComponent<Button>();
@@ -128,7 +122,7 @@ public class BookTests
 		// leaving the scene saves: the book, the sort, the card and the Gp are on the server
 		Play.ToScene(SceneChanger.eScene.Quest);
 		Host.Run(60);
-		JsonNode row = ServerPlayerData();
+		JsonNode row = Play.ServerRows("PlayerData")[0];
 		Assert.Equal("{\"m_cards\":[7,2,3,4,5,6,32,33]}", (string)row["book2"]);
 		Assert.Equal("{\"m_cards\":[1,2,3,4,5,6,32,33]}", (string)row["book1"]);
 		Assert.Equal(1, (int)row["currentBook"]);

@@ -25,27 +25,6 @@ public class LoginTests
 		NCMBServer.PutAdminObject("Maintenance", MaintenanceId, fields);
 	}
 
-	// the rows of a class on the stand-in server
-	static JsonArray Rows(string className)
-	{
-		JsonObject root = (JsonObject)JsonNode.Parse(File.ReadAllText(NCMBServer.DataFile));
-		return root["classes"][className] as JsonArray ?? new JsonArray();
-	}
-
-	// runs the Login scene on to the next scene, closing each present and message
-	static void LogInToTheGame(List<string> seen = null)
-	{
-		Host.Run(3000, () => {
-			if (seen != null) {
-				seen.AddRange(Host.ScreenTexts());
-			}
-			Host.Click("PresentPanel/OkButton");
-			Host.Click("MessageArea/OkButton");
-			return Host.SceneName != "Login";
-		});
-		Host.Run(60);
-	}
-
 	[Fact]
 	public void MaintenanceStopsTheLogInAndIsCheckedAgainInMenuScenes()
 	{
@@ -151,8 +130,8 @@ public class LoginTests
 		}
 
 		// on the server: the user and its PlayerData row, saved as the player holds it
-		JsonObject user = (JsonObject)Assert.Single(Rows("user"));
-		JsonObject row = (JsonObject)Assert.Single(Rows("PlayerData"));
+		JsonObject user = (JsonObject)Assert.Single(Play.ServerRows("user"));
+		JsonObject row = (JsonObject)Assert.Single(Play.ServerRows("PlayerData"));
 		Assert.Equal("ハニオ", (string)user["displayname"]);
 		Assert.Equal((string)row["objectId"], (string)user["playerData"]);
 		Assert.Equal((string)user["objectId"], (string)row["id"]);
@@ -188,7 +167,7 @@ public class LoginTests
 			Host.Run(3);
 			Play.BehindChecks();
 			var seen = new List<string>();
-			LogInToTheGame(seen);
+			Play.LogInToTheGame(seen);
 
 			Assert.Equal("Book", Host.SceneName);
 			PlayerData pd = PlayerData.Instance;
@@ -202,8 +181,8 @@ public class LoginTests
 			Assert.False(pd.HasNewAnnounce());
 
 			// saved, and the day's backup (PlayerData{day%5}) written
-			Assert.Equal(300, (int)Assert.Single(Rows("PlayerData"))["gp"]);
-			JsonObject backup = (JsonObject)Assert.Single(Rows("PlayerData0"));
+			Assert.Equal(300, (int)Assert.Single(Play.ServerRows("PlayerData"))["gp"]);
+			JsonObject backup = (JsonObject)Assert.Single(Play.ServerRows("PlayerData0"));
 			Assert.Equal("ハニオ", (string)backup["displayname"]);
 			Assert.Equal("", Play.Errors());
 		} finally {
@@ -227,7 +206,7 @@ public class LoginTests
 			Host.Start(dir);
 			Host.Run(3);
 			Play.BehindChecks();
-			LogInToTheGame();
+			Play.LogInToTheGame();
 			Assert.Equal("Quest", Host.SceneName);
 			Assert.Equal(9, PlayerData.Instance.GetDay());
 			Assert.Equal(200, PlayerData.Instance.GetGp());
@@ -245,7 +224,7 @@ public class LoginTests
 			Host.Run(3);
 			Play.BehindChecks();
 			var seen = new List<string>();
-			LogInToTheGame(seen);
+			Play.LogInToTheGame(seen);
 			Assert.Equal(PlayerData.Instance.GetScene().ToString(), Host.SceneName);
 			Assert.Equal(10, PlayerData.Instance.GetDay());
 			Assert.Contains("ログインボーナス", seen);

@@ -21,13 +21,6 @@ public class NewsTests
 		return list;
 	}
 
-	// the player's PlayerData row as the NCMB stand-in's server holds it
-	static JsonNode ServerPlayerRow()
-	{
-		JsonNode store = JsonNode.Parse(File.ReadAllText(NCMB.Internal.NCMBServer.DataFile));
-		return store["classes"]["PlayerData"].AsArray().Single();
-	}
-
 	[Fact]
 	public void NewsListedNewestFirstWithNewMarksClearedOnLeaving()
 	{
@@ -43,7 +36,7 @@ public class NewsTests
 		Host.Run(120);
 		Assert.False(PlayerData.Instance.HasNewAnnounce());
 		Assert.Null(Host.Find("TabPanel/AnnounceButton/NewImage"));
-		JsonNode row = ServerPlayerRow();
+		JsonNode row = Assert.Single(Play.ServerRows("PlayerData"));
 		Assert.Equal(2, (int)row["announce"]);
 		Assert.Equal(1, (int)row["nannounce"]);
 

@@ -1,5 +1,6 @@
 // Drives the game through the host (Unity's part) as a player would, for the job tests.
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
 using UnityEngine;
@@ -70,12 +71,29 @@ public static class Play
 		Assert.True(Host.Run(600, () => Host.Find("InputNamePanel") != null) < 600);
 		Host.Type("InputNamePanel/NameInputField", name);
 		Host.Click("InputNamePanel/OkButton");
+		LogInToTheGame();
+		Assert.Equal("Main", Host.SceneName);
+	}
+
+	// runs the Login scene on to the next scene, closing each present and message
+	public static void LogInToTheGame(List<string> seen = null)
+	{
 		Host.Run(3000, () => {
+			if (seen != null) {
+				seen.AddRange(Host.ScreenTexts());
+			}
 			Host.Click("PresentPanel/OkButton");
 			Host.Click("MessageArea/OkButton");
-			return Host.SceneName == "Main";
+			return Host.SceneName != "Login";
 		});
-		Assert.Equal("Main", Host.SceneName);
+		Host.Run(60);
+	}
+
+	// the rows of a class as the NCMB stand-in's server holds them
+	public static System.Text.Json.Nodes.JsonArray ServerRows(string className)
+	{
+		var data = System.Text.Json.Nodes.JsonNode.Parse(File.ReadAllText(NCMB.Internal.NCMBServer.DataFile));
+		return data["classes"][className] as System.Text.Json.Nodes.JsonArray ?? new System.Text.Json.Nodes.JsonArray();
 	}
 
 	// goes to a menu scene as the tab bar does

@@ -39,12 +39,7 @@ public class PlayerTests
 	static void LogInAgain()
 	{
 		Play.BehindChecks();
-		Host.Run(3000, () => {
-			Host.Click("PresentPanel/OkButton");
-			Host.Click("MessageArea/OkButton");
-			return Host.SceneName != "Login";
-		});
-		Host.Run(60);
+		Play.LogInToTheGame();
 	}
 
 	static void ToSettings()

@@ -13,12 +13,9 @@ public class QuestTests
 	}
 
 	// the player's PlayerData row as the NCMB stand-in's server holds it
-	static JsonElement ServerPlayerData()
+	static System.Text.Json.Nodes.JsonNode ServerPlayerData()
 	{
-		JsonDocument doc = JsonDocument.Parse(File.ReadAllText(NCMB.Internal.NCMBServer.DataFile));
-		JsonElement rows = doc.RootElement.GetProperty("classes").GetProperty("PlayerData");
-		Assert.Equal(1, rows.GetArrayLength());
-		return rows[0];
+		return Assert.Single(Play.ServerRows("PlayerData"));
 	}
 
 	[Fact]
@@ -39,7 +36,7 @@ public class QuestTests
 		Assert.Equal("+ " + (exp - exp0), TextAt("PlayerPanel/NewExpText"));
 		Assert.Equal("+ " + (PlayerData.Instance.GetGp() - gp0), TextAt("GpPanel/NewGpText"));
 		Assert.StartsWith("+ ", TextAt("CardPanel/expupText"));
-		Assert.Equal(exp.ToString(), ServerPlayerData().GetProperty("exp").ToString());
+		Assert.Equal(exp.ToString(), ServerPlayerData()["exp"].ToString());
 		Assert.Equal(exp.ToString(), TextAt("HeaderPanel/ExpText"));
 
 		// the reward screen closes onto the quest list: the first quest open, the later ones locked
@@ -77,8 +74,8 @@ public class QuestTests
 		int gp = PlayerData.Instance.GetGp();
 		Assert.Equal("+ " + (exp - exp0), TextAt("PlayerPanel/NewExpText"));
 		Assert.Equal("+ " + (gp - gp0), TextAt("GpPanel/NewGpText"));
-		Assert.Equal(exp.ToString(), ServerPlayerData().GetProperty("exp").ToString());
-		Assert.Equal(gp.ToString(), ServerPlayerData().GetProperty("gp").ToString());
+		Assert.Equal(exp.ToString(), ServerPlayerData()["exp"].ToString());
+		Assert.Equal(gp.ToString(), ServerPlayerData()["gp"].ToString());
 
 		// the first-clear card (ハニワ槍兵)
 		Assert.True(Host.Click("ExpPanel/NextButton"));
@@ -90,7 +87,7 @@ public class QuestTests
 		Assert.Equal("レベル2", TextAt("LevelUpPanel/LevelText"));
 		Assert.Equal("300 330 10 11", string.Join(" ", Array.ConvertAll(new string[] { "HpText", "HpNewText", "AtkText", "AtkNewText" }, t => TextAt("LevelUpPanel/" + t))));
 		Assert.Equal("レベル2", TextAt("HeaderPanel/LevelText"));
-		Assert.Equal("2", ServerPlayerData().GetProperty("lvl").ToString());
+		Assert.Equal("2", ServerPlayerData()["lvl"].ToString());
 		Assert.True(Host.Click("LevelUpPanel/NextButton"));
 		Host.Run(60);
 		Assert.NotNull(Host.Find("OpenPanel/NewQuestText"));

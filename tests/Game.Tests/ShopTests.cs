@@ -32,15 +32,9 @@ public class ShopTests
 		Host.Run(5);
 	}
 
-	static JsonArray ServerRows(string cls)
-	{
-		JsonNode data = JsonNode.Parse(System.IO.File.ReadAllText(NCMB.Internal.NCMBServer.DataFile));
-		return (JsonArray)data["classes"][cls] ?? new JsonArray();
-	}
-
 	static int ServerGp(string key)
 	{
-		return (int)ServerRows("PlayerData")[0][key];
+		return (int)Play.ServerRows("PlayerData")[0][key];
 	}
 
 	static void ToShop()
@@ -90,7 +84,7 @@ public class ShopTests
 		Buy("GP 500");
 		Message("購入できませんでした");
 		Assert.Equal(50, PlayerData.Instance.GetGp());
-		Assert.Empty(ServerRows(PlayerData.Instance.GetRecordBucketName()));
+		Assert.Empty(Play.ServerRows(PlayerData.Instance.GetRecordBucketName()));
 
 		// paid: credited as bought Gp, saved, recorded
 		UnityEngine.Purchasing.StandardPurchasingModule.PayNextPurchase();
@@ -98,7 +92,7 @@ public class ShopTests
 		Message("GP 500を購入しました");
 		Assert.Equal(550, PlayerData.Instance.GetGp());
 		Assert.Equal(500, ServerGp("gpB"));
-		JsonArray records = ServerRows(PlayerData.Instance.GetRecordBucketName());
+		JsonArray records = Play.ServerRows(PlayerData.Instance.GetRecordBucketName());
 		Assert.Single(records);
 		Assert.Equal("gp500_120", (string)records[0]["defid"]);
 

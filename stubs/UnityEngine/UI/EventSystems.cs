@@ -22,11 +22,8 @@ namespace UnityEngine.EventSystems
 	public class BaseEventData
 	{
 		protected readonly EventSystem m_EventSystem;
-		bool m_Used;
 
 		public BaseEventData(EventSystem eventSystem) { m_EventSystem = eventSystem; }
-
-		public virtual void Reset() { m_Used = false; }
 	}
 
 	public class PointerEventData : BaseEventData

@@ -17,7 +17,6 @@ namespace UnityEngine.UI
 		public static string GetVersion() { return "5.5.c1"; }
 
 		RectTransform m_Content;
-		RectTransform m_Viewport;
 		bool m_Horizontal = true;
 		bool m_Vertical = true;
 		MovementType m_MovementType = MovementType.Elastic;
@@ -59,7 +58,7 @@ namespace UnityEngine.UI
 			set { SetNormalizedPosition(value, 1); }
 		}
 
-		RectTransform viewRect { get { return m_Viewport != null ? m_Viewport : transform as RectTransform; } }
+		RectTransform viewRect { get { return transform as RectTransform; } }
 
 		/// <summary>Min corner and size of a rectangle along an axis (0 = x, 1 = y), in screen pixels.</summary>
 		static void Extent(RectTransform rt, int axis, out float min, out float size)

@@ -166,19 +166,16 @@ namespace UnityEngine.UI
 	{
 		public delegate char OnValidateInput(string text, int charIndex, char addedChar);
 		public class OnChangeEvent : UnityEvent<string> { }
-		public enum LineType { SingleLine }
 
 		string m_Text = "";
-		int m_CharacterLimit;
-		LineType m_LineType = LineType.SingleLine;
 		OnValidateInput m_OnValidateInput;
 		OnChangeEvent m_OnValueChanged = new OnChangeEvent();
 
 		public OnValidateInput onValidateInput { get { return m_OnValidateInput; } set { m_OnValidateInput = value; } }
 		public OnChangeEvent onValueChanged { get { return m_OnValueChanged; } set { m_OnValueChanged = value; } }
 
-		/// <summary>As Unity's setter: line breaks dropped on a single line, each character passed through
-		/// onValidateInput (a '\0' answer drops it), characterLimit applied, then onValueChanged.</summary>
+		/// <summary>As Unity's setter on a single-line field: line breaks dropped, each character passed through
+		/// onValidateInput (a '\0' answer drops it), then onValueChanged.</summary>
 		public string text
 		{
 			get { return m_Text; }
@@ -186,19 +183,18 @@ namespace UnityEngine.UI
 			{
 				if (m_Text == value) return;
 				string val = (value ?? "").Replace("\0", string.Empty);
-				if (m_LineType == LineType.SingleLine) val = val.Replace("\n", "").Replace("\t", "");
-				int count = m_CharacterLimit > 0 ? Math.Min(m_CharacterLimit, val.Length) : val.Length;
+				val = val.Replace("\n", "").Replace("\t", "");
 				if (m_OnValidateInput != null)
 				{
 					string result = "";
-					for (int i = 0; i < count; i++)
+					for (int i = 0; i < val.Length; i++)
 					{
 						char c = m_OnValidateInput(result, result.Length, val[i]);
 						if (c != 0) result += c;
 					}
 					m_Text = result;
 				}
-				else m_Text = val.Substring(0, count);
+				else m_Text = val;
 				m_OnValueChanged.Invoke(m_Text);
 			}
 		}
