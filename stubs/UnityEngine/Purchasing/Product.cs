@@ -52,7 +52,6 @@ namespace UnityEngine.Purchasing
 		public bool availableToPurchase { get; internal set; }
 		// set when the store delivers a paid purchase; null otherwise
 		public string transactionID { get; internal set; }
-		public string receipt { get; internal set; }
 	}
 
 	public class ProductCollection

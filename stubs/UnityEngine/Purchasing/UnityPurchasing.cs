@@ -136,7 +136,6 @@ namespace UnityEngine.Purchasing
 			}
 			string tid = "GPA." + Guid.NewGuid().ToString("N");
 			product.transactionID = tid;
-			product.receipt = "{\"Store\":\"GooglePlay\",\"TransactionID\":\"" + tid + "\",\"ProductId\":\"" + product.definition.id + "\"}";
 			m_pending[product.definition.id] = tid;
 			if (m_listener.ProcessPurchase(new PurchaseEventArgs(product)) == PurchaseProcessingResult.Complete) {
 				m_pending.Remove(product.definition.id);
