@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using System.IO;
 using System.Reflection;
 using System.Text.Json.Nodes;
@@ -89,8 +88,8 @@ public class ArenaTests
 
 		// the Rank row of this month and block holds the player's points
 		Host.Run(300);
-		JsonNode row = Play.ServerRows(RankClass(PlayerData.Instance.GetMonth())).First(r => (string)r["name"] == "テスト");
-		Assert.NotNull(row);
+		JsonNode row = Assert.Single(Play.ServerRows(RankClass(PlayerData.Instance.GetMonth())));
+		Assert.Equal("テスト", (string)row["name"]);
 		Assert.Equal(PlayerData.Instance.GetRankPoint(), (int)row["score"]);
 		Assert.Equal(PlayerData.Instance.GetRate(), (int)row["rate"]);
 		Assert.Equal("", Play.Errors());
@@ -193,8 +192,8 @@ public class ArenaTests
 
 		// the won replay is uploaded for the block, A (the owner) on the left
 		Host.Run(300);
-		JsonNode replay = Play.ServerRows(string.Format("Replay{0:00}", PlayerData.Instance.GetRankBlock())).First(r => (string)r["lname"] == "エー");
-		Assert.NotNull(replay);
+		JsonNode replay = Assert.Single(Play.ServerRows(string.Format("Replay{0:00}", PlayerData.Instance.GetRankBlock())));
+		Assert.Equal("エー", (string)replay["lname"]);
 		Assert.Equal("ビー", (string)replay["rname"]);
 		Assert.True((bool)replay["leftWin"]);
 		Assert.True(Play.Errors() == "", Play.Errors());
@@ -254,13 +253,9 @@ public class ArenaTests
 			{ "lname", "ヒダリ" }, { "lrate", 100 }, { "lrank", 10 }, { "llvl", 2 },
 			{ "rname", "ミギ" }, { "rrate", 90 }, { "rrank", 5 }, { "rlvl", 1 } });
 
-		// the replays of my block from the server, then my own
+		// the replays of my block from the server: one played back to its end, then back to the block's replays
 		Assert.True(Host.Run(600, () => Host.Click("arena_footer/ReplayButton")) < 600);
 		Assert.True(Host.Run(600, () => Play.Screen("ヒダリ") && Play.Screen("ミギ")) < 600, State());
-		Assert.True(Host.Run(600, () => Host.Click("GameObject/ReplayButton")) < 600);
-		Assert.True(Host.Run(600, () => Play.Screen("テスト") && !Play.Screen("ヒダリ")) < 600, State());
-
-		// one played back to its end, then back to the replay list
 		Assert.True(Host.Run(60, () => Host.Click("ReplayItem(Clone)/PlayButton") || Host.Click("PlayButton")) < 60);
 		Assert.True(Host.Run(600, () => Host.SceneName == "Main") < 600);
 		Assert.True(GameMode.Instance.IsReplay());
@@ -272,7 +267,10 @@ public class ArenaTests
 		}) < 20000, State());
 		Assert.True(ended);
 		Host.Run(60);
-		Assert.True(Host.Find("ReplayPanel") != null);
+		Assert.True(Play.Screen("ヒダリ") && Play.Screen("ミギ"), State());
+		// then my own
+		Assert.True(Host.Run(600, () => Host.Click("GameObject/ReplayButton")) < 600);
+		Assert.True(Host.Run(600, () => Play.Screen("テスト") && !Play.Screen("ヒダリ")) < 600, State());
 		Assert.True(Play.Errors() == "", Play.Errors());
 	}
 }

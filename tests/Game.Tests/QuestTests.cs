@@ -101,10 +101,22 @@ public class QuestTests
 		Host.Click("MessageArea/OkButton");
 		Host.Run(60);
 
-		// the second quest and the daily quest are open now
-		Play.ToScene(SceneChanger.eScene.Quest);
-		Button[] plays = Array.ConvertAll(UnityEngine.Object.FindObjectsOfType<QuestItemController>(), q => q.transform.Find("PlayButton").GetComponent<Button>());
-		Assert.Equal(3, Array.FindAll(plays, b => b.interactable).Length);
+		// the second quest and the daily quest are open now (six rows, nothing to scroll): a touch on each one's Play button starts it
+		for (int i = 0; i < 3; i++) {
+			Play.ToScene(SceneChanger.eScene.Quest);
+			Button[] plays = Array.FindAll(Array.ConvertAll(UnityEngine.Object.FindObjectsOfType<QuestItemController>(), q => q.transform.Find("PlayButton").GetComponent<Button>()), b => b.interactable);
+			Assert.Equal(3, plays.Length);
+			string name = plays[i].transform.parent.Find("NameText").GetComponent<Text>().text;
+			Vector3[] c = new Vector3[4];
+			((RectTransform)plays[i].transform).GetWorldCorners(c);
+			foreach (TouchPhase phase in new TouchPhase[] { TouchPhase.Began, TouchPhase.Ended }) {
+				Host.Touch(Host.MakeTouch((c[0] + c[2]) / 2, phase));
+				Host.Run(1);
+			}
+			Host.Touch();
+			Assert.True(Host.Run(600, () => Host.SceneName == "Main") < 600, name);
+			Assert.Equal(name, ResourceManager.Instance.GetQuestData(PlayerData.Instance.GetCurrentStageIdx() + 1, out _).GetName());
+		}
 		Assert.Equal("", Play.Errors());
 	}
 

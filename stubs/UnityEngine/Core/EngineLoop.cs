@@ -39,8 +39,9 @@ namespace UnityEngine
 			List<Component> live = LiveComponents();
 			foreach (Component c in live)
 				if (!c.m_started && Runs(c)) { c.m_started = true; Send(c, "Start"); }
-			foreach (Component c in live)
-				if (c.m_started && Runs(c)) Send(c, "Update");
+			// as in Unity, what is enabled or activated during Update first updates in the next frame, after its Start
+			foreach (Component c in live.FindAll(x => x.m_started && Runs(x)))
+				if (Runs(c)) Send(c, "Update");
 			RunCoroutines(false);
 			foreach (Component c in live)
 				if (c.m_started && Runs(c)) Send(c, "LateUpdate");

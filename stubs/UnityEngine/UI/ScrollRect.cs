@@ -94,7 +94,7 @@ namespace UnityEngine.UI
 			Extent(view, axis, out viewMin, out viewSize);
 			Extent(m_Content, axis, out contentMin, out contentSize);
 			float delta = (viewMin - value * (contentSize - viewSize)) - contentMin;
-			if (Mathf.Abs(delta) <= 0.01f) return;
+			if (!(Mathf.Abs(delta) > 0.01f)) return;   // Unity's own test: a NaN (nothing to scroll) moves nothing
 			Vector3 p = m_Content.position;
 			p[axis] += delta;
 			m_Content.position = p;

@@ -37,7 +37,7 @@ public class QuestItemController : ScrollItem {
             OnPlayClick();
         });
         m_play.interactable = unlock;
-        if (unlock) {
+        if (m_unlock) {
             SetCamera("Main Camera");
             m_scrollRect.onClicked.AddListener(OnDragScroll);
         }
