@@ -84,6 +84,27 @@ public class LoginTests
 	}
 
 	[Fact]
+	public void WithNoNetworkRetryTriesAgainAndAbortQuits()
+	{
+		try {
+			foreach (bool retry in new[] { true, false }) {
+				Play.Start();
+				Application.internetReachability = NetworkReachability.NotReachable;
+				Login login = Play.BehindDeviceCheck();
+				Host.Run(60);
+				Assert.True(Play.Screen("サーバーとの通信ができません"));
+				Application.internetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
+				Host.Click(retry ? "MessageArea/CancelButton" : "MessageArea/OkButton");
+				Host.Run(600, () => Play.Phase(login) == "InitLogin");
+				Assert.Equal(retry, Play.Phase(login) == "InitLogin");
+				Assert.Equal(!retry, Host.IsQuit);
+			}
+		} finally {
+			Application.internetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
+		}
+	}
+
+	[Fact]
 	public void NewPlayerSignsUpAndTheFirstQuestDuelStarts()
 	{
 		Play.Start();
@@ -154,9 +175,12 @@ public class LoginTests
 			ServerClock(new DateTime(2030, 6, 9, 12, 0, 0));
 			string dir = Play.Start();
 			Play.SignUp("ハニオ");
-			// the player leaves the news for the book editor: the scene is saved with the data
+			// the news read (saved on leaving), then read again on the way to the player info: nothing but the
+			// scene has changed, and it is saved on leaving the news
 			Play.ToScene(SceneChanger.eScene.Announce);
-			Play.ToScene(SceneChanger.eScene.Book);
+			Play.ToScene(SceneChanger.eScene.Quest);
+			Play.ToScene(SceneChanger.eScene.Announce);
+			Play.ToScene(SceneChanger.eScene.Player);
 			Assert.True(Host.Run(600, () => !mBaaSAgent.Instance.IsExecuting()) < 600);
 			Assert.Equal(200, PlayerData.Instance.GetGp());
 
@@ -169,7 +193,7 @@ public class LoginTests
 			var seen = new List<string>();
 			Play.LogInToTheGame(seen);
 
-			Assert.Equal("Book", Host.SceneName);
+			Assert.Equal("Player", Host.SceneName);
 			PlayerData pd = PlayerData.Instance;
 			Assert.Equal("ハニオ", pd.GetDisplayName());
 			Assert.Contains("ログインボーナス", seen);

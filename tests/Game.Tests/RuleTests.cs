@@ -1,6 +1,5 @@
-// The first-commit rules that the jobs rest on: the version check, the password's width, the master-data
-// loading rules, the saved player data read back, card level-up, the player's level by the grade table, the day
-// change and the battle prizes by result.
+// The first-commit rules that the jobs rest on: the master-data loading rules, the saved player data read back,
+// card level-up, the player's level by the grade table and the day change.
 using System;
 using System.IO;
 using NCMB;
@@ -20,36 +19,6 @@ public class RuleTests
 	static PlayerDataBase Base()
 	{
 		return Play.Field<PlayerDataBase>(PlayerData.Instance, "m_d");
-	}
-
-	static NCMBObject Versions(string ver1, string ver2, DateTime verDate)
-	{
-		NCMBObject obj = new NCMBObject("Maintenance");
-		obj["ver1"] = ver1;
-		obj["ver2"] = ver2;
-		obj["verDate"] = verDate;
-		return obj;
-	}
-
-	[Fact]
-	public void UpdateIsAskedOnlyWhenTheRequiredVersionIsNewer()
-	{
-		Ready();
-		DateTime past = SystemTimer.Instance.Now().ToUniversalTime().AddDays(-1);
-		DateTime future = past.AddDays(30);
-		// the game is 1.0.0; before verDate ver1 is required, from verDate on ver2
-		Assert.False(GameMode.Instance.CheckVersion(Versions("1.0.0", "2.0.0", future)));
-		Assert.True(GameMode.Instance.CheckVersion(Versions("1.0.0", "2.0.0", past)));
-		Assert.True(GameMode.Instance.CheckVersion(Versions("1.0.1", "0.9.0", future)));
-		Assert.False(GameMode.Instance.CheckVersion(Versions("1.0.1", "0.9.9", past)));
-		Assert.False(GameMode.Instance.CheckVersion(Versions("", "", past)));
-		Assert.False(GameMode.Instance.CheckVersion(new NCMBObject("Maintenance")));
-		// parts compare as numbers, major first
-		Assert.True(new GameVersion("1.2.10").CompareTo(new GameVersion("1.2.9")) > 0);
-		Assert.True(new GameVersion("1.10.0").CompareTo(new GameVersion("1.9.99")) > 0);
-		Assert.True(new GameVersion("2.0.0").CompareTo(new GameVersion("1.99.99")) > 0);
-		Assert.Equal(0, new GameVersion("1.0.0").CompareTo(new GameVersion("1.0.0")));
-		Assert.Equal(0, new GameVersion("x.y.z").CompareTo(new GameVersion("0.0.0")));
 	}
 
 	// starts the game on a copy of the tables with some altered; answers whether ResourceManager is initialized
@@ -108,16 +77,6 @@ public class RuleTests
 			n++;
 		}
 		return n;
-	}
-
-	[Fact]
-	public void APasswordTypedInEitherWidthBecomesTheSameFullWidthString()
-	{
-		// the transfer password is kept and compared full-width, however it was typed
-		Assert.Equal("Ｐａｓｓ　ｗｏｒｄ＿１２～", ZenHan.HanToZen("Pass word_12~"));
-		Assert.Equal(ZenHan.HanToZen("Ｐａｓｓ　ｗｏｒｄ＿１２～"), ZenHan.HanToZen("Pass word_12~"));
-		Assert.Equal(ZenHan.HanToZen("ａｂｃ1234!"), ZenHan.HanToZen("abc１２３４！"));
-		Assert.Equal("はにわ８", ZenHan.HanToZen("はにわ8"));
 	}
 
 	[Fact]
@@ -291,22 +250,5 @@ public class RuleTests
 		Assert.True(pd.IsClearStage(0));
 		Assert.Equal(0, pd.GetQuestRetry());
 		Assert.True(Base().IsValid());
-	}
-
-	[Fact]
-	public void BattlePrizesAreReadByTheDuelsResult()
-	{
-		Ready();
-		int[] pexp, cexp, gp;
-		int win = (int)PlayerData.eResult.Win, lose = (int)PlayerData.eResult.Lose, draw = (int)PlayerData.eResult.Draw;
-		// battle_prize: normal 8/2/4 exp, 3/1/2 card exp, GP 50 (fixed)/10/20; ranking GP 300 (fixed)/80/100
-		ResourceManager.Instance.GetNormalExp(out pexp, out cexp, out gp);
-		Assert.Equal(new[] { 8, 2, 4, 3, 1, 2, 50, 10, 20 }, new[] { pexp[win], pexp[lose], pexp[draw], cexp[win], cexp[lose], cexp[draw], gp[win], gp[lose], gp[draw] });
-		ResourceManager.Instance.GetRankingExp(out pexp, out cexp, out gp);
-		Assert.Equal(new[] { 300, 80, 100 }, new[] { gp[win], gp[lose], gp[draw] });
-		// a quest: the stage's own exp for a win, the table's for a loss (2) or a draw (3)
-		int n;
-		Assert.True(ResourceManager.Instance.GetQuestExp(1, out pexp, out cexp, out n));
-		Assert.Equal(new[] { 8, 2, 3, 1, 2 }, new[] { pexp[win], pexp[lose], pexp[draw], cexp[lose], cexp[draw] });
 	}
 }

@@ -799,6 +799,9 @@ public class PlayerData : MonoBehaviour {
 	public bool SetScene( SceneChanger.eScene no ){
 		bool cheat;
 		bool result = m_d.SetScene( no, out cheat );
+		if( cheat ){
+			m_dirty = true;
+		}
 		return result;
 	}
 	public SceneChanger.eScene GetScene(){

@@ -1537,7 +1537,7 @@ public class Login : LanguageBehaviour {
 		m_rphase = m_phase;
 		m_phase = ePhase.NetworkError;
 		m_msg.RetryOn("サーバーとの通信ができません\n通信環境を整えてください");
-
+		m_retry = true;
 	}
 
 	private bool IsAbort() {

@@ -58,7 +58,8 @@ namespace UnityEngine
 		public static bool genuineCheckAvailable { get { return false; } }
 		public static bool genuine { get { return false; } }
 
-		public static void OpenURL(string url) { Debug.Log("Application.OpenURL: " + url); }
+		// on a device the browser opens and the player comes back: a pause, then a resume on the next frame
+		public static void OpenURL(string url) { Debug.Log("Application.OpenURL: " + url); EngineLoop.Pause(0f); }
 		public static void Quit() { EngineLoop.Quit(); }
 
 		internal static void Log(string condition, string stackTrace, LogType type)

@@ -17,6 +17,7 @@ namespace UnityEngine
 		internal static bool s_inEndOfFrame;
 		static bool s_quit;
 		static string s_pendingScene;
+		static double s_away = -1;   // the app is in the background: the real time it stays away
 
 		struct PendingDestroy { public Object obj; public double due; }
 		static readonly List<PendingDestroy> s_destroyQueue = new List<PendingDestroy>();
@@ -31,6 +32,7 @@ namespace UnityEngine
 		/// <summary>One frame (1/60 s of simulated time): Start, Update, coroutines, LateUpdate, end of frame.</summary>
 		public static void Frame()
 		{
+			if (s_away >= 0) { s_unscaledTime += s_away; s_away = -1; SendAll("OnApplicationPause", false); }
 			s_frame++;
 			s_unscaledTime += FrameTime;
 			s_time += FrameTime * Time.timeScale;
@@ -73,6 +75,14 @@ namespace UnityEngine
 			return n;
 		}
 
+		/// <summary>The app sent to the background (OnApplicationPause(true) to every live behaviour); it comes back at the
+		/// start of the next frame after `seconds` of real time away (OnApplicationPause(false)).</summary>
+		public static void Pause(float seconds)
+		{
+			if (s_away < 0) SendAll("OnApplicationPause", true);
+			s_away = Math.Max(s_away, 0) + seconds;
+		}
+
 		/// <summary>Destroys everything (incl. DontDestroyOnLoad and prefabs); time 0, quit flag off, scene "".</summary>
 		public static void Reset()
 		{
@@ -83,6 +93,7 @@ namespace UnityEngine
 			s_coroutines.Clear();
 			s_placeholders.Clear();
 			s_pendingScene = null;
+			s_away = -1;
 			s_frame = 0;
 			s_time = s_unscaledTime = s_levelLoadTime = 0;
 			s_quit = false;
@@ -274,8 +285,13 @@ namespace UnityEngine
 		{
 			if (s_quit) return;
 			s_quit = true;
+			SendAll("OnApplicationQuit");
+		}
+
+		static void SendAll(string message, params object[] args)
+		{
 			foreach (Component c in LiveComponents())
-				if (!c.m_destroyed) Send(c, "OnApplicationQuit");
+				if (!c.m_destroyed) Send(c, message, args);
 		}
 
 		// ================= coroutines =================

@@ -393,6 +393,7 @@ public class AccountInputPanelController : LanguageBehaviour
 		m_rphase = m_phase;
 		m_phase = ePhase.NetworkError;
 		m_msg.RetryOn("サーバーとの通信ができません\n通信環境を整えてください");
+		m_retry = true;
 	}
 
 	private void SetCheat()

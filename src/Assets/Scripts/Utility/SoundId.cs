@@ -13,6 +13,7 @@ public enum SoundId
 	SN_SYS_ButtonCancel,	//	キャンセル
 	SN_SYS_ButtonNG,		//	不可
 	SN_SYS_ChangeTab,		//	タブ切替
+	SN_SYS_Cancel,			//	キャンセル（リトライの中止）
 
 	//	ショップ・カード
 	SN_cardpack_open,		//	カードパック開封

@@ -360,7 +360,7 @@ public class MessagePanel : MonoBehaviour {
 	}
 
 	private void OnCancelClick() {
-		SoundManager.SePlay(s_lastRetry ? SoundId.SN_SYS_ButtonCancel : SoundId.SN_SYS_ButtonOK);
+		SoundManager.SePlay(s_lastRetry ? SoundId.SN_SYS_Cancel : SoundId.SN_SYS_ButtonOK);
 		Off();
 		m_cancel = true;
 	}
