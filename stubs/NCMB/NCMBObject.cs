@@ -149,8 +149,8 @@ namespace NCMB
 	// 会員: 登録・ログイン・ログアウト・ログイン中の会員 (セッションは新しいログインで古いものが無効になる)
 	public class NCMBUser : NCMBObject
 	{
-		private static NCMBUser s_current;
-		private static string s_currentFile;	// 会員を覚えた端末 (データファイル): 別の端末には居ない
+		// 端末 (persistentDataPath) ごとのログイン中の会員
+		private static readonly Dictionary<string, NCMBUser> s_current = new Dictionary<string, NCMBUser>();
 		private string m_session;
 		private string m_password;
 
@@ -158,12 +158,12 @@ namespace NCMB
 
 		public static NCMBUser CurrentUser
 		{
-			get { return s_currentFile == NCMBServer.DataFile ? s_current : null; }
+			get { return s_current.GetValueOrDefault(UnityEngine.Application.persistentDataPath); }
 		}
 
 		internal static string Session
 		{
-			get { return CurrentUser != null ? s_current.m_session : null; }
+			get { return CurrentUser != null ? CurrentUser.m_session : null; }
 		}
 
 		public string UserName
@@ -185,8 +185,7 @@ namespace NCMB
 				(result, e) => {
 					if (e == null) {
 						m_session = (string)((JsonObject)result)["sessionToken"];
-						s_current = this;
-						s_currentFile = NCMBServer.DataFile;
+						s_current[UnityEngine.Application.persistentDataPath] = this;
 					}
 					Done(result as JsonObject, true, e, callback);
 				});
@@ -208,8 +207,7 @@ namespace NCMB
 					NCMBUser user = new NCMBUser();
 					if (e == null) {
 						user.m_session = (string)((JsonObject)result)["sessionToken"];
-						s_current = user;
-						s_currentFile = NCMBServer.DataFile;
+						s_current[UnityEngine.Application.persistentDataPath] = user;
 					}
 					user.Done(result as JsonObject, true, e, callback);
 				});
@@ -218,7 +216,7 @@ namespace NCMB
 		public static void LogOutAsync()
 		{
 			string session = Session;
-			s_current = null;
+			s_current.Remove(UnityEngine.Application.persistentDataPath);
 			if (session != null)
 				NCMBServer.Send(null, (store, uid) => { store.LogOut(session); return null; }, null);
 		}

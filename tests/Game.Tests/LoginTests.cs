@@ -194,31 +194,20 @@ public class LoginTests
 	public void AtTheDailyResetTheGameLogsInAgainAndClearsTheRanking()
 	{
 		try {
-			ServerClock(new DateTime(2030, 6, 9, 12, 0, 0));
-			string dir = Play.Start();
+			// a new player shortly before the reset (04:00 JST), still on the 9th
+			ServerClock(new DateTime(2030, 6, 10, 3, 59, 0));
+			Play.Start();
 			Play.SignUp();
-			// back before the reset (04:00 JST), still on the 9th; the game checks for a new day every 600 s and
-			// finds it from 04:00 + PlayerNo%15 minutes on: the log-in is timed so that one or two checks later
-			// come just after that
-			DateTime found = new DateTime(2030, 6, 10, 4, 0, 0).AddMinutes(PlayerData.Instance.GetPlayerNo() % 15 + 1.5);
-			int checks = found.AddSeconds(-600 - 30) < new DateTime(2030, 6, 10, 3, 59, 30) ? 1 : 2;
-			ServerClock(found.AddSeconds(-600 * checks - 10));
-			Host.Start(dir);
-			Host.Run(3);
-			Play.BehindChecks();
-			Play.LogInToTheGame();
-			Assert.Equal("Quest", Host.SceneName);
 			Assert.Equal(9, PlayerData.Instance.GetDay());
 			Assert.Equal(200, PlayerData.Instance.GetGp());
 			Assert.False(PlayerData.Instance.IsClearedRanking());
 
-			// the player stays in the menu (the player info) past the reset: the game clears the ranking
-			// and logs in again (the server's clock moved on with the game's)
+			// the player stays in the menu (the player info) past the reset; the game checks every 600 s and from
+			// 04:00 + PlayerNo%15 minutes on clears the ranking and logs in again (the server's clock runs with the game's)
 			Play.ToScene(SceneChanger.eScene.Player);
-			Assert.True(Host.Run(36000 * checks + 3000, () => GameMode.Instance.GetQuit() == GameMode.eQuit.Login) < 36000 * checks + 3000);
+			Assert.True(Host.Run(75000, () => GameMode.Instance.GetQuit() == GameMode.eQuit.Login) < 75000);
 			Assert.True(Play.Screen("データ更新のため再接続します"));
 			Assert.True(PlayerData.Instance.IsClearedRanking());
-			ServerClock(SystemTimer.Instance.Now());
 			Host.Click("MessageArea/OkButton");
 			Assert.True(Host.Run(600, () => Host.SceneName == "Login") < 600);
 			Host.Run(3);
@@ -229,6 +218,8 @@ public class LoginTests
 			Assert.Equal(10, PlayerData.Instance.GetDay());
 			Assert.Contains("ログインボーナス", seen);
 			Assert.Equal(300, PlayerData.Instance.GetGp());
+			// the next check (600 s on) finds the same day: no second re-login
+			Assert.Equal(37000, Host.Run(37000, () => GameMode.Instance.GetQuit() == GameMode.eQuit.Login));
 			Assert.Equal("", Play.Errors());
 		} finally {
 			NCMBServer.TimeOffset = TimeSpan.Zero;

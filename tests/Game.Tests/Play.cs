@@ -8,14 +8,21 @@ using UnityEngine.EventSystems;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
+[assembly: Play.CleanUp]
 
 public static class Play
 {
-	// a fresh start in a folder of its own (PlayerPrefs and the NCMB stand-in's data live there)
+	static readonly List<string> s_dirs = new List<string>();
+
+	// a fresh start; with no dir, a new device (PlayerPrefs) in a test folder of its own, beside the test's own
+	// NCMB server ("server"): other devices of the test share it
 	public static string Start(string dir = null)
 	{
 		if (dir == null) {
-			dir = Path.Combine(Path.GetTempPath(), "haniworld-test-" + Guid.NewGuid().ToString("N"));
+			string test = Path.Combine(Path.GetTempPath(), "haniworld-test-" + Guid.NewGuid().ToString("N"));
+			s_dirs.Add(test);
+			NCMB.Internal.NCMBServer.Folder = Path.Combine(test, "server");
+			dir = Path.Combine(test, "device");
 		}
 		// unless the test set it, the server's clock at noon (JST, the game's time) of today, away from the day change at 4:00
 		if (NCMB.Internal.NCMBServer.TimeOffset == TimeSpan.Zero) {
@@ -25,6 +32,16 @@ public static class Play
 		Host.Start(dir);
 		Host.Run(3);
 		return dir;
+	}
+
+	// the test's folders go when it ends
+	public class CleanUp : Xunit.Sdk.BeforeAfterTestAttribute
+	{
+		public override void After(MethodInfo methodUnderTest)
+		{
+			s_dirs.ForEach(d => Directory.Delete(d, true));
+			s_dirs.Clear();
+		}
 	}
 
 	public static T Field<T>(object o, string name)

@@ -101,7 +101,7 @@ public class PlayerTests
 	[Fact]
 	public void TransferPasswordSetAndAnotherDeviceTakesThePlayerOver()
 	{
-		Play.Start();
+		string dir = Play.Start();
 		Play.SignUp("ハニオ");
 		ToSettings();
 		Assert.True(Host.Click("SettingPanel/AccountButton"));
@@ -124,13 +124,11 @@ public class PlayerTests
 		Assert.Equal(signIn, Encoding.ASCII.GetString(Convert.FromBase64String((string)file["data"])));
 		Assert.Equal("", Play.Errors());
 
-		// another device: its own player at first, the same server
-		string dir2 = Path.Combine(Path.GetTempPath(), "haniworld-test-" + Guid.NewGuid().ToString("N"));
-		Directory.CreateDirectory(dir2);
-		File.Copy(NCMB.Internal.NCMBServer.DataFile, Path.Combine(dir2, "NCMB.json"));
-		Play.Start(dir2);
+		// another device (a folder of its own): its own player at first, on the same server
+		Play.Start(Path.Combine(Path.GetDirectoryName(dir), "B"));
 		Play.SignUp("ニバン");
 		Assert.NotEqual(id, mBaaSManager.Instance.GetUserID());
+		Assert.Equal(2, Play.ServerRows("user").Count);
 		ToSettings();
 		Host.Click("SettingPanel/AccountButton");
 		Host.Run(10);

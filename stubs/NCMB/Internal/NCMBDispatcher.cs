@@ -1,7 +1,7 @@
 // Stand-in for the NCMB Unity SDK's main-thread dispatch: requests are answered on a later frame of the
 // player loop, as the SDK delivers its callbacks. A hidden persistent GameObject pumps the queue in
 // Update; it is made on the first request and again after everything was destroyed (a fresh start,
-// which also drops the answers still owed to the destroyed game).
+// which also drops the answers still owed to the destroyed game, and sets the server clock's start).
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -23,6 +23,7 @@ namespace NCMB.Internal
 		{
 			if (s_instance == null) {
 				s_queue.Clear();
+				NCMBServer.s_start = DateTime.UtcNow - TimeSpan.FromSeconds(Time.realtimeSinceStartup);
 				var go = new GameObject("NCMBDispatcher");
 				DontDestroyOnLoad(go);
 				s_instance = go.AddComponent<NCMBDispatcher>();

@@ -1,8 +1,9 @@
 // Stand-in for the NCMB backend (NIFCLOUD mobile backend): the in-process server behind the SDK
-// stand-in. Its data store (objects by class, users with sessions, files) is a JSON file beside
-// PlayerPrefs, <Application.persistentDataPath>/NCMB.json, read at each request and written after a
-// change; a new file starts from stubs/NCMB/seed.json, the server's admin data. Requests run and
-// answer on a later frame (NCMBDispatcher). The server's clock is DateTime.UtcNow + TimeOffset.
+// stand-in. Its data store (objects by class, users with sessions, files) is a JSON file in a place of
+// its own that every device started on this machine shares, <Folder>/NCMB.json, read at each request and
+// written after a change; a new file starts from stubs/NCMB/seed.json, the server's admin data. Requests
+// run and answer on a later frame (NCMBDispatcher). The server's clock is the wall clock at the device's
+// start, advanced by the engine's unscaled time (Time.realtimeSinceStartup), plus TimeOffset.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -22,14 +23,20 @@ namespace NCMB.Internal
 		// サーバー時計のずれ (試験で別の日に移るとき)
 		public static TimeSpan TimeOffset = TimeSpan.Zero;
 
+		// 端末の起動時 (エンジンの時間 0) の実時刻: 起動後の最初の要求で決まる (NCMBDispatcher)
+		internal static DateTime s_start = DateTime.UtcNow;
+
 		public static DateTime Now
 		{
-			get { return DateTime.UtcNow + TimeOffset; }
+			get { return s_start + TimeSpan.FromSeconds(Time.realtimeSinceStartup) + TimeOffset; }
 		}
+
+		// サーバーのデータの置き場所 (この機械の端末すべてが使う)。ホストや試験は自分のフォルダーを指せる
+		public static string Folder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "haniworld-ncmb");
 
 		public static string DataFile
 		{
-			get { return Path.Combine(Application.persistentDataPath, "NCMB.json"); }
+			get { return Path.Combine(Folder, "NCMB.json"); }
 		}
 
 		// 管理画面: 行を追加 (objectId が無い・見つからない) または値を上書きし、objectId を返す。管理データは誰でも読める
