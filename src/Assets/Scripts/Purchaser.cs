@@ -20,16 +20,10 @@ public class Purchaser : MonoBehaviour, IStoreListener
 	public class PurchaseProduct
 	{
 		public string	m_id;		//	商品ID
-		public string	m_name;		//	商品名
-		public string	m_apple;	//	App Store 用ID
-		public string	m_google;	//	Google Play 用ID
 
 		public PurchaseProduct(string id, string name, string apple, string google)
 		{
 			m_id = id;
-			m_name = name;
-			m_apple = apple;
-			m_google = google;
 		}
 	}
 
@@ -48,7 +42,6 @@ public class Purchaser : MonoBehaviour, IStoreListener
 	private UnityAction<Product, PurchaseFailureReason>	m_onFailure = null;
 
 	private List<Product>	m_pendings = new List<Product>();		//	確定待ちの購入
-	private List<Product>	m_undelivered = new List<Product>();	//	リスナーがなく未通知の購入
 
 	private static Purchaser s_instance = null;
 
@@ -78,15 +71,6 @@ public class Purchaser : MonoBehaviour, IStoreListener
 	{
 		m_onSuccess += onSuccess;
 		m_onFailure += onFailure;
-
-		//	リスナーがない間に届いた購入を通知する
-		if (onSuccess != null && m_undelivered.Count > 0) {
-			List<Product> list = new List<Product>(m_undelivered);
-			m_undelivered.Clear();
-			foreach (Product p in list) {
-				onSuccess(p);
-			}
-		}
 	}
 
 	public void RemoveListener(UnityAction<Product> onSuccess, UnityAction<Product, PurchaseFailureReason> onFailure)
@@ -173,7 +157,6 @@ public class Purchaser : MonoBehaviour, IStoreListener
 		}
 		m_controller.ConfirmPendingPurchase(product);
 		m_pendings.Remove(product);
-		m_undelivered.Remove(product);
 	}
 
 	//==========
@@ -204,8 +187,6 @@ public class Purchaser : MonoBehaviour, IStoreListener
 		}
 		if (m_onSuccess != null) {
 			m_onSuccess(p);
-		} else if (!m_undelivered.Contains(p)) {
-			m_undelivered.Add(p);
 		}
 		//	付与・保存が済むまで保留
 		return PurchaseProcessingResult.Pending;

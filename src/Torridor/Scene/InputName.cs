@@ -2,16 +2,14 @@ using UnityEngine;
 using UnityEngine.UI;
 
 //	ログイン画面の名前入力パネル
-public class InputName : MonoBehaviour
-{
+public class InputName : MonoBehaviour {
 	private InputField	m_input;
 	private Button		m_ok;
 	private string		m_name = string.Empty;
 	private bool		m_on = false;
 	private bool		m_end = false;
 
-	void Awake()
-	{
+	void Awake() {
 		m_input = transform.Find("NameInputField").GetComponent<InputField>();
 		m_ok = transform.Find("OkButton").GetComponent<Button>();
 		m_ok.onClick.AddListener(() => {
@@ -19,8 +17,7 @@ public class InputName : MonoBehaviour
 		});
 	}
 
-	void Start()
-	{
+	void Start() {
 		//	On()されるまでは表示しない
 		if (!m_on) {
 			gameObject.SetActive(false);
@@ -28,8 +25,7 @@ public class InputName : MonoBehaviour
 	}
 
 	//	入力開始
-	public void On()
-	{
+	public void On() {
 		m_on = true;
 		m_end = false;
 		m_name = string.Empty;
@@ -39,19 +35,16 @@ public class InputName : MonoBehaviour
 	}
 
 	//	入力が終わったらtrue
-	public bool IsInputEnd()
-	{
+	public bool IsInputEnd() {
 		return m_end;
 	}
 
 	//	入力された名前
-	public string GetName()
-	{
+	public string GetName() {
 		return m_name;
 	}
 
-	private void OnOkClick()
-	{
+	private void OnOkClick() {
 		if (m_end) {
 			return;
 		}

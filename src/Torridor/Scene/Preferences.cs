@@ -6,8 +6,7 @@ using UnityEngine;
 //	端末に保存する設定
 //	ログイン名・パスワード、引き継ぎ用サインイン、アリーナAIの切替を PlayerPrefs に保存する
 //	サウンド設定の保存・読み込みもここから行う
-public class Preferences : MonoBehaviour
-{
+public class Preferences : MonoBehaviour {
 	private const string c_keyName = "PrefsName";
 	private const string c_keyPass = "PrefsPass";
 	private const string c_keyEnable = "PrefsEnable";
@@ -30,8 +29,7 @@ public class Preferences : MonoBehaviour
 		}
 	}
 
-	void Awake()
-	{
+	void Awake() {
 		if (s_instance == null) {
 			s_instance = this;
 			DontDestroyOnLoad(gameObject);
@@ -40,16 +38,14 @@ public class Preferences : MonoBehaviour
 		}
 	}
 
-	void Start()
-	{
+	void Start() {
 		if (s_instance == this) {
 			Read();
 		}
 	}
 
 	//	保存データを読み込む
-	public void Read()
-	{
+	public void Read() {
 		m_exist = PlayerPrefs.HasKey(c_keyName) || PlayerPrefs.HasKey(c_keyPass) || PlayerPrefs.HasKey(c_keyCheck);
 		string name = PlayerPrefs.GetString(c_keyName, string.Empty);
 		string pass = PlayerPrefs.GetString(c_keyPass, string.Empty);
@@ -71,8 +67,7 @@ public class Preferences : MonoBehaviour
 	}
 
 	//	保存する（失敗したらfalse）
-	public bool Save()
-	{
+	public bool Save() {
 		try {
 			Write(m_name, m_password, m_enable);
 			PlayerPrefs.SetInt(c_keyAi, m_ai ? 1 : 0);
@@ -85,20 +80,17 @@ public class Preferences : MonoBehaviour
 		return true;
 	}
 
-	public string GetName()
-	{
+	public string GetName() {
 		return m_name;
 	}
 
-	public string GetPassword()
-	{
+	public string GetPassword() {
 		return m_password;
 	}
 
 	//	名前がない時の状態
 	//	true:初回起動、false:保存データ異常（first=trueは改竄、falseは破損）
-	public bool IsOK(out bool first)
-	{
+	public bool IsOK(out bool first) {
 		first = false;
 		if (m_tamper) {
 			first = true;
@@ -112,8 +104,7 @@ public class Preferences : MonoBehaviour
 	}
 
 	//	ログイン名とパスワードを設定して保存する（失敗したらfalse）
-	public bool Set(string name, string pass)
-	{
+	public bool Set(string name, string pass) {
 		m_name = name;
 		m_password = pass;
 		m_enable = false;
@@ -123,8 +114,7 @@ public class Preferences : MonoBehaviour
 	}
 
 	//	ログイン情報を初期化する
-	public void Reset(bool save)
-	{
+	public void Reset(bool save) {
 		m_name = string.Empty;
 		m_password = string.Empty;
 		m_enable = false;
@@ -137,8 +127,7 @@ public class Preferences : MonoBehaviour
 	}
 
 	//	ゲーム開始まで進んだログイン情報を有効にする
-	public void Enable()
-	{
+	public void Enable() {
 		if (!m_enable && !string.IsNullOrEmpty(m_name)) {
 			m_enable = true;
 			m_exist = true;
@@ -147,8 +136,7 @@ public class Preferences : MonoBehaviour
 	}
 
 	//	引き継ぎ用サインイン（ログイン名とパスワード）
-	public string GetSignIn()
-	{
+	public string GetSignIn() {
 		if (string.IsNullOrEmpty(m_name) || string.IsNullOrEmpty(m_password)) {
 			return string.Empty;
 		}
@@ -156,8 +144,7 @@ public class Preferences : MonoBehaviour
 	}
 
 	//	引き継いだサインインを保存する（Read()で反映、失敗したらfalse）
-	public bool SetSignIn(string s)
-	{
+	public bool SetSignIn(string s) {
 		if (string.IsNullOrEmpty(s)) {
 			return false;
 		}
@@ -175,19 +162,16 @@ public class Preferences : MonoBehaviour
 		return true;
 	}
 
-	public bool IsEnableAi()
-	{
+	public bool IsEnableAi() {
 		return m_ai;
 	}
 
-	public void SetEnableAi(bool e)
-	{
+	public void SetEnableAi(bool e) {
 		m_ai = e;
 		Save();
 	}
 
-	private void Write(string name, string pass, bool enable)
-	{
+	private void Write(string name, string pass, bool enable) {
 		if (string.IsNullOrEmpty(name) && string.IsNullOrEmpty(pass)) {
 			PlayerPrefs.DeleteKey(c_keyName);
 			PlayerPrefs.DeleteKey(c_keyPass);
@@ -202,8 +186,7 @@ public class Preferences : MonoBehaviour
 	}
 
 	//	改竄チェック用の値
-	private static string MakeCheck(string name, string pass, bool enable)
-	{
+	private static string MakeCheck(string name, string pass, bool enable) {
 		string s = "Prefs/" + name + "/" + pass + "/" + (enable ? "1" : "0");
 		SHA256 sha = SHA256.Create();
 		byte[] h = sha.ComputeHash(Encoding.UTF8.GetBytes(s));

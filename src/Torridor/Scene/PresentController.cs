@@ -4,8 +4,7 @@ using UnityEngine.UI;
 
 //	ログイン画面のプレゼント表示パネル
 //	受け取ったプレゼント・ボーナスを１件ずつ表示し、OKで次へ進む
-public class PresentController : MonoBehaviour
-{
+public class PresentController : MonoBehaviour {
 	private Text	m_desc;
 	private Image	m_item;
 	private Text	m_count;
@@ -15,8 +14,7 @@ public class PresentController : MonoBehaviour
 	private int		m_idx;
 	private bool	m_off = true;
 
-	void Awake()
-	{
+	void Awake() {
 		m_desc = transform.Find("DescText").GetComponent<Text>();
 		m_item = transform.Find("ItemImage").GetComponent<Image>();
 		m_count = transform.Find("CountText").GetComponent<Text>();
@@ -27,8 +25,7 @@ public class PresentController : MonoBehaviour
 	}
 
 	//	プレゼントを表示する
-	public void Setup(List<GiftData> gifts)
-	{
+	public void Setup(List<GiftData> gifts) {
 		m_gifts.Clear();
 		if (gifts != null) {
 			m_gifts.AddRange(gifts);
@@ -43,28 +40,24 @@ public class PresentController : MonoBehaviour
 		Disp();
 	}
 
-	public void Off()
-	{
+	public void Off() {
 		m_off = true;
 		gameObject.SetActive(false);
 	}
 
 	//	全て確認したらtrue
-	public bool IsOff()
-	{
+	public bool IsOff() {
 		return m_off;
 	}
 
-	private void Disp()
-	{
+	private void Disp() {
 		GiftData gift = m_gifts[m_idx];
 		m_desc.text = gift.GetDesc();
 		m_item.sprite = ResourceManager.Instance.GetItemImage(gift.GetId());
 		m_count.text = "×" + gift.Count().ToString();
 	}
 
-	private void OnOkClick()
-	{
+	private void OnOkClick() {
 		if (m_off) {
 			return;
 		}

@@ -2,21 +2,18 @@ using UnityEngine;
 using UnityEngine.UI;
 
 //	ログイン画面の読み込み進捗バー
-public class ProgressBarController : MonoBehaviour
-{
+public class ProgressBarController : MonoBehaviour {
 	private Transform	m_bar;
 	private Text	m_text;
 	private int		m_progress = -1;
 
-	void Awake()
-	{
+	void Awake() {
 		m_bar = transform.Find("ProgressBar");
 		m_text = transform.Find("ProgressText").GetComponent<Text>();
 	}
 
 	//	進捗(0～100)を設定
-	public void SetProgress(int per)
-	{
+	public void SetProgress(int per) {
 		per = Mathf.Clamp(per, 0, 100);
 		if (per == m_progress) {
 			return;

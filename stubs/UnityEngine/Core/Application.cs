@@ -1,5 +1,5 @@
 // Part of the Unity stand-in (core): Application, QualitySettings, Screen, Time, Debug, Input (settable touches),
-// SceneManagement. Host-set values: version, dataPath, persistentDataPath, bundleIdentifier, Screen size, touches.
+// SceneManagement. Host-set values: version, dataPath, persistentDataPath, Screen size, touches.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -18,8 +18,8 @@ namespace UnityEngine
 
 		/// <summary>Set by the host (the game's version string).</summary>
 		public static string version { get; set; } = "1.0";
-		/// <summary>The installed package's identifier (host-settable; this is not the maker's package).</summary>
-		public static string identifier { get; set; } = "com.example.haniworld";
+		/// <summary>The installed package's identifier (this is not the maker's package).</summary>
+		public static string identifier { get; } = "com.example.haniworld";
 		[Obsolete] public static string bundleIdentifier { get { return identifier; } }
 
 		/// <summary>The game's Assets folder: the repo's src/Assets found upward from the program (or the working directory), unless the host sets it.</summary>
@@ -79,20 +79,16 @@ namespace UnityEngine
 		public const int SystemSetting = -2;
 	}
 
-	public enum ScreenOrientation { Portrait = 1 }
-
 	public static class Screen
 	{
 		public static int width { get; set; } = 1080;
 		public static int height { get; set; } = 1920;
 		public static int sleepTimeout { get; set; } = SleepTimeout.SystemSetting;
-		public static ScreenOrientation orientation { get; set; } = ScreenOrientation.Portrait;
 
 		internal static void ResetState()
 		{
 			width = 1080; height = 1920;
 			sleepTimeout = SleepTimeout.SystemSetting;
-			orientation = ScreenOrientation.Portrait;
 		}
 	}
 

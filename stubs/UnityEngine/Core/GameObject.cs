@@ -161,35 +161,16 @@ namespace UnityEngine
 			return c;
 		}
 		public T GetComponent<T>() { return (T)(object)GetComponent(typeof(T)); }
-		public Component GetComponent(string type)
-		{
-			foreach (Component c in m_components)
-				if (!c.m_destroyed && (c.GetType().Name == type || c.GetType().FullName == type)) return c;
-			return null;
-		}
 		public bool TryGetComponent<T>(out T component) { component = (T)(object)FindComponent(typeof(T)); return component != null; }
 
-		public Component[] GetComponents(Type type)
-		{
-			List<Component> r = new List<Component>();
-			foreach (Component c in m_components)
-				if (!c.m_destroyed && type.IsInstanceOfType(c)) r.Add(c);
-			return r.ToArray();
-		}
 		public T[] GetComponents<T>()
 		{
 			List<T> r = new List<T>();
-			GetComponents(r);
+			foreach (Component c in m_components)
+				if (!c.m_destroyed && c is T) r.Add((T)(object)c);
 			return r.ToArray();
 		}
-		public void GetComponents<T>(List<T> results)
-		{
-			results.Clear();
-			foreach (Component c in m_components)
-				if (!c.m_destroyed && c is T) results.Add((T)(object)c);
-		}
 
-		public Component GetComponentInChildren(Type type) { return GetComponentInChildren(type, false); }
 		public Component GetComponentInChildren(Type type, bool includeInactive)
 		{
 			if (!includeInactive && !activeInHierarchy) return null;
@@ -203,7 +184,6 @@ namespace UnityEngine
 			return null;
 		}
 		public T GetComponentInChildren<T>() { return (T)(object)GetComponentInChildren(typeof(T), false); }
-		public T GetComponentInChildren<T>(bool includeInactive) { return (T)(object)GetComponentInChildren(typeof(T), includeInactive); }
 
 		public Component[] GetComponentsInChildren(Type type, bool includeInactive = false)
 		{
@@ -218,34 +198,12 @@ namespace UnityEngine
 				if (!c.m_destroyed && type.IsInstanceOfType(c)) r.Add(c);
 			foreach (Transform ch in m_transform.m_children) ch.m_gameObject.CollectInChildren(type, includeInactive, r);
 		}
-		public T[] GetComponentsInChildren<T>() { return GetComponentsInChildren<T>(false); }
-		public T[] GetComponentsInChildren<T>(bool includeInactive)
+		public T[] GetComponentsInChildren<T>()
 		{
-			Component[] a = GetComponentsInChildren(typeof(T), includeInactive);
+			Component[] a = GetComponentsInChildren(typeof(T), false);
 			T[] r = new T[a.Length];
 			for (int i = 0; i < a.Length; i++) r[i] = (T)(object)a[i];
 			return r;
-		}
-
-		public Component GetComponentInParent(Type type)
-		{
-			for (Transform t = m_transform; t != null; t = t.m_parent)
-			{
-				if (!t.m_gameObject.activeInHierarchy) continue;
-				Component c = t.m_gameObject.FindComponent(type);
-				if (c != null) return c;
-			}
-			return null;
-		}
-		public T GetComponentInParent<T>() { return (T)(object)GetComponentInParent(typeof(T)); }
-		public T[] GetComponentsInParent<T>(bool includeInactive = false)
-		{
-			List<T> r = new List<T>();
-			for (Transform t = m_transform; t != null; t = t.m_parent)
-				if (includeInactive || t.m_gameObject.activeInHierarchy)
-					foreach (Component c in t.m_gameObject.m_components)
-						if (!c.m_destroyed && c is T) r.Add((T)(object)c);
-			return r.ToArray();
 		}
 
 		// ---- lookup (strict: active scene objects only) ----

@@ -6,15 +6,13 @@ namespace UnityEngine
 {
 	public partial class Collider : Component
 	{
-		bool m_enabled = true;
-		public bool enabled { get { return m_enabled; } set { m_enabled = value; } }
 		public virtual Bounds bounds { get { return new Bounds(transform.position, Vector3.zero); } }
 		public bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance)
 		{
 			hitInfo = new RaycastHit();
 			float d;
 			if (!bounds.IntersectRay(ray, out d) || d > maxDistance) return false;
-			hitInfo = new RaycastHit(this, ray.GetPoint(d), d);
+			hitInfo = new RaycastHit(ray.GetPoint(d), d);
 			return true;
 		}
 	}
@@ -36,13 +34,11 @@ namespace UnityEngine
 
 	public struct RaycastHit
 	{
-		Collider m_collider;
 		Vector3 m_point;
 		float m_distance;
-		internal RaycastHit(Collider c, Vector3 point, float distance) { m_collider = c; m_point = point; m_distance = distance; }
-		public Vector3 point { get { return m_point; } set { m_point = value; } }
-		public float distance { get { return m_distance; } set { m_distance = value; } }
-		public Transform transform { get { return m_collider != null ? m_collider.transform : null; } }
+		internal RaycastHit(Vector3 point, float distance) { m_point = point; m_distance = distance; }
+		public Vector3 point { get { return m_point; } }
+		public float distance { get { return m_distance; } }
 	}
 
 	public static class Physics
@@ -59,7 +55,6 @@ namespace UnityEngine
 				if (!any || h.distance < hitInfo.distance) { hitInfo = h; any = true; }
 			return any;
 		}
-		public static bool Raycast(Ray ray, float maxDistance) { RaycastHit h; return Raycast(ray, out h, maxDistance); }
 
 		public static RaycastHit[] RaycastAll(Ray ray, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers)
 		{
@@ -67,7 +62,7 @@ namespace UnityEngine
 			foreach (Object o in Object.FindObjectsOfType(typeof(BoxCollider)))
 			{
 				BoxCollider b = (BoxCollider)o;
-				if (!b.enabled || (layerMask & (1 << b.gameObject.layer)) == 0) continue;
+				if ((layerMask & (1 << b.gameObject.layer)) == 0) continue;
 				RaycastHit h;
 				if (b.Raycast(ray, out h, maxDistance)) r.Add(h);
 			}

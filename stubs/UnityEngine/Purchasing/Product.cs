@@ -8,33 +8,23 @@ namespace UnityEngine.Purchasing
 
 	public class ProductDefinition
 	{
-		public ProductDefinition(string id, string storeSpecificId, ProductType type)
+		internal ProductDefinition(string id)
 		{
 			this.id = id;
-			this.storeSpecificId = storeSpecificId;
-			this.type = type;
 		}
 
 		public string id { get; private set; }
-		public string storeSpecificId { get; private set; }
-		public ProductType type { get; private set; }
 	}
 
 	public class ProductMetadata
 	{
-		public ProductMetadata(string priceString, string title, string description, string currencyCode, decimal localizedPrice)
+		internal ProductMetadata(string priceString, decimal localizedPrice)
 		{
 			localizedPriceString = priceString;
-			localizedTitle = title;
-			localizedDescription = description;
-			isoCurrencyCode = currencyCode;
 			this.localizedPrice = localizedPrice;
 		}
 
 		public string localizedPriceString { get; private set; }
-		public string localizedTitle { get; private set; }
-		public string localizedDescription { get; private set; }
-		public string isoCurrencyCode { get; private set; }
 		public decimal localizedPrice { get; private set; }
 	}
 

@@ -64,7 +64,7 @@ namespace UnityEngine.Purchasing
 				throw new ArgumentException("product id is empty", "id");
 			}
 			m_products.RemoveAll(p => p.id == id);
-			m_products.Add(new ProductDefinition(id, id, type));
+			m_products.Add(new ProductDefinition(id));
 			return this;
 		}
 	}
@@ -165,7 +165,7 @@ namespace UnityEngine.Purchasing
 				price = 0;
 			}
 			string priceString = "¥" + price.ToString("#,0", CultureInfo.InvariantCulture);
-			return new ProductMetadata(priceString, id, string.Empty, "JPY", price);
+			return new ProductMetadata(priceString, price);
 		}
 	}
 

@@ -3,11 +3,7 @@
 
 namespace UnityEngine
 {
-	public class AudioClip : Object
-	{
-		/// <summary>Seconds; a blank clip holds no samples.</summary>
-		public float length { get { return 0f; } }
-	}
+	public class AudioClip : Object { }
 
 	public class AudioSource : Behaviour
 	{

@@ -1,6 +1,6 @@
 // Part of the Unity stand-in (rendering): Camera. Nothing is rendered; the projection is a plain pinhole
-// (or orthographic) camera at its transform's position and rotation, looking along its forward (+z when
-// unrotated), over the pixel rectangle `rect` of the screen, so that rays from touches reach colliders.
+// camera at its transform's position and rotation, looking along its forward (+z when unrotated), over
+// the pixel rectangle `rect` of the screen, so that rays from touches reach colliders.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -9,13 +9,11 @@ namespace UnityEngine
 
 	public sealed class Camera : Behaviour
 	{
+		const float k_NearClipPlane = 0.3f;
 		float m_FieldOfView = 60f;
 		Rect m_Rect = new Rect(0f, 0f, 1f, 1f);
 
 		public float fieldOfView { get { return m_FieldOfView; } set { m_FieldOfView = Mathf.Clamp(value, 0.00001f, 179f); } }
-		public bool orthographic { get; set; }
-		public float orthographicSize { get; set; } = 5f;
-		public float nearClipPlane { get; set; } = 0.3f;
 		public TransparencySortMode transparencySortMode { get; set; }
 
 		/// <summary>Normalized viewport rectangle on the screen.</summary>
@@ -73,25 +71,15 @@ namespace UnityEngine
 
 		float HalfHeightAt(float distance)
 		{
-			return orthographic ? orthographicSize : distance * Mathf.Tan(m_FieldOfView * 0.5f * Mathf.Deg2Rad);
+			return distance * Mathf.Tan(m_FieldOfView * 0.5f * Mathf.Deg2Rad);
 		}
 
 		public Ray ViewportPointToRay(Vector3 position)
 		{
 			float sx = position.x * 2f - 1f, sy = position.y * 2f - 1f;
-			float near = nearClipPlane;
-			Vector3 local, dir;
-			if (orthographic)
-			{
-				local = new Vector3(sx * orthographicSize * aspect, sy * orthographicSize, near);
-				dir = Vector3.forward;
-			}
-			else
-			{
-				float h = HalfHeightAt(1f);
-				dir = new Vector3(sx * h * aspect, sy * h, 1f);
-				local = dir * near;
-			}
+			float h = HalfHeightAt(1f);
+			Vector3 dir = new Vector3(sx * h * aspect, sy * h, 1f);
+			Vector3 local = dir * k_NearClipPlane;
 			Quaternion rot = transform.rotation;
 			return new Ray(transform.position + rot * local, rot * dir);
 		}

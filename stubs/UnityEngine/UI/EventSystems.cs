@@ -42,8 +42,6 @@ namespace UnityEngine.EventSystems
 		public float index;
 		public int depth;
 		public int sortingOrder;
-		public Vector3 worldPosition;
-		public Vector2 screenPosition;
 
 		public bool isValid { get { return gameObject != null; } }
 		public void Clear() { this = default(RaycastResult); }
@@ -104,8 +102,6 @@ namespace UnityEngine.EventSystems
 				r.index = raycastResults.Count;
 				r.depth = Depth(order[i].transform);
 				r.sortingOrder = SortingOrder(order[i]);
-				r.screenPosition = eventData.position;
-				r.worldPosition = new Vector3(eventData.position.x, eventData.position.y, 0f);
 				raycastResults.Add(r);
 			}
 		}

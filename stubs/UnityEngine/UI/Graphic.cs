@@ -63,7 +63,6 @@ namespace UnityEngine.UI
 		public Vector3 normal;
 		public Color32 color;
 		public Vector2 uv0;
-		public Vector2 uv1;
 
 		public static UIVertex simpleVert = new UIVertex
 		{
@@ -71,7 +70,6 @@ namespace UnityEngine.UI
 			normal = Vector3.back,
 			color = new Color32(255, 255, 255, 255),
 			uv0 = Vector2.zero,
-			uv1 = Vector2.zero,
 		};
 	}
 

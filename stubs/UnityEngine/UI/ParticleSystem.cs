@@ -54,13 +54,9 @@ namespace UnityEngine
 		void OnEnable() { Play(); }
 		void OnDisable() { m_Playing = false; }
 
-		public void Play() { Play(true); }
-		public void Play(bool withChildren) { m_Playing = true; m_StartTime = Time.time; }
-		public void Stop() { Stop(true); }
-		public void Stop(bool withChildren) { m_Playing = false; }
+		public void Play() { m_Playing = true; m_StartTime = Time.time; }
 
-		public bool IsAlive() { return IsAlive(true); }
-		public bool IsAlive(bool withChildren)
+		public bool IsAlive()
 		{
 			if (!m_Playing) return false;
 			return Time.time - m_StartTime < m_Duration + m_StartLifetime.constant;

@@ -15,8 +15,6 @@ namespace UnityEngine.UI
 		public Color highlightedColor;
 		public Color pressedColor;
 		public Color disabledColor;
-		public float colorMultiplier;
-		public float fadeDuration;
 
 		public static ColorBlock defaultColorBlock
 		{
@@ -27,8 +25,6 @@ namespace UnityEngine.UI
 				c.highlightedColor = new Color32(245, 245, 245, 255);
 				c.pressedColor = new Color32(200, 200, 200, 255);
 				c.disabledColor = new Color32(200, 200, 200, 128);
-				c.colorMultiplier = 1f;
-				c.fadeDuration = 0.1f;
 				return c;
 			}
 		}
