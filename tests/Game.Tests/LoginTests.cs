@@ -249,4 +249,32 @@ public class LoginTests
 			NCMBServer.TimeOffset = TimeSpan.Zero;
 		}
 	}
+
+	[Fact]
+	public void LinksAreUsableAgainOnTheWayBackAndANightAwayEndsInTheDayChange()
+	{
+		try {
+			ServerClock(new DateTime(2030, 6, 10, 3, 50, 0));
+			Play.Start();
+			Play.SignUp();
+			Play.ToScene(SceneChanger.eScene.Player);
+			Assert.True(Host.Click("PlayerPanel/SettingButton"));
+			Host.Run(10);
+			// each link leaves for the browser; back in the game it can be pressed again
+			foreach (string link in new[] { "HomeButton", "HomeButton", "HelpButton", "HelpButton" }) {
+				Assert.True(Host.Click("SettingPanel/" + link));
+				Host.Run(30);
+			}
+			Assert.Equal(2, Host.Log.FindAll(l => l == "[Log] Application.OpenURL: https://www.game.example/").Count);
+			Assert.Equal(2, Host.Log.FindAll(l => l == "[Log] Application.OpenURL: https://www.game.example/help/").Count);
+
+			// away from 03:50 to 04:30: the time is taken again on the way back, and the new day logs in again
+			Host.Pause(2400f);
+			Assert.True(Host.Run(600, () => GameMode.Instance.GetQuit() == GameMode.eQuit.Login) < 600);
+			Assert.True(Play.Screen("データ更新のため再接続します"));
+			Assert.Equal("", Play.Errors());
+		} finally {
+			NCMBServer.TimeOffset = TimeSpan.Zero;
+		}
+	}
 }

@@ -50,7 +50,7 @@ public class PlayerTests
 	}
 
 	[Fact]
-	public void PlayerInfoAndSettingsKeptAcrossAStartWithLinksAndTheIdInKana()
+	public void PlayerInfoAndSettingsKeptAcrossAStartWithTheIdInKana()
 	{
 		string dir = Play.Start();
 		Play.SignUp("ハニオ");
@@ -70,13 +70,6 @@ public class PlayerTests
 		SetToggle("SettingPanel/BgmToggle", false);
 		SetToggle("SettingPanel/AiToggle", false);
 		Assert.True(Play.Screen("SE    OFF") && Play.Screen("BGM   OFF") && Play.Screen("アリーナAI OFF"));
-
-		Assert.True(Host.Click("SettingPanel/HomeButton"));
-		Host.Run(30);
-		Assert.True(Host.Click("SettingPanel/HelpButton"));
-		Host.Run(30);
-		Assert.Contains("[Log] Application.OpenURL: https://www.game.example/", Host.Log);
-		Assert.Contains("[Log] Application.OpenURL: https://www.game.example/help/", Host.Log);
 
 		Assert.True(Host.Click("SettingPanel/KanaButton"));
 		Host.Run(30);

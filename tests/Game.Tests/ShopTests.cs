@@ -106,23 +106,29 @@ public class ShopTests
 	}
 
 	// a store purchase that follows a card bought for Gp ends with the tabs and the record button free again,
-	// and holds the daily reset no longer than the purchase
+	// and a night away from the shop after it still ends in the day change
 	[Fact]
 	public void AfterAStorePurchaseTheTabsAndTheDailyResetAreFreeAgain()
 	{
-		ToShop();
-		Buy("カード");
-		Message("カードを購入しました");
-		Assert.True(Host.Click("CardPanel/OkButton"));
-		Host.Run(5);
-		Assert.True(Host.FindButton("TabPanel/BookButton").interactable);
+		try {
+			NCMB.Internal.NCMBServer.TimeOffset = new System.DateTime(2030, 6, 9, 18, 50, 0) - System.DateTime.UtcNow;
+			ToShop();
+			Buy("カード");
+			Message("カードを購入しました");
+			Assert.True(Host.Click("CardPanel/OkButton"));
+			Host.Run(5);
+			Assert.True(Host.FindButton("TabPanel/BookButton").interactable);
 
-		UnityEngine.Purchasing.StandardPurchasingModule.PayNextPurchase();
-		Buy("GP 500");
-		Message("GP 500を購入しました");
-		Host.Run(5);
-		Assert.True(Host.FindButton("TabPanel/BookButton").interactable);
-		Assert.True(Host.FindButton("BottomBg/RecordButton").interactable);
-		Assert.False(Play.Field<bool>(SystemTimer.Instance, "m_disableReset"));
+			UnityEngine.Purchasing.StandardPurchasingModule.PayNextPurchase();
+			Buy("GP 500");
+			Message("GP 500を購入しました");
+			Host.Run(5);
+			Assert.True(Host.FindButton("TabPanel/BookButton").interactable);
+			Assert.True(Host.FindButton("BottomBg/RecordButton").interactable);
+			Host.Pause(3600f);
+			Assert.True(Host.Run(600, () => GameMode.Instance.GetQuit() == GameMode.eQuit.Login) < 600);
+		} finally {
+			NCMB.Internal.NCMBServer.TimeOffset = System.TimeSpan.Zero;
+		}
 	}
 }
