@@ -159,7 +159,10 @@ public static partial class Host
 		ev.m_ReplayUIPrefab = replay.gameObject;
 
 		GameObject hand = Child(area, "HandPanel");
-		Add<ToggleGroup>(hand);
+		Add<ToggleGroup>(hand).allowSwitchOff = true;	// a played card's toggle is switched off (ClearMenu)
+		// the hand along the bottom, below the board: four cards side by side (DuelDisplay spaces them by width / 4)
+		Size(hand, 880f, 240f);
+		((RectTransform)hand.transform).anchoredPosition = new Vector2(0f, 140f - H / 2f);
 		d.m_HandPanel = hand;
 		Toggle ai0 = Add<Toggle>(Child(area, "AiToggle0"));
 		Toggle ai1 = Add<Toggle>(Child(area, "AiToggle1"));
@@ -191,6 +194,7 @@ public static partial class Host
 		}
 
 		GameObject handCard = Prefab("HandCard");
+		Size(handCard, 200f, 240f);
 		handCard.AddComponent<Image>();
 		handCard.AddComponent<HandToggle>();
 		Image(handCard, "Image");

@@ -2,9 +2,11 @@
  * Stand-in for the "pellevio" native plug-in: the duel engine behind EvviTor and the sprite
  * data behind SpriteMesh. Own code written from the callers, with small deterministic rules:
  *
- *  - Cards 0..50 (GetCardData): 0..30 creatures, 31..49 spells, 50 the cepter itself. Cost,
- *    HP, power, speed, range and spell kind follow from the id (card_stats), +10 % per level; the
- *    master data's card table (cardNew.bytes) shows the same cost, power, HP, movement and range.
+ *  - Cards 0..50 (GetCardData): 0..30 creatures, 31..49 spells, 50 the cepter itself. A
+ *    creature's cost, HP, power, speed, range, attack interval and flying follow from the id
+ *    (card_stats), +10 % per level; what it attacks (ground, ground and air, air, only the base) is
+ *    its row's target. A spell's cost follows from the id; its kind, amount, reach and seconds
+ *    are its row. The master data's card table (cardNew.bytes) shows the same values at level 1.
  *  - SetupDuel: both books (shuffled with the seed), levels, HP (0 = 300 x 1.1^(level-1)) and
  *    the seed. Hands of four; the next card comes from the book 18 frames after a play, the
  *    played card goes to the back of the book.
@@ -13,8 +15,9 @@
  *  - UseCard queues a play at a frame; it is made when that frame is simulated and only if its
  *    cost is paid. A creature appears in its lane between the own base and the frontline, walks
  *    to the other cepter, fights what it meets (ranged ones fire bullets) and hits the other
- *    cepter's HP. Spells: a blast in the lane, a lasting zone (an enchant), a strike on the
- *    other cepter, or a heal of the own cepter. Each cepter shoots at creatures near its base.
+ *    cepter's HP. Spells: a hit on the one enemy creature nearest the point or on all in reach,
+ *    or a lasting zone (an enchant) that each second hits the enemy creatures or heals the own
+ *    ones in reach. Each cepter shoots at creatures near its base.
  *  - An input for a frame that has already been simulated (a late PvP input) makes the engine
  *    re-simulate from the start with the sorted input log (time, cepter, arrival).
  *  - The AI of a cepter (cepter 1 when SetupDuel's enemyAi is set, else SetCepterAi) picks a
@@ -159,10 +162,10 @@ CHECK_SIZE(check_info, SpriteInfo, 24);
 #define FRONT_BORDER	50000
 #define CEPTER_RANGE	20000		/* a cepter shoots at creatures this close to its base */
 #define SHOT_SPEED	700
-#define ZONE_FRAMES	360
 #define ROUTE_Z		18.0f
 
-enum { SPELL_NORMAL = 0, SPELL_INSIDE = 1, SPELL_INSIDE_WHOLE = 2, SPELL_SELF = 3, SPELL_ENEMY = 4, SPELL_TWIN = 5 };
+enum { SPELL_NORMAL = 0, SPELL_INSIDE = 1 };
+enum { KIND_SINGLE, KIND_AREA, KIND_LASTING, KIND_HEAL };	/* 単体攻撃, 範囲攻撃, 持続攻撃, 回復 */
 enum { MOTION_WALK = 0, MOTION_ATTACK = 1, MOTION_DAMAGE = 2, MOTION_WAIT = 3, MOTION_JOY = 4 };
 enum { EV_INIT = 0, EV_DAMAGE = 1, EV_CAST = 2, EV_EXPLOSION = 3, EV_DEAD = 4, EV_BULLET = 5 };
 enum { BIT_RAGE = 0x02, BIT_DAMAGED = 0x10 };
@@ -175,8 +178,10 @@ typedef struct {
 	int range;			/* 1/1000 units */
 	int interval;			/* frames between attacks */
 	int ranged, fly, twin;
-	int spell;			/* SpellTarget of a spell */
+	int spell, kind;		/* SpellTarget and kind of a spell */
 	int radius;			/* units */
+	int frames;			/* a lasting spell's */
+	char aim;			/* what a creature attacks: g ground, a ground and air, s air, b the base */
 	int size;			/* 0 large, 1 small */
 } Stats;
 
@@ -206,19 +211,26 @@ static void card_stats(int id, int level, Stats *s)
 		s->interval = 50 + (id % 3) * 15;
 		s->size = s->cost >= 5 ? 0 : 1;
 		s->radius = 2;
+		s->aim = id < CEPTER_CARD ? "gagggggagaggggaasggabgggaggaaga"[id] : 'a';
 	} else {
-		static const int kinds[4] = { SPELL_NORMAL, SPELL_INSIDE, SPELL_ENEMY, SPELL_SELF };
+		/* kind, reach (m = units), seconds and amount (a hit, or per second while it lasts), as the
+		   card's row; per level a hit grows by 7, a per-second amount by 1 (the row's spec F, E) */
+		static const struct { uint8_t kind, radius, seconds; int16_t amount; } rows[19] = {
+			{ KIND_SINGLE, 5, 0, 30 }, { KIND_HEAL, 10, 8, 5 }, { KIND_LASTING, 6, 5, 15 },
+			{ KIND_HEAL, 10, 10, 8 }, { KIND_AREA, 4, 0, 40 }, { KIND_LASTING, 6, 6, 10 },
+			{ KIND_HEAL, 10, 8, 6 }, { KIND_SINGLE, 2, 0, 80 }, { KIND_AREA, 8, 0, 50 },
+			{ KIND_SINGLE, 10, 0, 25 }, { KIND_LASTING, 6, 3, 25 }, { KIND_LASTING, 6, 6, 20 },
+			{ KIND_HEAL, 10, 10, 12 }, { KIND_LASTING, 10, 5, 20 }, { KIND_AREA, 12, 0, 60 },
+			{ KIND_LASTING, 8, 8, 15 }, { KIND_HEAL, 10, 10, 10 }, { KIND_AREA, 5, 0, 120 },
+			{ KIND_AREA, 15, 0, 150 }
+		};
 		s->type = 1;
 		s->cost = 2 + id % 4;					/* 2..5 */
-		s->spell = kinds[id % 4];
-		switch (s->spell) {
-		case SPELL_NORMAL: s->power = 20 + 15 * s->cost; break;	/* blast */
-		case SPELL_INSIDE: s->power = 8 + 4 * s->cost; break;	/* per second in the zone */
-		case SPELL_ENEMY:  s->power = 10 + 8 * s->cost; break;	/* strike on the cepter */
-		default:           s->power = 15 + 10 * s->cost; break;	/* heal */
-		}
-		s->power = s->power * scale / 10;
-		s->radius = 6 + (id % 3) * 2;
+		s->kind = rows[id - 31].kind;
+		s->spell = s->kind <= KIND_AREA ? SPELL_NORMAL : SPELL_INSIDE;
+		s->frames = rows[id - 31].seconds * 60;
+		s->power = rows[id - 31].amount + level * (s->frames ? 1 : 7);
+		s->radius = rows[id - 31].radius;
 	}
 }
 
@@ -240,6 +252,7 @@ static int32_t cepter_value(int32_t base, int level)
 typedef struct {
 	int16_t card, level;		/* card < 0: empty slot */
 	uint8_t route, fly, ranged, rage;
+	char aim;
 	int32_t hp, mhp, power;
 	int32_t dist;			/* from the owner's base */
 	int32_t y;			/* height */
@@ -264,7 +277,7 @@ typedef struct {
 
 typedef struct {
 	int16_t card;			/* < 0: empty */
-	uint8_t route;
+	uint8_t route, heal;
 	int32_t dist, radius, power;
 	int16_t left;
 } Zone;
@@ -516,6 +529,7 @@ static void spawn_unit(State *st, Side *s, int slot, int card, int level, int ro
 	u->route = (uint8_t)route;
 	u->fly = (uint8_t)cs.fly;
 	u->ranged = (uint8_t)cs.ranged;
+	u->aim = cs.aim;
 	u->hp = u->mhp = cs.hp;
 	u->power = cs.power;
 	u->dist = dist;
@@ -597,8 +611,9 @@ static void fire_shot(Duel *d, int side, int card, int route, int32_t dist, int3
 	}
 }
 
-/* the nearest live creature of the other side in a lane, ahead of dist; returns the gap */
-static int nearest_enemy(Side *e, int route, int32_t dist, int32_t *gap)
+/* the nearest live creature of the other side in a lane, ahead of dist, of those that aim takes on
+   (g ground, s flying, a both, b none); returns the gap */
+static int nearest_enemy(Side *e, int route, int32_t dist, char aim, int32_t *gap)
 {
 	int k, best = -1;
 	int32_t bestGap = 0;
@@ -606,7 +621,7 @@ static int nearest_enemy(Side *e, int route, int32_t dist, int32_t *gap)
 	for (k = 0; k < UNIT_MAX; k++) {
 		Unit *v = &e->unit[k];
 		int32_t g;
-		if (v->card < 0 || v->dying || v->route != route) continue;
+		if (v->card < 0 || v->dying || v->route != route || aim == 'b' || aim == (v->fly ? 'g' : 's')) continue;
 		g = (LANE - v->dist) - dist;
 		if (g < -2000) continue;
 		if (best < 0 || g < bestGap) {
@@ -652,21 +667,25 @@ static void play_card(Duel *d, int side, const Input *in)
 		float x = world_x(side, at), z = route_z(route);
 		int32_t r = cs.radius * 1000;
 
-		switch (cs.spell) {
-		case SPELL_NORMAL:
+		if (cs.spell == SPELL_NORMAL) {
+			int best = -1;
+			int32_t bestGap = 0;
 			add_event(d, EV_CAST, x, 0.0f, z, c.card | ((int32_t)c.serial << 16), side);
 			add_event(d, EV_EXPLOSION, x, 0.0f, z, cs.radius, c.card);
 			for (k = 0; k < UNIT_MAX; k++) {
 				Unit *v = &e->unit[k];
-				int32_t dd = (LANE - v->dist) - at;
-				if (v->card >= 0 && !v->dying && v->route == route && dd <= r && dd >= -r) {
-					int crit;
-					int32_t dmg = roll_damage(st, cs.power, &crit);
-					hit_unit(d, side ^ 1, k, dmg, crit);
+				int32_t dd = abs((LANE - v->dist) - at);
+				if (v->card >= 0 && !v->dying && v->route == route && dd <= r) {
+					if (cs.kind == KIND_AREA) {
+						hit_unit(d, side ^ 1, k, cs.power, 0);
+					} else if (best < 0 || dd < bestGap) {
+						best = k;
+						bestGap = dd;
+					}
 				}
 			}
-			break;
-		case SPELL_INSIDE:
+			if (best >= 0) hit_unit(d, side ^ 1, best, cs.power, 0);
+		} else {
 			k = 0;
 			while (k < ZONE_MAX && s->zone[k].card >= 0) k++;
 			if (k == ZONE_MAX) {
@@ -678,21 +697,8 @@ static void play_card(Duel *d, int side, const Input *in)
 			s->zone[k].dist = at;
 			s->zone[k].radius = r;
 			s->zone[k].power = cs.power;
-			s->zone[k].left = ZONE_FRAMES;
-			break;
-		case SPELL_ENEMY:
-			add_event(d, EV_CAST, world_x(side, LANE), 6.0f, 0.0f, c.card | ((int32_t)c.serial << 16), side);
-			{
-				int crit;
-				int32_t dmg = roll_damage(st, cs.power, &crit);
-				hit_cepter(d, side ^ 1, dmg, crit);
-			}
-			break;
-		default:	/* SPELL_SELF */
-			add_event(d, EV_CAST, world_x(side, 0), 6.0f, 0.0f, c.card | ((int32_t)c.serial << 16), side);
-			s->hp += cs.power;
-			if (s->hp > s->mhp) s->hp = s->mhp;
-			break;
+			s->zone[k].left = (int16_t)cs.frames;
+			s->zone[k].heal = cs.kind == KIND_HEAL;
 		}
 	}
 	/* paid: the card goes to the back of the book */
@@ -751,7 +757,7 @@ static void step_unit(Duel *d, int side, int slot)
 	u->rage = u->hp * 3 < u->mhp;
 
 	/* target: a creature in reach, else the other cepter when at its base, else walk on */
-	target = nearest_enemy(e, u->route, u->dist, &gap);
+	target = nearest_enemy(e, u->route, u->dist, u->aim, &gap);
 	if (target < 0 || gap > u->range) {
 		if (u->dist < LANE - BASE_REACH - u->range) {
 			/* walk, but stop where the first enemy ahead comes into reach */
@@ -832,15 +838,18 @@ static void step_shot(Duel *d, int side, int slot)
 static void step_zone(Duel *d, int side, int slot)
 {
 	Zone *z = &d->st.side[side].zone[slot];
-	Side *e = &d->st.side[side ^ 1];
+	Side *t = &d->st.side[side ^ !z->heal];		/* the enemy, or the own side for a heal */
 	int k;
 
 	if (z->card < 0) return;
 	if (z->left % 60 == 0) {
 		for (k = 0; k < UNIT_MAX; k++) {
-			Unit *v = &e->unit[k];
-			int32_t dd = (LANE - v->dist) - z->dist;
-			if (v->card >= 0 && !v->dying && v->route == z->route && dd <= z->radius && dd >= -z->radius) {
+			Unit *v = &t->unit[k];
+			int32_t dd = (z->heal ? v->dist : LANE - v->dist) - z->dist;
+			if (v->card < 0 || v->dying || v->route != z->route || dd > z->radius || dd < -z->radius) continue;
+			if (z->heal) {
+				v->hp = v->hp + z->power < v->mhp ? v->hp + z->power : v->mhp;
+			} else {
 				hit_unit(d, side ^ 1, k, z->power, 0);
 			}
 		}
@@ -1014,17 +1023,24 @@ static void ai_think(Duel *d, int i)
 		pos = s->frontline[route] / 1000;
 		if (threat[route] && near[route] / 1000 - 8 < pos) pos = near[route] / 1000 - 8;
 		if (pos < 0) pos = 0;
-	} else if (cs.spell == SPELL_NORMAL || cs.spell == SPELL_INSIDE) {
+	} else if (cs.kind == KIND_HEAL) {
+		pos = -1;			/* onto a hurt own creature */
+		for (k = 0; k < UNIT_MAX; k++) {
+			if (s->unit[k].card >= 0 && !s->unit[k].dying && s->unit[k].hp < s->unit[k].mhp) {
+				route = s->unit[k].route;
+				pos = s->unit[k].dist / 1000;
+			}
+		}
+		if (pos < 0) {
+			d->aiSerial[i] = 0;	/* no need to heal yet */
+			return;
+		}
+	} else {
 		if (threat[0] + threat[1] == 0) {
 			d->aiSerial[i] = 0;	/* nothing to hit: pick another card next time */
 			return;
 		}
 		pos = near[route] / 1000;
-	} else if (cs.spell == SPELL_SELF && s->hp * 10 > s->mhp * 8) {
-		d->aiSerial[i] = 0;		/* no need to heal yet */
-		return;
-	} else {
-		pos = 50;
 	}
 	d->aiHand[i] = hp;
 	d->aiRoute[i] = route;
@@ -1061,21 +1077,6 @@ BOOL32 LibFinalize(void)
 		free(d);
 	}
 	return 1;
-}
-
-uint32_t GetVersion(void)
-{
-	return 0x00010000u;
-}
-
-void GetCpuInfo(char *buf, int32_t n)
-{
-	static const char info[] = "generic";
-
-	if (buf != NULL && n > 0) {
-		strncpy(buf, info, (size_t)n - 1);
-		buf[n - 1] = '\0';
-	}
 }
 
 BOOL32 GetCardData(CardDataCore *list, int32_t n)

@@ -70,4 +70,75 @@ public class DuelTests
 		Assert.True(result);
 		Assert.Equal("", Play.Errors());
 	}
+
+	// the hand slot holding a card (by id) that is playable now, else -1
+	static int PlayableSlot(int id)
+	{
+		EvviTor.World w = Play.World();
+		for (int i = 0; i < 4; i++) {
+			if (w.m_MenuItemState[i] == 0 && w.m_Cepter[0].m_Hand[i].m_BaseId == id - 1) {
+				return i;
+			}
+		}
+		return -1;
+	}
+
+	// A spell of the book played by touch onto a creature of a side (one the spell does not kill): in the frame
+	// it lands the creature's HP moves by the amount its card row shows (level 1), for the kind the row names.
+	static void Cast(int id, string kind, int side)
+	{
+		Card card = PlayerData.Instance.GetCard(id);
+		string amount;
+		card.GetParam(0, false, out amount);
+		float delta = float.Parse(amount.Split('/')[0]) * (side == 0 ? 1f : -1f);
+		Assert.Equal(kind, card.GetAbility());
+		int slot = -1, unit = -1;
+		Assert.True(Host.Run(6000, () => {
+			slot = PlayableSlot(id);
+			unit = Array.FindIndex(Play.World().m_Cepter[side].m_Creature, c => c.m_CardId >= 0 && c.m_Hp > -delta && c.m_Hp < c.m_Mhp - delta);
+			return slot >= 0 && unit >= 0;
+		}) < 6000);
+		EvviTor.Creature target = Play.World().m_Cepter[side].m_Creature[unit];
+		ushort serial = Play.World().m_Cepter[0].m_Hand[slot].m_Serial;
+		Play.PlayCard(slot, target.m_Route, target.m_PositionX);
+		float hp = 0f;
+		Assert.True(Host.Run(60, () => {
+			EvviTor.World w = Play.World();
+			bool inHand = Array.Exists(w.m_Cepter[0].m_Hand, h => h.m_Serial == serial);
+			hp = inHand ? w.m_Cepter[side].m_Creature[unit].m_Hp : hp;
+			return !inHand;
+		}) < 60);
+		Host.Touch();
+		Assert.Equal(hp + delta, Play.World().m_Cepter[side].m_Creature[unit].m_Hp);
+	}
+
+	[Fact]
+	public void EachKindOfSpellHitsOrHealsACreatureByItsCardRow()
+	{
+		Play.Start();
+		Play.SignUp();
+		// the book: a unit and a spell of each kind (the spells but いやしの土 got through the game's item path), then a quest duel
+		PlayerData pd = PlayerData.Instance;
+		bool isNew;
+		int[] book = { 1, 33, 41, 46, 45, -1 };
+		for (int i = 0; i < book.Length; i++) {
+			Assert.True(book[i] < 34 || pd.GetItem(0, 99 + book[i], 1, false, out isNew));
+			Assert.True(pd.GetCurrentBook().SetId(i, book[i], false));
+		}
+		Play.ToScene(SceneChanger.eScene.Quest);
+		Assert.True(Host.Click("QuestItem(Clone)/PlayButton"));
+		Assert.True(Host.Run(600, () => Host.SceneName == "Main") < 600);
+		Assert.True(Host.Run(1200, () => { Host.Click("EffectStartMessage(Clone)/OkButton"); return Play.World().m_Time > 0; }) < 1200);
+
+		// the unit onto lane 0 (the heal goes onto it once it is hurt), then the spells
+		Assert.True(Host.Run(600, () => PlayableSlot(1) >= 0) < 600);
+		Play.PlayCard(PlayableSlot(1), 0, -40f);
+		Assert.True(Host.Run(60, () => Units(0) > 0) < 60);
+		Host.Touch();
+		Cast(33, "回復", 0);
+		Cast(41, "単体攻撃", 1);
+		Cast(46, "範囲攻撃", 1);
+		Cast(45, "持続攻撃", 1);
+		Assert.Equal("", Play.Errors());
+	}
 }

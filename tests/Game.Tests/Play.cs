@@ -115,18 +115,23 @@ public static class Play
 		return Field<EvviTor.World>(Evvi(), "m_World");
 	}
 
-	// a hand card tapped, then a touch on a lane (0: display z +18, 1: z -18) at display x (-50 my base .. +50)
+	// a hand card tapped where it lies on the screen, then a touch on a lane (0: display z +18, 1: z -18) at display x (-50 my base .. +50)
 	public static void PlayCard(int slot, int route, float x)
 	{
 		GameObject[] hand = Field<GameObject[]>(Evvi().GetComponent<DuelDisplay>(), "m_HandButtonList");
-		hand[slot].GetComponent<HandToggle>().OnPointerClick(new PointerEventData(EventSystem.current));
+		Vector3[] c = new Vector3[4];
+		((RectTransform)hand[slot].transform).GetWorldCorners(c);
+		foreach (TouchPhase phase in new[] { TouchPhase.Began, TouchPhase.Ended }) {
+			Host.Touch(Host.MakeTouch((c[0] + c[2]) / 2f, phase));
+			Host.Run(1);
+		}
 		Vector3 p = Camera.main.WorldToScreenPoint(new Vector3(x, 0f, route == 0 ? 18f : -18f));
 		Host.Touch(Host.MakeTouch(new Vector2(p.x, p.y), TouchPhase.Ended));
 	}
 
 	// A duel in the Main scene played as a player does: the start messages paged through, then (if play) every
 	// card as soon as it is playable: a creature onto the lane where an enemy comes nearest (else the lanes by
-	// turns), a blast onto that enemy, a heal when HP runs low. Returns the result effect's name when it shows.
+	// turns), a blast onto that enemy once the mana is full, a heal when HP runs low. Returns the result effect's name when it shows.
 	public static string PlayDuel(bool play)
 	{
 		Assert.True(Host.Run(1200, () => { Host.Click("EffectStartMessage(Clone)/OkButton"); return Evvi() != null && World().m_Time > 0; }) < 1200);
@@ -158,7 +163,7 @@ public static class Play
 					PlayCard(i, route, 0f);
 					break;
 				}
-				if ((target == (int)EvviTor.SpellTarget.Normal || target == (int)EvviTor.SpellTarget.Inside) && threat) {
+				if ((target == (int)EvviTor.SpellTarget.Normal || target == (int)EvviTor.SpellTarget.Inside) && threat && w.m_Cepter[0].m_Mana >= 10f) {
 					PlayCard(i, route, near[route] - 50f);
 					break;
 				}

@@ -75,6 +75,34 @@ namespace UnityEngine.EventSystems
 		protected override void OnEnable() { base.OnEnable(); s_Systems.Add(this); }
 		protected override void OnDisable() { s_Systems.Remove(this); base.OnDisable(); }
 
+		readonly Dictionary<int, IPointerClickHandler> m_Pressed = new Dictionary<int, IPointerClickHandler>();
+
+		/// <summary>The touch input module's part: a touch (Input.touches) that begins and ends on the same
+		/// click handler (the topmost Graphic under it or its nearest parent with one) clicks it.</summary>
+		protected virtual void Update()
+		{
+			if (current != this) return;
+			foreach (Touch t in Input.touches)
+			{
+				PointerEventData data = new PointerEventData(this) { position = t.position };
+				List<RaycastResult> hits = new List<RaycastResult>();
+				RaycastAll(data, hits);
+				IPointerClickHandler h = hits.Count > 0 ? ClickHandler(hits[0].gameObject.transform) : null;
+				IPointerClickHandler pressed;
+				if (t.phase == TouchPhase.Began) m_Pressed[t.fingerId] = h;
+				else if (t.phase == TouchPhase.Ended && m_Pressed.TryGetValue(t.fingerId, out pressed) && m_Pressed.Remove(t.fingerId) && h != null && h == pressed)
+					h.OnPointerClick(data);
+			}
+		}
+
+		static IPointerClickHandler ClickHandler(Transform t)
+		{
+			for (; t != null; t = t.parent)
+				foreach (Behaviour b in t.GetComponents<Behaviour>())
+					if (b is IPointerClickHandler && b.isActiveAndEnabled) return (IPointerClickHandler)b;
+			return null;
+		}
+
 		public void RaycastAll(PointerEventData eventData, List<RaycastResult> raycastResults)
 		{
 			raycastResults.Clear();
