@@ -38,13 +38,6 @@ public class BookTests
 		return null;
 	}
 
-	static Vector2 Centre(Transform t)
-	{
-		var v = new Vector3[4];
-		((RectTransform)t).GetWorldCorners(v);
-		return new Vector2((v[0].x + v[2].x) / 2, (v[0].y + v[2].y) / 2);
-	}
-
 	static void Click(Transform item, string path)
 	{
 		Button b = item.Find(path).GetComponent<Button>();
@@ -81,7 +74,7 @@ public class BookTests
 		Click(ListItem(7).transform, "UseButton");
 		Assert.Null(Host.Find("BookEdit/CardPanel"));
 		Assert.Equal(7, Host.Find("ChangePanel/BookCardPanel").GetComponent<CardInBook>().GetCard().GetId());
-		Host.Touch(Host.MakeTouch(Centre(Slot(0).transform), TouchPhase.Began));
+		Host.Touch(Host.MakeTouch(Play.Centre(Slot(0).transform), TouchPhase.Began));
 		Host.Run(1);
 		Host.Touch();
 		Host.Run(5);

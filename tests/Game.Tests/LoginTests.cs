@@ -10,12 +10,6 @@ public class LoginTests
 {
 	const string MaintenanceId = "MtMvgqNDNbn7dL0N";
 
-	// the stand-in server's clock set to a JST wall-clock time (the game counts in JST)
-	static void ServerClock(DateTime jst)
-	{
-		NCMBServer.TimeOffset = jst.AddHours(-9) - DateTime.UtcNow;
-	}
-
 	static void PutMaintenance(params object[] keyValues)
 	{
 		var fields = new Dictionary<string, object>();
@@ -30,7 +24,7 @@ public class LoginTests
 	{
 		try {
 			// the server time is taken; a maintenance under way shows its message and OK quits
-			ServerClock(new DateTime(2030, 6, 10, 12, 0, 0));
+			Play.ServerClock(new DateTime(2030, 6, 10, 12, 0, 0));
 			Play.Start();
 			PutMaintenance("mainte", 1, "date", new DateTime(2030, 6, 10, 2, 0, 0, DateTimeKind.Utc));
 			Login login = Play.BehindDeviceCheck();
@@ -60,7 +54,7 @@ public class LoginTests
 	public void ANewerRequiredVersionOrAComingMaintenanceDecideTheLogIn()
 	{
 		try {
-			ServerClock(new DateTime(2030, 6, 10, 12, 0, 0));
+			Play.ServerClock(new DateTime(2030, 6, 10, 12, 0, 0));
 			// a newer version required since verDate: the update message with the store link, OK quits
 			Play.Start();
 			PutMaintenance("verDate", new DateTime(2030, 6, 1, 0, 0, 0, DateTimeKind.Utc), "ver1", "1.0.0", "ver2", "1.0.1");
@@ -172,7 +166,7 @@ public class LoginTests
 	public void ReturningPlayerLogsInTheNextDayToTheSavedScene()
 	{
 		try {
-			ServerClock(new DateTime(2030, 6, 9, 12, 0, 0));
+			Play.ServerClock(new DateTime(2030, 6, 9, 12, 0, 0));
 			string dir = Play.Start();
 			Play.SignUp("ハニオ");
 			// the news read (saved on leaving), then read again on the way to the player info: nothing but the
@@ -186,7 +180,7 @@ public class LoginTests
 
 			// the next day: ranking exp doubled by the admin
 			NCMBServer.PutAdminObject("Exp6", null, new Dictionary<string, object> { { "day", 10 }, { "times", 2 } });
-			ServerClock(new DateTime(2030, 6, 10, 12, 0, 0));
+			Play.ServerClock(new DateTime(2030, 6, 10, 12, 0, 0));
 			Host.Start(dir);
 			Host.Run(3);
 			Play.BehindChecks();
@@ -219,7 +213,7 @@ public class LoginTests
 	{
 		try {
 			// a new player shortly before the reset (04:00 JST), still on the 9th
-			ServerClock(new DateTime(2030, 6, 10, 3, 59, 0));
+			Play.ServerClock(new DateTime(2030, 6, 10, 3, 59, 0));
 			Play.Start();
 			Play.SignUp();
 			Assert.Equal(9, PlayerData.Instance.GetDay());
@@ -254,7 +248,7 @@ public class LoginTests
 	public void LinksAreUsableAgainOnTheWayBackAndANightAwayEndsInTheDayChange()
 	{
 		try {
-			ServerClock(new DateTime(2030, 6, 10, 3, 50, 0));
+			Play.ServerClock(new DateTime(2030, 6, 10, 3, 50, 0));
 			Play.Start();
 			Play.SignUp();
 			Play.ToScene(SceneChanger.eScene.Player);

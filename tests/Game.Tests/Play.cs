@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
 using UnityEngine;
-using UnityEngine.EventSystems;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -42,6 +41,12 @@ public static class Play
 			s_dirs.ForEach(d => Directory.Delete(d, true));
 			s_dirs.Clear();
 		}
+	}
+
+	// the stand-in server's clock set to a JST wall-clock time (the game counts in JST)
+	public static void ServerClock(DateTime jst)
+	{
+		NCMB.Internal.NCMBServer.TimeOffset = jst.AddHours(-9) - DateTime.UtcNow;
 	}
 
 	public static T Field<T>(object o, string name)
@@ -132,16 +137,28 @@ public static class Play
 		return Field<EvviTor.World>(Evvi(), "m_World");
 	}
 
+	// the screen point at the centre of a UI element
+	public static Vector2 Centre(Transform t)
+	{
+		var v = new Vector3[4];
+		((RectTransform)t).GetWorldCorners(v);
+		return new Vector2((v[0].x + v[2].x) / 2, (v[0].y + v[2].y) / 2);
+	}
+
+	// a tap (a touch begun, then ended a frame later) at the centre of a UI element where it lies on the screen
+	public static void Tap(Transform t)
+	{
+		foreach (TouchPhase phase in new[] { TouchPhase.Began, TouchPhase.Ended }) {
+			Host.Touch(Host.MakeTouch(Centre(t), phase));
+			Host.Run(1);
+		}
+	}
+
 	// a hand card tapped where it lies on the screen, then a touch on a lane (0: display z +18, 1: z -18) at display x (-50 my base .. +50)
 	public static void PlayCard(int slot, int route, float x)
 	{
 		GameObject[] hand = Field<GameObject[]>(Evvi().GetComponent<DuelDisplay>(), "m_HandButtonList");
-		Vector3[] c = new Vector3[4];
-		((RectTransform)hand[slot].transform).GetWorldCorners(c);
-		foreach (TouchPhase phase in new[] { TouchPhase.Began, TouchPhase.Ended }) {
-			Host.Touch(Host.MakeTouch((c[0] + c[2]) / 2f, phase));
-			Host.Run(1);
-		}
+		Tap(hand[slot].transform);
 		Vector3 p = Camera.main.WorldToScreenPoint(new Vector3(x, 0f, route == 0 ? 18f : -18f));
 		Host.Touch(Host.MakeTouch(new Vector2(p.x, p.y), TouchPhase.Ended));
 	}

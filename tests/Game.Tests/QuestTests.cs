@@ -107,12 +107,7 @@ public class QuestTests
 			Button[] plays = Array.FindAll(Array.ConvertAll(UnityEngine.Object.FindObjectsOfType<QuestItemController>(), q => q.transform.Find("PlayButton").GetComponent<Button>()), b => b.interactable);
 			Assert.Equal(3, plays.Length);
 			string name = plays[i].transform.parent.Find("NameText").GetComponent<Text>().text;
-			Vector3[] c = new Vector3[4];
-			((RectTransform)plays[i].transform).GetWorldCorners(c);
-			foreach (TouchPhase phase in new TouchPhase[] { TouchPhase.Began, TouchPhase.Ended }) {
-				Host.Touch(Host.MakeTouch((c[0] + c[2]) / 2, phase));
-				Host.Run(1);
-			}
+			Play.Tap(plays[i].transform);
 			Host.Touch();
 			Assert.True(Host.Run(600, () => Host.SceneName == "Main") < 600, name);
 			Assert.Equal(name, ResourceManager.Instance.GetQuestData(PlayerData.Instance.GetCurrentStageIdx() + 1, out _).GetName());

@@ -111,7 +111,7 @@ public class ShopTests
 	public void AfterAStorePurchaseTheTabsAndTheDailyResetAreFreeAgain()
 	{
 		try {
-			NCMB.Internal.NCMBServer.TimeOffset = new System.DateTime(2030, 6, 9, 18, 50, 0) - System.DateTime.UtcNow;
+			Play.ServerClock(new System.DateTime(2030, 6, 10, 3, 50, 0));
 			ToShop();
 			Buy("カード");
 			Message("カードを購入しました");
