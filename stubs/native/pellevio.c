@@ -4,9 +4,12 @@
  *
  *  - Cards 0..50 (GetCardData): 0..30 creatures, 31..49 spells, 50 the cepter itself. A
  *    creature's cost, HP, power, speed, range, attack interval and flying follow from the id
- *    (card_stats), +10 % per level; what it attacks (ground, ground and air, air, only the base) is
- *    its row's target. A spell's cost follows from the id; its kind, amount, reach and seconds
- *    are its row. The master data's card table (cardNew.bytes) shows the same values at level 1.
+ *    (card_stats). HP and power at a level are the game's rule (CardSpecParam.GetHp/GetSt): the
+ *    level-1 value x1.1 (card_levelup_status_val1) for each level above 1, for both cepters' cards,
+ *    exact and rounded half to even to the whole numbers the card info shows. What it attacks
+ *    (ground, ground and air, air, only the base) is its row's target. A spell's cost follows from
+ *    the id; its kind, amount, reach and seconds are its row. The master data's card table
+ *    (cardNew.bytes) shows the same values at level 1.
  *  - SetupDuel: both books (shuffled with the seed), levels, HP (0 = 300 x 1.1^(level-1)) and
  *    the seed. Hands of four; the next card comes from the book 18 frames after a play, the
  *    played card goes to the back of the book.
@@ -185,14 +188,24 @@ typedef struct {
 	int size;			/* 0 large, 1 small */
 } Stats;
 
+/* a unit's level-1 HP or power at a card level (0 = level 1): x1.1 a level, rounded half to even */
+static int32_t level_value(int32_t v, int level)
+{
+	int64_t n = v, d = 1, q;
+
+	for (; level > 0; level--) {
+		n *= 11;
+		d *= 10;
+	}
+	q = n / d;
+	return (int32_t)(q + (2 * (n % d) > d || (2 * (n % d) == d && (q & 1))));
+}
+
 static void card_stats(int id, int level, Stats *s)
 {
-	int scale;
-
 	if (id < 0 || id > CARD_MAX) id = 0;
 	if (level < 0) level = 0;
 	if (level > 9) level = 9;
-	scale = 10 + level;
 	memset(s, 0, sizeof *s);
 	if (id <= 30 || id == CEPTER_CARD) {
 		s->type = 0;
@@ -200,12 +213,14 @@ static void card_stats(int id, int level, Stats *s)
 		s->ranged = (id % 4 == 3);
 		s->fly = (id % 7 == 5);
 		s->twin = (id % 10 == 9);
-		s->hp = (40 + 25 * s->cost + (id * 13) % 20) * scale / 10;
-		s->power = (6 + 4 * s->cost + (id * 7) % 5) * scale / 10;
+		s->hp = 40 + 25 * s->cost + (id * 13) % 20;
+		s->power = 6 + 4 * s->cost + (id * 7) % 5;
 		if (s->twin) {
 			s->hp = s->hp * 6 / 10;
 			s->power = s->power * 6 / 10;
 		}
+		s->hp = level_value(s->hp, level);
+		s->power = level_value(s->power, level);
 		s->speed = (4 + id % 5) * 1000 / 60;			/* 4..8 units/s */
 		s->range = s->ranged ? 16000 : 3000;
 		s->interval = 50 + (id % 3) * 15;

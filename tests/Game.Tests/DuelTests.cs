@@ -117,10 +117,11 @@ public class DuelTests
 	{
 		Play.Start();
 		Play.SignUp();
-		// the book: a unit and a spell of each kind (the spells but いやしの土 got through the game's item path), then a quest duel
+		// the book: a unit (level 9) and a spell of each kind (the spells but いやしの土 got through the game's item path), then a quest duel
 		PlayerData pd = PlayerData.Instance;
 		bool isNew;
 		int[] book = { 1, 33, 41, 46, 45, -1 };
+		Assert.True(pd.GetCard(1).SetLevel(9, false, false));
 		for (int i = 0; i < book.Length; i++) {
 			Assert.True(book[i] < 34 || pd.GetItem(0, 99 + book[i], 1, false, out isNew));
 			Assert.True(pd.GetCurrentBook().SetId(i, book[i], false));
@@ -130,11 +131,12 @@ public class DuelTests
 		Assert.True(Host.Run(600, () => Host.SceneName == "Main") < 600);
 		Assert.True(Host.Run(1200, () => { Host.Click("EffectStartMessage(Clone)/OkButton"); return Play.World().m_Time > 0; }) < 1200);
 
-		// the unit onto lane 0 (the heal goes onto it once it is hurt), then the spells
+		// the level-9 unit onto lane 0 with the HP its card info shows (the heal goes onto it once it is hurt), then the spells
 		Assert.True(Host.Run(600, () => PlayableSlot(1) >= 0) < 600);
 		Play.PlayCard(PlayableSlot(1), 0, -40f);
 		Assert.True(Host.Run(60, () => Units(0) > 0) < 60);
 		Host.Touch();
+		Assert.Equal(Mathf.Round(pd.GetCard(1).GetHp()), Play.World().m_Cepter[0].m_Creature[0].m_Mhp);
 		Cast(33, "回復", 0);
 		Cast(41, "単体攻撃", 1);
 		Cast(46, "範囲攻撃", 1);
