@@ -22,59 +22,51 @@ public class LoginTests
 	[Fact]
 	public void MaintenanceStopsTheLogInAndIsCheckedAgainInMenuScenes()
 	{
-		try {
-			// the server time is taken; a maintenance under way shows its message and OK quits
-			Play.ServerClock(new DateTime(2030, 6, 10, 12, 0, 0));
-			Play.Start();
-			PutMaintenance("mainte", 1, "date", new DateTime(2030, 6, 10, 2, 0, 0, DateTimeKind.Utc));
-			Login login = Play.BehindDeviceCheck();
-			Assert.True(Host.Run(600, () => Play.Phase(login) == "Maintenance") < 600);
-			Assert.True(SystemTimer.Instance.IsReady());
-			Assert.True(Math.Abs((SystemTimer.Instance.Now() - new DateTime(2030, 6, 10, 12, 0, 0)).TotalMinutes) < 1);
-			Assert.True(Play.Screen("現在、メンテナンスを行っています"));
-			Host.Click("MessageArea/OkButton");
-			Host.Run(60);
-			Assert.True(Host.IsQuit);
+		// the server time is taken; a maintenance under way shows its message and OK quits
+		Play.ServerClock(new DateTime(2030, 6, 10, 12, 0, 0));
+		Play.Start();
+		PutMaintenance("mainte", 1, "date", new DateTime(2030, 6, 10, 2, 0, 0, DateTimeKind.Utc));
+		Login login = Play.BehindDeviceCheck();
+		Assert.True(Host.Run(600, () => Play.Phase(login) == "Maintenance") < 600);
+		Assert.True(SystemTimer.Instance.IsReady());
+		Assert.True(Math.Abs((SystemTimer.Instance.Now() - new DateTime(2030, 6, 10, 12, 0, 0)).TotalMinutes) < 1);
+		Assert.True(Play.Screen("現在、メンテナンスを行っています"));
+		Host.Click("MessageArea/OkButton");
+		Host.Run(60);
+		Assert.True(Host.IsQuit);
 
-			// no maintenance: log-in goes on; a maintenance set later is found in a menu scene
-			Play.Start();
-			Play.SignUp();
-			PutMaintenance("mainte", 1, "date", new DateTime(2030, 6, 10, 2, 0, 0, DateTimeKind.Utc));
-			Play.ToScene(SceneChanger.eScene.Quest);
-			Assert.True(Host.Run(600, () => Play.Screen("メンテナンスが始まります")) < 600);
-			Host.Click("MessageArea/OkButton");
-			Host.Run(60);
-			Assert.True(Host.IsQuit);
-		} finally {
-			NCMBServer.TimeOffset = TimeSpan.Zero;
-		}
+		// no maintenance: log-in goes on; a maintenance set later is found in a menu scene
+		Play.Start();
+		Play.SignUp();
+		PutMaintenance("mainte", 1, "date", new DateTime(2030, 6, 10, 2, 0, 0, DateTimeKind.Utc));
+		Play.ToScene(SceneChanger.eScene.Quest);
+		Assert.True(Host.Run(600, () => Play.Screen("メンテナンスが始まります")) < 600);
+		Host.Click("MessageArea/OkButton");
+		Host.Run(60);
+		Assert.True(Host.IsQuit);
 	}
 
 	[Fact]
 	public void ANewerRequiredVersionOrAComingMaintenanceDecideTheLogIn()
 	{
-		try {
-			Play.ServerClock(new DateTime(2030, 6, 10, 12, 0, 0));
-			// a newer version required since verDate: the update message with the store link, OK quits
-			Play.Start();
-			PutMaintenance("verDate", new DateTime(2030, 6, 1, 0, 0, 0, DateTimeKind.Utc), "ver1", "1.0.0", "ver2", "1.0.1");
-			Login login = Play.BehindDeviceCheck();
-			Assert.True(Host.Run(600, () => Play.Phase(login) == "Maintenance") < 600);
-			Assert.True(Play.Screen("アプリの最新バージョンが公開されました"));
-			Host.Click("MessageArea/OkButton");
-			Host.Run(60);
-			Assert.True(Host.IsQuit);
+		Play.ServerClock(new DateTime(2030, 6, 10, 12, 0, 0));
+		// a newer version required since verDate: the update message with the store link, OK quits
+		Play.Start();
+		PutMaintenance("verDate", new DateTime(2030, 6, 1, 0, 0, 0, DateTimeKind.Utc), "ver1", "1.0.0", "ver2", "1.0.1");
+		Login login = Play.BehindDeviceCheck();
+		Assert.True(Host.Run(600, () => Play.Phase(login) == "Maintenance") < 600);
+		Assert.True(Play.Screen("アプリの最新バージョンが公開されました"));
+		Host.Click("MessageArea/OkButton");
+		Host.Run(60);
+		Assert.True(Host.IsQuit);
 
-			// the newer version only from a later verDate, and a maintenance still to come: log-in goes on
-			Play.Start();
-			PutMaintenance("verDate", new DateTime(2030, 7, 1, 0, 0, 0, DateTimeKind.Utc), "ver1", "1.0.0", "ver2", "1.0.1");
-			PutMaintenance("mainte", 1, "date", new DateTime(2030, 6, 11, 0, 0, 0, DateTimeKind.Utc));
-			login = Play.BehindDeviceCheck();
-			Assert.True(Host.Run(600, () => Play.Phase(login) == "InitLogin") < 600);
-			Assert.False(Play.Screen("メンテナンス"));
-		} finally {
-			NCMBServer.TimeOffset = TimeSpan.Zero;
-		}
+		// the newer version only from a later verDate, and a maintenance still to come: log-in goes on
+		Play.Start();
+		PutMaintenance("verDate", new DateTime(2030, 7, 1, 0, 0, 0, DateTimeKind.Utc), "ver1", "1.0.0", "ver2", "1.0.1");
+		PutMaintenance("mainte", 1, "date", new DateTime(2030, 6, 11, 0, 0, 0, DateTimeKind.Utc));
+		login = Play.BehindDeviceCheck();
+		Assert.True(Host.Run(600, () => Play.Phase(login) == "InitLogin") < 600);
+		Assert.False(Play.Screen("メンテナンス"));
 	}
 
 	[Fact]
@@ -165,110 +157,98 @@ public class LoginTests
 	[Fact]
 	public void ReturningPlayerLogsInTheNextDayToTheSavedScene()
 	{
-		try {
-			Play.ServerClock(new DateTime(2030, 6, 9, 12, 0, 0));
-			string dir = Play.Start();
-			Play.SignUp("ハニオ");
-			// the news read (saved on leaving), then read again on the way to the player info: nothing but the
-			// scene has changed, and it is saved on leaving the news
-			Play.ToScene(SceneChanger.eScene.Announce);
-			Play.ToScene(SceneChanger.eScene.Quest);
-			Play.ToScene(SceneChanger.eScene.Announce);
-			Play.ToScene(SceneChanger.eScene.Player);
-			Assert.True(Host.Run(600, () => !mBaaSAgent.Instance.IsExecuting()) < 600);
-			Assert.Equal(200, PlayerData.Instance.GetGp());
+		Play.ServerClock(new DateTime(2030, 6, 9, 12, 0, 0));
+		string dir = Play.Start();
+		Play.SignUp("ハニオ");
+		// the news read (saved on leaving), then read again on the way to the player info: nothing but the
+		// scene has changed, and it is saved on leaving the news
+		Play.ToScene(SceneChanger.eScene.Announce);
+		Play.ToScene(SceneChanger.eScene.Quest);
+		Play.ToScene(SceneChanger.eScene.Announce);
+		Play.ToScene(SceneChanger.eScene.Player);
+		Assert.True(Host.Run(600, () => !mBaaSAgent.Instance.IsExecuting()) < 600);
+		Assert.Equal(200, PlayerData.Instance.GetGp());
 
-			// the next day: ranking exp doubled by the admin
-			NCMBServer.PutAdminObject("Exp6", null, new Dictionary<string, object> { { "day", 10 }, { "times", 2 } });
-			Play.ServerClock(new DateTime(2030, 6, 10, 12, 0, 0));
-			Host.Start(dir);
-			Host.Run(3);
-			Play.BehindChecks();
-			var seen = new List<string>();
-			Play.LogInToTheGame(seen);
+		// the next day: ranking exp doubled by the admin
+		NCMBServer.PutAdminObject("Exp6", null, new Dictionary<string, object> { { "day", 10 }, { "times", 2 } });
+		Play.ServerClock(new DateTime(2030, 6, 10, 12, 0, 0));
+		Host.Start(dir);
+		Host.Run(3);
+		Play.BehindChecks();
+		var seen = new List<string>();
+		Play.LogInToTheGame(seen);
 
-			Assert.Equal("Player", Host.SceneName);
-			PlayerData pd = PlayerData.Instance;
-			Assert.Equal("ハニオ", pd.GetDisplayName());
-			Assert.Contains("ログインボーナス", seen);
-			Assert.DoesNotContain("サービス開始記念のGPです", seen);
-			Assert.Equal(300, pd.GetGp());
-			Assert.Equal(2, pd.GetRankingExp());
-			Assert.Equal(1, pd.GetRank());
-			Assert.Equal(3, ResourceManager.Instance.GetNewsList().Count);
-			Assert.False(pd.HasNewAnnounce());
+		Assert.Equal("Player", Host.SceneName);
+		PlayerData pd = PlayerData.Instance;
+		Assert.Equal("ハニオ", pd.GetDisplayName());
+		Assert.Contains("ログインボーナス", seen);
+		Assert.DoesNotContain("サービス開始記念のGPです", seen);
+		Assert.Equal(300, pd.GetGp());
+		Assert.Equal(2, pd.GetRankingExp());
+		Assert.Equal(1, pd.GetRank());
+		Assert.Equal(3, ResourceManager.Instance.GetNewsList().Count);
+		Assert.False(pd.HasNewAnnounce());
 
-			// saved, and the day's backup (PlayerData{day%5}) written
-			Assert.Equal(300, (int)Assert.Single(Play.ServerRows("PlayerData"))["gp"]);
-			JsonObject backup = (JsonObject)Assert.Single(Play.ServerRows("PlayerData0"));
-			Assert.Equal("ハニオ", (string)backup["displayname"]);
-			Assert.Equal("", Play.Errors());
-		} finally {
-			NCMBServer.TimeOffset = TimeSpan.Zero;
-		}
+		// saved, and the day's backup (PlayerData{day%5}) written
+		Assert.Equal(300, (int)Assert.Single(Play.ServerRows("PlayerData"))["gp"]);
+		JsonObject backup = (JsonObject)Assert.Single(Play.ServerRows("PlayerData0"));
+		Assert.Equal("ハニオ", (string)backup["displayname"]);
+		Assert.Equal("", Play.Errors());
 	}
 
 	[Fact]
 	public void AtTheDailyResetTheGameLogsInAgainAndClearsTheRanking()
 	{
-		try {
-			// a new player shortly before the reset (04:00 JST), still on the 9th
-			Play.ServerClock(new DateTime(2030, 6, 10, 3, 59, 0));
-			Play.Start();
-			Play.SignUp();
-			Assert.Equal(9, PlayerData.Instance.GetDay());
-			Assert.Equal(200, PlayerData.Instance.GetGp());
-			Assert.False(PlayerData.Instance.IsClearedRanking());
+		// a new player shortly before the reset (04:00 JST), still on the 9th
+		Play.ServerClock(new DateTime(2030, 6, 10, 3, 59, 0));
+		Play.Start();
+		Play.SignUp();
+		Assert.Equal(9, PlayerData.Instance.GetDay());
+		Assert.Equal(200, PlayerData.Instance.GetGp());
+		Assert.False(PlayerData.Instance.IsClearedRanking());
 
-			// the player stays in the menu (the player info) past the reset; the game checks every 600 s and from
-			// 04:00 + PlayerNo%15 minutes on clears the ranking and logs in again (the server's clock runs with the game's)
-			Play.ToScene(SceneChanger.eScene.Player);
-			Assert.True(Host.Run(75000, () => GameMode.Instance.GetQuit() == GameMode.eQuit.Login) < 75000);
-			Assert.True(Play.Screen("データ更新のため再接続します"));
-			Assert.True(PlayerData.Instance.IsClearedRanking());
-			Host.Click("MessageArea/OkButton");
-			Assert.True(Host.Run(600, () => Host.SceneName == "Login") < 600);
-			Host.Run(3);
-			Play.BehindChecks();
-			var seen = new List<string>();
-			Play.LogInToTheGame(seen);
-			Assert.Equal(PlayerData.Instance.GetScene().ToString(), Host.SceneName);
-			Assert.Equal(10, PlayerData.Instance.GetDay());
-			Assert.Contains("ログインボーナス", seen);
-			Assert.Equal(300, PlayerData.Instance.GetGp());
-			// the next check (600 s on) finds the same day: no second re-login
-			Assert.Equal(37000, Host.Run(37000, () => GameMode.Instance.GetQuit() == GameMode.eQuit.Login));
-			Assert.Equal("", Play.Errors());
-		} finally {
-			NCMBServer.TimeOffset = TimeSpan.Zero;
-		}
+		// the player stays in the menu (the player info) past the reset; the game checks every 600 s and from
+		// 04:00 + PlayerNo%15 minutes on clears the ranking and logs in again (the server's clock runs with the game's)
+		Play.ToScene(SceneChanger.eScene.Player);
+		Assert.True(Host.Run(75000, () => GameMode.Instance.GetQuit() == GameMode.eQuit.Login) < 75000);
+		Assert.True(Play.Screen("データ更新のため再接続します"));
+		Assert.True(PlayerData.Instance.IsClearedRanking());
+		Host.Click("MessageArea/OkButton");
+		Assert.True(Host.Run(600, () => Host.SceneName == "Login") < 600);
+		Host.Run(3);
+		Play.BehindChecks();
+		var seen = new List<string>();
+		Play.LogInToTheGame(seen);
+		Assert.Equal(PlayerData.Instance.GetScene().ToString(), Host.SceneName);
+		Assert.Equal(10, PlayerData.Instance.GetDay());
+		Assert.Contains("ログインボーナス", seen);
+		Assert.Equal(300, PlayerData.Instance.GetGp());
+		// the next check (600 s on) finds the same day: no second re-login
+		Assert.Equal(37000, Host.Run(37000, () => GameMode.Instance.GetQuit() == GameMode.eQuit.Login));
+		Assert.Equal("", Play.Errors());
 	}
 
 	[Fact]
 	public void LinksAreUsableAgainOnTheWayBackAndANightAwayEndsInTheDayChange()
 	{
-		try {
-			Play.ServerClock(new DateTime(2030, 6, 10, 3, 50, 0));
-			Play.Start();
-			Play.SignUp();
-			Play.ToScene(SceneChanger.eScene.Player);
-			Assert.True(Host.Click("PlayerPanel/SettingButton"));
-			Host.Run(10);
-			// each link leaves for the browser; back in the game it can be pressed again
-			foreach (string link in new[] { "HomeButton", "HomeButton", "HelpButton", "HelpButton" }) {
-				Assert.True(Host.Click("SettingPanel/" + link));
-				Host.Run(30);
-			}
-			Assert.Equal(2, Host.Log.FindAll(l => l == "[Log] Application.OpenURL: https://www.game.example/").Count);
-			Assert.Equal(2, Host.Log.FindAll(l => l == "[Log] Application.OpenURL: https://www.game.example/help/").Count);
-
-			// away from 03:50 to 04:30: the time is taken again on the way back, and the new day logs in again
-			Host.Pause(2400f);
-			Assert.True(Host.Run(600, () => GameMode.Instance.GetQuit() == GameMode.eQuit.Login) < 600);
-			Assert.True(Play.Screen("データ更新のため再接続します"));
-			Assert.Equal("", Play.Errors());
-		} finally {
-			NCMBServer.TimeOffset = TimeSpan.Zero;
+		Play.ServerClock(new DateTime(2030, 6, 10, 3, 50, 0));
+		Play.Start();
+		Play.SignUp();
+		Play.ToScene(SceneChanger.eScene.Player);
+		Assert.True(Host.Click("PlayerPanel/SettingButton"));
+		Host.Run(10);
+		// each link leaves for the browser; back in the game it can be pressed again
+		foreach (string link in new[] { "HomeButton", "HomeButton", "HelpButton", "HelpButton" }) {
+			Assert.True(Host.Click("SettingPanel/" + link));
+			Host.Run(30);
 		}
+		Assert.Equal(2, Host.Log.FindAll(l => l == "[Log] Application.OpenURL: https://www.game.example/").Count);
+		Assert.Equal(2, Host.Log.FindAll(l => l == "[Log] Application.OpenURL: https://www.game.example/help/").Count);
+
+		// away from 03:50 to 04:30: the time is taken again on the way back, and the new day logs in again
+		Host.Pause(2400f);
+		Assert.True(Host.Run(600, () => GameMode.Instance.GetQuit() == GameMode.eQuit.Login) < 600);
+		Assert.True(Play.Screen("データ更新のため再接続します"));
+		Assert.Equal("", Play.Errors());
 	}
 }

@@ -33,13 +33,14 @@ public static class Play
 		return dir;
 	}
 
-	// the test's folders go when it ends
+	// the test's folders go when it ends, and the server clock is back to its default
 	public class CleanUp : Xunit.Sdk.BeforeAfterTestAttribute
 	{
 		public override void After(MethodInfo methodUnderTest)
 		{
 			s_dirs.ForEach(d => Directory.Delete(d, true));
 			s_dirs.Clear();
+			NCMB.Internal.NCMBServer.TimeOffset = TimeSpan.Zero;
 		}
 	}
 

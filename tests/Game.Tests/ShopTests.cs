@@ -110,25 +110,21 @@ public class ShopTests
 	[Fact]
 	public void AfterAStorePurchaseTheTabsAndTheDailyResetAreFreeAgain()
 	{
-		try {
-			Play.ServerClock(new System.DateTime(2030, 6, 10, 3, 50, 0));
-			ToShop();
-			Buy("カード");
-			Message("カードを購入しました");
-			Assert.True(Host.Click("CardPanel/OkButton"));
-			Host.Run(5);
-			Assert.True(Host.FindButton("TabPanel/BookButton").interactable);
+		Play.ServerClock(new System.DateTime(2030, 6, 10, 3, 50, 0));
+		ToShop();
+		Buy("カード");
+		Message("カードを購入しました");
+		Assert.True(Host.Click("CardPanel/OkButton"));
+		Host.Run(5);
+		Assert.True(Host.FindButton("TabPanel/BookButton").interactable);
 
-			UnityEngine.Purchasing.StandardPurchasingModule.PayNextPurchase();
-			Buy("GP 500");
-			Message("GP 500を購入しました");
-			Host.Run(5);
-			Assert.True(Host.FindButton("TabPanel/BookButton").interactable);
-			Assert.True(Host.FindButton("BottomBg/RecordButton").interactable);
-			Host.Pause(3600f);
-			Assert.True(Host.Run(600, () => GameMode.Instance.GetQuit() == GameMode.eQuit.Login) < 600);
-		} finally {
-			NCMB.Internal.NCMBServer.TimeOffset = System.TimeSpan.Zero;
-		}
+		UnityEngine.Purchasing.StandardPurchasingModule.PayNextPurchase();
+		Buy("GP 500");
+		Message("GP 500を購入しました");
+		Host.Run(5);
+		Assert.True(Host.FindButton("TabPanel/BookButton").interactable);
+		Assert.True(Host.FindButton("BottomBg/RecordButton").interactable);
+		Host.Pause(3600f);
+		Assert.True(Host.Run(600, () => GameMode.Instance.GetQuit() == GameMode.eQuit.Login) < 600);
 	}
 }
