@@ -7,8 +7,9 @@ public static class Program
 	public static int Main(string[] args)
 	{
 		int frames = 3600;
-		if (args.Length > 0) {
-			int.TryParse(args[0], out frames);
+		int n;
+		if (args.Length > 0 && int.TryParse(args[0], out n)) {
+			frames = n;
 		}
 		Host.Start();
 		int run = Host.Run(frames);

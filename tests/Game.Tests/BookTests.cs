@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Text.Json.Nodes;
 using UnityEngine;
@@ -49,6 +50,8 @@ public class BookTests
 	[Fact]
 	public void BookIsChosenEditedSortedAndItsCardsLevelledAndSaved()
 	{
+		// on a device whose locale writes decimals with a comma (the tables write them with a point)
+		CultureInfo.CurrentCulture = new CultureInfo("de-DE");
 		Play.Start();
 		Play.SignUp();
 		// a player who has played a while (credited through the game's own item path and card data):
@@ -96,6 +99,7 @@ public class BookTests
 		Click(ListItem(2).transform, "CardImage");
 		Assert.True(Play.Screen("ハニワ弓兵"));
 		Assert.True(Play.Screen("素焼きの弓で遠くの敵をねらう。"));
+		Assert.True(Play.Screen("328"));	// HP 153 at level 9 (x1.1 a level)
 		Assert.True(Play.Screen("2200"));
 		Assert.True(Host.Click("InfoPanel/LevelUpButton"));
 		Assert.Equal(10, pd.GetCard(2).GetLevel());

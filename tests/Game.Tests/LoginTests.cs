@@ -35,12 +35,18 @@ public class LoginTests
 		Host.Run(60);
 		Assert.True(Host.IsQuit);
 
-		// no maintenance: log-in goes on; a maintenance set later is found in a menu scene
+		// no maintenance: log-in goes on; a maintenance set later is found in a menu scene, after a lost
+		// connection there that the player retried
 		Play.Start();
 		Play.SignUp();
-		PutMaintenance("mainte", 1, "date", new DateTime(2030, 6, 10, 2, 0, 0, DateTimeKind.Utc));
+		Application.internetReachability = NetworkReachability.NotReachable;
 		Play.ToScene(SceneChanger.eScene.Quest);
-		Assert.True(Host.Run(600, () => Play.Screen("メンテナンスが始まります")) < 600);
+		Assert.True(Play.Screen("通信環境を整えてください"));
+		Application.internetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
+		Host.Click("MessageArea/CancelButton");
+		PutMaintenance("mainte", 1, "date", new DateTime(2030, 6, 10, 2, 0, 0, DateTimeKind.Utc));
+		Host.Run(600, () => Play.Screen("メンテナンスが始まります"));
+		Assert.True(Play.Screen("メンテナンスが始まります"));
 		Host.Click("MessageArea/OkButton");
 		Host.Run(60);
 		Assert.True(Host.IsQuit);
@@ -72,22 +78,55 @@ public class LoginTests
 	[Fact]
 	public void WithNoNetworkRetryTriesAgainAndAbortQuits()
 	{
-		try {
-			foreach (bool retry in new[] { true, false }) {
-				Play.Start();
-				Application.internetReachability = NetworkReachability.NotReachable;
-				Login login = Play.BehindDeviceCheck();
-				Host.Run(60);
-				Assert.True(Play.Screen("サーバーとの通信ができません"));
-				Application.internetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
-				Host.Click(retry ? "MessageArea/CancelButton" : "MessageArea/OkButton");
-				Host.Run(600, () => Play.Phase(login) == "InitLogin");
-				Assert.Equal(retry, Play.Phase(login) == "InitLogin");
-				Assert.Equal(!retry, Host.IsQuit);
-			}
-		} finally {
+		foreach (bool retry in new[] { true, false }) {
+			Play.Start();
+			Application.internetReachability = NetworkReachability.NotReachable;
+			Login login = Play.BehindDeviceCheck();
+			Host.Run(60);
+			Assert.True(Play.Screen("サーバーとの通信ができません"));
 			Application.internetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
+			Host.Click(retry ? "MessageArea/CancelButton" : "MessageArea/OkButton");
+			Host.Run(600, () => Play.Phase(login) == "InitLogin");
+			Assert.Equal(retry, Play.Phase(login) == "InitLogin");
+			Assert.Equal(!retry, Host.IsQuit);
 		}
+	}
+
+	[Fact]
+	public void WhenTheServerFailsTheLogInTriesAgain()
+	{
+		// the server fails every request while a file stands where its folder should be (its data can't be written)
+		string down = typeof(LoginTests).Assembly.Location;
+
+		// the time can't be taken: the retry message; retried once the server answers, log-in goes on
+		Play.Start();
+		string up = NCMBServer.Folder;
+		NCMBServer.Folder = down;
+		Login login = Play.BehindDeviceCheck();
+		Assert.True(Host.Run(600, () => Play.Phase(login) == "TimerError") < 600);
+		Assert.True(Play.Screen("サーバーと通信できません"));
+		NCMBServer.Folder = up;
+		Host.Click("MessageArea/CancelButton");
+		Assert.True(Host.Run(600, () => Play.Phase(login) == "CheckMaintenance") < 600);
+		Assert.False(Host.IsQuit);
+
+		// one failed query of the maintenance or the log-in setup is asked again with no message
+		foreach (string phase in new[] { "WaitMaintenance", "WaitLogin" }) {
+			Assert.True(Host.Run(600, () => Play.Phase(login) == phase) < 600);
+			NCMBServer.Folder = down;
+			Host.Run(600, () => Play.Phase(login) != phase);
+			NCMBServer.Folder = up;
+			Assert.Equal(phase == "WaitLogin" ? "InitLogin" : "CheckMaintenance", Play.Phase(login));
+			Assert.False(Play.Screen("エラー"));
+		}
+
+		// the third failure in a row shows the error
+		Play.Start();
+		login = Play.BehindDeviceCheck();
+		Assert.True(Host.Run(600, () => Play.Phase(login) == "WaitMaintenance") < 600);
+		NCMBServer.Folder = down;
+		Assert.True(Host.Run(600, () => Play.Phase(login) == "MaintenanceError") < 600);
+		Assert.True(Play.Screen("システムエラーが発生しました"));
 	}
 
 	[Fact]

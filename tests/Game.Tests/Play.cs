@@ -33,7 +33,7 @@ public static class Play
 		return dir;
 	}
 
-	// the test's folders go when it ends, and the server clock is back to its default
+	// the test's folders go when it ends, and the server clock and the network are back to their defaults
 	public class CleanUp : Xunit.Sdk.BeforeAfterTestAttribute
 	{
 		public override void After(MethodInfo methodUnderTest)
@@ -41,6 +41,7 @@ public static class Play
 			s_dirs.ForEach(d => Directory.Delete(d, true));
 			s_dirs.Clear();
 			NCMB.Internal.NCMBServer.TimeOffset = TimeSpan.Zero;
+			Application.internetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
 		}
 	}
 

@@ -456,8 +456,10 @@ public class PlayerData : MonoBehaviour {
 	#region カード関数
 	private void GetCardFromJson( string s ){
 		m_sCard = JsonUtility.FromJson<SerializableCard>( s );
-		Card c = m_cards[m_sCard.GetId()];
-		c.Set( m_sCard );
+		Card c;
+		if( m_cards.TryGetValue( m_sCard.GetId(), out c ) ){
+			c.Set( m_sCard );
+		}
 	}
 	private void GetBookFromJson( string s, Book bk ){
 		m_sBook = JsonUtility.FromJson<SerializableBook>( s );
@@ -746,7 +748,7 @@ public class PlayerData : MonoBehaviour {
 		m_matchTime0 = io.Mask( mBaaSManager.GetInt( obj, keyMatchTime0, 30 ) );
 		m_matchTime1 = io.Mask( mBaaSManager.GetInt( obj, keyMatchTime1, 60 ) );
 		m_matchTime2 = io.Mask( mBaaSManager.GetInt( obj, keyMatchTime2, 30 ) );
-		m_replayB = io.Mask( mBaaSManager.GetInt( obj, keyReplayB, 10 ) );
+		m_replayB = io.Mask( mBaaSManager.GetInt( obj, keyReplayB, 10000 ) );
 		m_replayS = io.Mask( mBaaSManager.GetInt( obj, keyReplayS, 1 ) );
 		m_weak = io.Mask( mBaaSManager.GetInt( obj, keyMatchWeak, 170 ) );
 		m_top = io.Mask( mBaaSManager.GetInt( obj, keyMatchTop, 400 ) );

@@ -94,7 +94,7 @@ public class ResourceManager : MonoBehaviour, IValidater
 	[SerializeField] private Sprite[] m_shopImageList;
 	[SerializeField] private Sprite[] m_shopImageListEn;
 	private List<CardSpec> m_unlockCards = new List<CardSpec>();
-	private List<int>[] m_cardList = new List<int>[4];
+	private List<int>[] m_cardList = new List<int>[5];
 	private List<string>[] m_tips = new List<string>[4];
 	private bool m_init = false;
 	private bool m_error = false;
@@ -267,6 +267,9 @@ public class ResourceManager : MonoBehaviour, IValidater
 	{
 		cheat = false;
 		CardSpec cs = GetCardSpec(id);
+		if(cs == null){
+			return false;
+		}
 		if(!cs.IsValid()){
 		    cheat = true;
 			return false;

@@ -141,6 +141,7 @@ public class GameMode : MonoBehaviour
 							SetQuitEnd();
 						}else{
 							m_quit=eQuit.None;
+							m_cheat=false;
 						}
 					}
 				}

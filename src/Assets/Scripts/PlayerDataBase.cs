@@ -1364,9 +1364,10 @@ public class PlayerDataBase : IValidater
 		
 		if ( sec >= PlayerDataBase.MaxLifeTime )		// 回復したら
 		{
-			this.UpdatePower( out cheat, true );
-			
-			return this.GetTicketTime( out cheat );
+			if ( this.UpdatePower( out cheat, true ) )
+			{
+				return this.GetTicketTime( out cheat );
+			}
 		}
 		return new System.TimeSpan( 0, 0, (int)( PlayerDataBase.MaxLifeTime - sec ) + 1 );
 	}
@@ -1395,9 +1396,10 @@ public class PlayerDataBase : IValidater
 		
 		if ( sec >= PlayerDataBase.NormalMaxLifeTime )		// 回復したら
 		{
-			this.UpdateNormalPower( out cheat, true );
-			
-			return this.GetNormalTicketTime( out cheat );
+			if ( this.UpdateNormalPower( out cheat, true ) )
+			{
+				return this.GetNormalTicketTime( out cheat );
+			}
 		}
 		return new System.TimeSpan( 0, 0, (int)( PlayerDataBase.NormalMaxLifeTime - sec ) + 1 );
 	}

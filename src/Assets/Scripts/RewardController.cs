@@ -246,7 +246,7 @@ public class RewardController : LanguageBehaviour {
 				m_header.UpdateLevel();
 				m_tc.UpdateQuest();
 				bool card = PlayerData.Instance.CheckNewCard(out cheat);
-				bool quest = PlayerData.Instance.CheckNewQuest(out cheat);
+				bool quest = !cheat && PlayerData.Instance.CheckNewQuest(out cheat);
 				bool isArena = PlayerData.Instance.CheckArena();
 				if (cheat) {
 					SetCheat();
@@ -284,7 +284,7 @@ public class RewardController : LanguageBehaviour {
 		bool quest = false;
 		if (m_lvlUp) {
 			card = PlayerData.Instance.CheckNewCard(out cheat);
-			quest = PlayerData.Instance.CheckNewQuest(out cheat);
+			quest = !cheat && PlayerData.Instance.CheckNewQuest(out cheat);
 		}
 		bool isArena = PlayerData.Instance.CheckArena();
 		if (cheat) {

@@ -235,7 +235,7 @@ public class mBaaSManager:MonoBehaviour
 			else
 			{
 				Debug.Log("v:"+v.GetType().FullName);
-				return (int)((Int64)v);
+				return System.Convert.ToInt32(v);
 			}
 		}
 		return defv;
@@ -263,7 +263,7 @@ public class mBaaSManager:MonoBehaviour
 			else
 			{
 				Debug.Log("v:"+v.GetType().FullName);
-				return (double)v;
+				return System.Convert.ToDouble(v);
 			}
 		}
 		return defv;

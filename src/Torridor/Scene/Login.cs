@@ -230,6 +230,7 @@ public class Login : LanguageBehaviour {
 
 				m_phase = ePhase.TimerError;
 				m_msg.RetryOn("サーバーと通信できません");
+				m_retry = true;
 			}
 			break;
 		case ePhase.CheckMaintenance:
@@ -271,7 +272,7 @@ public class Login : LanguageBehaviour {
 					m_net.On(m_mbaas.GetResult());
 
 					m_retryCnt++;
-					if(m_retryCnt < 3) {
+					if(m_retryCnt >= 3) {
 						m_phase = ePhase.MaintenanceError;
 						Error(m_mbaas.GetResult());
 					} else {
@@ -312,7 +313,7 @@ public class Login : LanguageBehaviour {
 					m_net.On(m_mbaas.GetResult());
 
 					m_retryCnt++;
-					if(m_retryCnt < 3) {
+					if(m_retryCnt >= 3) {
 						m_phase = ePhase.InitLoginError;
 						Error(m_mbaas.GetResult());
 					} else {

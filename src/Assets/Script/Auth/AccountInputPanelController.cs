@@ -182,6 +182,7 @@ public class AccountInputPanelController : LanguageBehaviour
 			CallMCF(ref m_ss, mBaaSManager.Instance.GetUserID(), PlayerData.Instance.GetSecret());
 			PlayerData.Instance.SetIdFile(m_ss.m_s);
 			m_phase = ePhase.StartSaveFile;
+			m_retryCnt = 0;
 			break;
 
 		case ePhase.StartSaveFile:
@@ -320,6 +321,7 @@ public class AccountInputPanelController : LanguageBehaviour
 				{
 					// 再試行
 					m_phase = ePhase.StartRegistUser;
+					m_retryCnt = 0;
 				}
 			}
 			break;
@@ -336,6 +338,7 @@ public class AccountInputPanelController : LanguageBehaviour
 				{
 					// 再試行
 					m_phase = ePhase.StartSaveFile;
+					m_retryCnt = 0;
 				}
 			}
 			break;
@@ -491,6 +494,7 @@ public class AccountInputPanelController : LanguageBehaviour
 	{
 		m_msg.On("関連付けの準備をしています", false, false, string.Empty);
 		m_phase = ePhase.StartRegistUser;
+		m_retryCnt = 0;
 	}
 
 	private void OnReturnClick()

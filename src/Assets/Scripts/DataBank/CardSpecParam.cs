@@ -191,7 +191,7 @@ public class CardSpec : IValidater
 				p=p.Replace("%",string.Empty);
 				p=p.Replace("m",string.Empty);
 				p=p.Replace("s",string.Empty);
-				m_param=System.Convert.ToSingle(p);
+				m_param=System.Convert.ToSingle(p,System.Globalization.CultureInfo.InvariantCulture);
 			} catch {
 				m_param=0.0f;
 			}
@@ -415,7 +415,7 @@ public class CardSpec : IValidater
 	}
 
 	// システム：カードレアリティ表示
-	static string[] s_rarityStr=new string[]{"ノーマル","レア","スーパーレア","ウルトラレア"};
+	static string[] s_rarityStr=new string[]{"ノーマル","レア","スーパーレア","ウルトラレア",string.Empty};
 	public string GetRarityStr()
 	{
 		return(s_rarityStr[(int)m_rarity]);

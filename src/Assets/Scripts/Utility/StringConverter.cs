@@ -25,7 +25,7 @@ public class StringConverter
     {
         try
         {
-            return System.Convert.ToSingle(s);
+            return System.Convert.ToSingle(s, System.Globalization.CultureInfo.InvariantCulture);
         }
         catch
         {

@@ -49,7 +49,7 @@ public class DataChecker
   public void Sum(ulong n)
   {
     uint l = (uint)(n & 0xFFFFFFFF);
-    uint h = (uint)((n & 0xFFFFFFFF00000000) >> 16);
+    uint h = (uint)((n & 0xFFFFFFFF00000000) >> 32);
     Sum(l);
     Sum(h);
   }
