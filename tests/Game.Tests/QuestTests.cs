@@ -18,6 +18,15 @@ public class QuestTests
 		return Assert.Single(Play.ServerRows("PlayerData"));
 	}
 
+	// the sprite that a cepter's avatar draws is the first one of a motion
+	static void AvatarStarts(int cepter, EvviTor.MotionId motion)
+	{
+		GameObject avatar = Play.Field<GameObject[]>(Play.Evvi().GetComponent<DuelDisplay>(), "m_CepterObjectList")[cepter].GetComponent<HanimasterObject>().m_AvatarObj;
+		SpriteMesh sm = avatar.GetComponent<SpriteMesh>();
+		int form = Play.Field<SpriteMesh.Anim[]>(sm, "m_Anim")[(int)motion].m_FormOffset;
+		Assert.Equal(Play.Field<SpriteMesh.Form[]>(sm, "m_Form")[form].m_SpriteOffset * 4, avatar.GetComponent<MeshFilter>().sharedMesh.triangles[1]);
+	}
+
 	[Fact]
 	public void QuestDuelEndsOnTheSavedRewardScreenThenTheUnlockedQuestsAreListedAndPlayable()
 	{
@@ -66,6 +75,9 @@ public class QuestTests
 		int exp0 = PlayerData.Instance.GetExp();
 		int gp0 = PlayerData.Instance.GetGp();
 		Assert.Equal("EffectWon(Clone)", Play.PlayDuel(true));
+		// with the result the cepters turn to their end motions, from the first form: mine to joy, the enemy's to damage
+		AvatarStarts(0, EvviTor.MotionId.Joy);
+		AvatarStarts(1, EvviTor.MotionId.Damage);
 		Assert.True(Host.Run(600, () => Host.SceneName == "Quest") < 600);
 		Host.Run(120);
 		Assert.True(Play.Screen("クエスト1"));

@@ -208,6 +208,7 @@ public class SpriteMesh : MonoBehaviour
         }
         m_CurrentAnim = anim;
         m_CurrentForm = m_Anim[anim].m_FormOffset;
+        UpdateTriangle(ref m_Form[m_CurrentForm]);
     }
 
     private Color32 m_FilterColor = Color.clear;
