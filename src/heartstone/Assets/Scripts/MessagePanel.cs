@@ -304,6 +304,7 @@ public class MessagePanel : MonoBehaviour {
 					m_linkButton.gameObject.SetActive(true);
 					string p = home ? "公式サイト" : "ストア";
 					m_linkText.text = p;
+					b = m_linkButton;
 				}
 			}
 		}
@@ -324,7 +325,7 @@ public class MessagePanel : MonoBehaviour {
 			break;
 
 		case 2:
-			RectTransform rt1 = m_okButton.transform as RectTransform;
+			RectTransform rt1 = (m_okButton.gameObject.activeSelf ? m_okButton : m_cancelButton).transform as RectTransform;
 			m_pos.x = -m_buttonX; m_pos.y = rt1.anchoredPosition.y;
 			rt1.anchoredPosition = m_pos;
 
