@@ -91,6 +91,7 @@ public class BookPanel : MonoBehaviour
       float wk = (panelWidth - freespace) / 8;
       sc = wk / cardWidth;
       cardWidth *= sc;
+      cardHeight *= sc;
     }
 
     // 幅が決まったので位置決め
@@ -131,7 +132,10 @@ public class BookPanel : MonoBehaviour
   public void ResetBooks()
   {
     // デッキビルダーで一時的な情報が残っているので初期化
-    m_bookSelector.Init();
+    if ((bool)m_bookSelector)
+    {
+      m_bookSelector.Init();
+    }
   }
 
   void OnDestroy()
