@@ -138,6 +138,11 @@ public class BoxEdgeMesh : MonoBehaviour
             rangeA = -rangeA;
             rangeB = -rangeB;
         }
+        if (starty > endy)
+        {
+            range = -range;
+            haf = -haf;
+        }
 
         v[0].x = startx - rangeA;
         v[0].y = starty - haf;

@@ -20,12 +20,15 @@ public class BoxFillEdgeMesh : MonoBehaviour
         Vector3[] v = new Vector3[12];
         Color32[] c = new Color32[12];
 
-        m_Start.x = -10;
-        m_Start.y = 1;
-        m_Start.z = -10;
-        m_End.x = 10;
-        m_End.y = 1;
-        m_End.z = 10;
+        if (m_Start == m_End)
+        {
+            m_Start.x = -10;
+            m_Start.y = 1;
+            m_Start.z = -10;
+            m_End.x = 10;
+            m_End.y = 1;
+            m_End.z = 10;
+        }
         m_VertexList = v;
         m_ColorList = c;
         UpdateVertex(ref v, ref c);
@@ -151,6 +154,11 @@ public class BoxFillEdgeMesh : MonoBehaviour
         {
             rangeA = -rangeA;
             rangeB = -rangeB;
+        }
+        if (startx > endx)
+        {
+            range = -range;
+            haf = -haf;
         }
 
         v[0].x = startz - rangeA;
