@@ -678,7 +678,7 @@ public class DuelDisplay : MonoBehaviour
 
 						Instantiate(m_EffectDuelEnd[m_DuelEndEffectIndex]);
 					}
-					else if(replay && m_DuelEndEffectIndex != (int)EndEffectIndex.Drawn)
+					else if(replay && m_DuelEndEffectIndex != (int)EndEffectIndex.Drawn && m_DuelEndEffectIndex != (int)EndEffectIndex.Invalid)
 					{
 						GameObject obj = Instantiate(m_EffectReplayEnd);
 						int nameIndex = m_DuelEndEffectIndex == (int)EndEffectIndex.Won ? 0 : 1;
@@ -1542,7 +1542,7 @@ public class DuelDisplay : MonoBehaviour
 	public void OnAiRight(bool value)
 	{
 		SoundManager.SePlay( SoundId.SN_SYS_ButtonOK );
-		GetComponent<EvviTor>().SetCepterAi(1, value);
+		GetComponent<EvviTor>().SetCepterAi(m_AiToggle0CepterIndex ^ 1, value);
 	}
 
 	public void OnOperationSide()

@@ -44,7 +44,7 @@ public class CardInBook : LanguageBehaviour
         if (m_redraw)
         {
             var s = 0.5f * (Time.time - m_redrawTime);
-            m_scale.x += s;
+            m_scale.x = s;
             if (m_scale.x >= 1.0f)
             {
                 m_scale = Vector3.one;

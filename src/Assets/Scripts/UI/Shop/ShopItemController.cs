@@ -159,6 +159,7 @@ public class ShopItemController : ScrollItem {
 		}
 		if (l > 0) {
 			m_lvlImg.sprite = ResourceManager.Instance.GetLevelImage(l);
+			m_lvlImg.gameObject.SetActive(true);
 		} else {
 			m_lvlImg.gameObject.SetActive(false);
 		}
