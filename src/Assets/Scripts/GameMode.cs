@@ -179,7 +179,7 @@ public class GameMode : MonoBehaviour
 									}
 								}else{
 									float time=Time.realtimeSinceStartup;
-									if(m_resume || m_checkTime<0.0f || time-m_checkTime>=600.0f){
+									if(m_resume || m_checkTime<0.0f || time-m_checkTime>=Const.MainteCheckTime){
 										if(mBaaSManager.Reachable()){
 											bool rank;
 											bool next=CheckNextDay(out rank);
@@ -192,7 +192,7 @@ public class GameMode : MonoBehaviour
 												m_checkTime=time;
 												m_quit=eQuit.Login;
 												m_resumeX=true;
-											}else if(mBaaSManager.Instance.GetObjects(PlayerData.Instance.GetMaintenanceBucketName(), 1000, 0)){
+											}else if(mBaaSManager.Instance.GetObjects(PlayerData.Instance.GetMaintenanceBucketName(), Const.QueryLimit, 0)){
 												m_checkTime=time;
 												m_quit=eQuit.Mainte;
 											}
@@ -322,7 +322,7 @@ public class GameMode : MonoBehaviour
 			return true;
 		}
 		//午前4時が区切り。
-		DateTime now=SystemTimer.Instance.Now().ToUniversalTime()-new TimeSpan(4,0,0);
+		DateTime now=SystemTimer.Instance.Now().ToUniversalTime()-new TimeSpan(Const.DateChange,0,0);
 		int year=PlayerData.Instance.GetYear();
 		int month=PlayerData.Instance.GetMonth();
 		int day=PlayerData.Instance.GetDay();

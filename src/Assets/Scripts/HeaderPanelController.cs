@@ -49,7 +49,7 @@ public class HeaderPanelController : MonoBehaviour
 		if(item!=null){
 			next=item.GetNextExp();
 		}
-		if(item==null || lvl>=10){
+		if(item==null || lvl>=Const.CepterMaxLevel){
 			m_next.text="-----";
 		}else{
 			m_next.text=next.ToString();
@@ -59,8 +59,8 @@ public class HeaderPanelController : MonoBehaviour
 	public void UpdateGp()
 	{
 		int g=PlayerData.Instance.GetGp();
-		if(g>9999999){
-			g=9999999;
+		if(g>Const.GpDispMax){
+			g=Const.GpDispMax;
 		}
 		m_gp.text=g.ToString();
 	}

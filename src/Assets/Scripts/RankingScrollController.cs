@@ -102,7 +102,7 @@ public class RankingScrollController : ScrollViewController<RankingItemControlle
 				}
 				else {
 					m_net.On( m_mbaas.GetResult() );
-					if( ++m_retryCnt >= 3 ) {
+					if( ++m_retryCnt >= Const.RetryMax ) {
 						NotReachable();
 						m_rphase = ePhase.StartCount;
 						m_retryCnt = 0;

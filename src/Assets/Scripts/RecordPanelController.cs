@@ -82,7 +82,7 @@ public class RecordPanelController : LanguageBehaviour {
 			break;
 		case ePhase.StartRead:
 			if( mBaaSManager.Reachable() ) {
-				if( m_mbaas.GetObjects( PlayerData.Instance.GetRecordBucketName(), 1000, m_skip ) ) {
+				if( m_mbaas.GetObjects( PlayerData.Instance.GetRecordBucketName(), Const.QueryLimit, m_skip ) ) {
 					EnableButtons( false );
 					m_phase = ePhase.Read;
 				}
@@ -138,7 +138,7 @@ public class RecordPanelController : LanguageBehaviour {
 					}
 				}
 				else {
-					m_skip += 1000;
+					m_skip += Const.QueryLimit;
 					m_phase = ePhase.StartRead;
 				}
 			}

@@ -57,7 +57,7 @@ public class ReplayScrollController : ScrollViewController<ReplayItemController>
 			break;
 		case ePhase.StartRead:
 			if( mBaaSManager.Reachable() ) {
-				if( m_mbaas.GetObjects( m_name, 15, 0 ) ) {
+				if( m_mbaas.GetObjects( m_name, Const.ReplayLimit, 0 ) ) {
 					m_phase = ePhase.Read;
 				}
 			} else {

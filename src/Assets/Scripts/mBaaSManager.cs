@@ -338,7 +338,7 @@ public class mBaaSManager:MonoBehaviour
 		if	(m_time >= 0)
 		{
 			time = Time.realtimeSinceStartup - m_time;
-			if	(time >= 120)
+			if	(time >= Const.mBaaSTimeOut)
 			{
 				// ２分間通信中ならクライアント再起動
 				GameMode.Instance.SetQuit( GameMode.eQuit.NetTime );
@@ -608,7 +608,7 @@ public class mBaaSManager:MonoBehaviour
 		m_error = eError.Exec;
 		NCMBQuery<NCMBObject>	query = new NCMBQuery<NCMBObject>(name);
 		query.WhereEqualTo( PlayerData.Instance.GetIdKey(), m_id);
-		query.Limit = 1000;
+		query.Limit = Const.QueryLimit;
 	    query.FindAsync ((List<NCMBObject> objList ,NCMBException e) => {
 			m_error = ConvertError(e);
 			m_time = -1;
@@ -634,7 +634,7 @@ public class mBaaSManager:MonoBehaviour
 		NCMBQuery<NCMBObject>	query = new NCMBQuery<NCMBObject>(name);
 		if	(!string.IsNullOrEmpty(key))
 			query.WhereEqualTo( key, v);
-		query.Limit = 1000;
+		query.Limit = Const.QueryLimit;
 	    query.FindAsync ((List<NCMBObject> objList ,NCMBException e) => {
 			m_error = ConvertError(e);
 			m_time = -1;
@@ -660,7 +660,7 @@ public class mBaaSManager:MonoBehaviour
 		NCMBQuery<NCMBObject>	query = new NCMBQuery<NCMBObject>(name);
 		if	(!string.IsNullOrEmpty(key))
 			query.WhereEqualTo( key, v);
-		query.Limit = 1000;
+		query.Limit = Const.QueryLimit;
 	    query.FindAsync ((List<NCMBObject> objList ,NCMBException e) => {
 			m_error = ConvertError(e);
 			m_time = -1;
@@ -760,7 +760,7 @@ public class mBaaSManager:MonoBehaviour
 	/// </summary>
 	/// <param name="name"></param>
 	/// <returns></returns>
-	public bool GetObjects(string name,int lim = 1000,int skip = 0)
+	public bool GetObjects(string name,int lim = Const.QueryLimit,int skip = 0)
 	{
 		if	(IsExecOrLock())
 			return false;

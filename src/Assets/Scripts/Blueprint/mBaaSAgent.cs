@@ -147,7 +147,7 @@ public class mBaaSAgent : MonoBehaviour
                             m_net.On(m_mbaas.GetResult());
                         }
                         
-                        if(++m_retry >= 3){
+                        if(++m_retry >= Const.RetryMax){
                             Retry(ePhase.RetrySave);
                             m_retry = 0;
                         }else{
@@ -192,7 +192,7 @@ public class mBaaSAgent : MonoBehaviour
                             m_net.On(m_mbaas.GetResult());
                         }
 
-                        if(++m_retry >= 3){
+                        if(++m_retry >= Const.RetryMax){
                             Retry(ePhase.RetryGetRank);
                             m_retry = 0;
                         }else{
@@ -241,7 +241,7 @@ public class mBaaSAgent : MonoBehaviour
                             m_net.On(m_mbaas.GetResult());
                         }
 
-                        if(++m_retry >= 3){
+                        if(++m_retry >= Const.RetryMax){
                             Retry(ePhase.SaveRank);
                             m_retry = 0;
                         }else{
