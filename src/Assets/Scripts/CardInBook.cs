@@ -210,8 +210,8 @@ public class CardInBook : LanguageBehaviour
                         }
                         else
                         {
-                            bool e1, e2, e3;
-                            bool lvlUp = PlayerData.Instance.CanLevelUp(m_card, out e1, out e2, true, cexp, out e3);
+                            bool cheat, maxLvl, enough;
+                            bool lvlUp = PlayerData.Instance.CanLevelUp(m_card, out cheat, out maxLvl, true, cexp, out enough);
                             m_newImg.sprite = lvlUp ? m_expLvlUp : m_expUp;
                         }
                         int lup = cexp;
@@ -295,9 +295,9 @@ public class CardInBook : LanguageBehaviour
         {
             return;
         }
-        var _c = b.colors;
-        _c.disabledColor = _c.normalColor;
-        b.colors = _c;
+        var colors = b.colors;
+        colors.disabledColor = colors.normalColor;
+        b.colors = colors;
     }
 
     /// <summary>

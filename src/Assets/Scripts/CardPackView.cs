@@ -15,8 +15,8 @@ public class CardPackView : LanguageBehaviour
         {
             for (int i = 0; i < m_cards.Length; i++)
             {
-                string _n = string.Format("BookCardPanel3_{0:00}", i);
-                m_cards[i] = this.transform.Find(_n).GetComponent<CardInBook>();
+                string childName = string.Format("BookCardPanel3_{0:00}", i);
+                m_cards[i] = this.transform.Find(childName).GetComponent<CardInBook>();
                 m_cards[i].Off();
             }
 
@@ -29,8 +29,7 @@ public class CardPackView : LanguageBehaviour
     {
         if (m_ok != null)
         {
-            bool interactable = !GameMode.Instance.IsOn();
-            m_ok.interactable = interactable;
+            m_ok.interactable = !GameMode.Instance.IsOn();
         }
     }
 

@@ -38,8 +38,7 @@ public class OpenPanelController : MonoBehaviour {
 
 	// Update is called once per frame
 	void Update () {
-		bool f = !GameMode.Instance.IsOn();
-		m_nextButton.interactable = f;
+		m_nextButton.interactable = !GameMode.Instance.IsOn();
 	}
 
 	public void Open(bool newCard, bool newQuest, bool arena, RewardController rew, Quest q, TabPanelController tc, bool enable, bool msg) {

@@ -68,8 +68,8 @@ public class RewardController : LanguageBehaviour {
 	void SetupClass() {
 		Text arenaText = transform.Find("OpenPanel/ArenaText/ArenaMessage").GetComponent<Text>();
 		string s = "今月のランキングアリーナ\nあなたは{0}クラスになりました\n上位入賞して、Gp報酬をゲットしましょう！";
-		bool a;
-		s = string.Format(s, ResourceManager.Instance.GetRankingData(PlayerData.Instance.GetRankBlock(), out a).GetShortName());
+		bool cheat;
+		s = string.Format(s, ResourceManager.Instance.GetRankingData(PlayerData.Instance.GetRankBlock(), out cheat).GetShortName());
 		arenaText.text = s;
 	}
 	// Use this for initialization

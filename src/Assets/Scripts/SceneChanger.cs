@@ -94,7 +94,7 @@ public class SceneChanger : MonoBehaviour {
 		}
 		if (m_fade) {
 			if (m_lastScene == eScene.Arena) {
-				m_bgObj = (GameObject)Instantiate(m_bg);
+				m_bgObj = Instantiate(m_bg);
 			} else {
 				Instantiate(m_transitOut);
 			}

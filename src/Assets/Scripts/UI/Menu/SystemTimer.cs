@@ -232,8 +232,8 @@ public class SystemTimer : MonoBehaviour {
 	public DateTime Now()
 	{
 		DateTime dt = m_serverDate.Get();
-		float fa = Time.realtimeSinceStartup - m_rcvAppDate;
-		return dt.AddSeconds(fa);
+		float elapsed = Time.realtimeSinceStartup - m_rcvAppDate;
+		return dt.AddSeconds(elapsed);
 	}
 
 	public DateTime GetUtcTime(DateTime tm)
