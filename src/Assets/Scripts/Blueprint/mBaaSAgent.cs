@@ -513,9 +513,9 @@ public class mBaaSAgent : MonoBehaviour
             return false;
         }
 
-        string block = string.Format( "Replay{0:00}", m_rankBlock );
+        string className = string.Format( "Replay{0:00}", m_rankBlock );
 
-        NCMB.NCMBObject obj = m_mbaas.CreateData( block );
+        NCMB.NCMBObject obj = m_mbaas.CreateData( className );
 
         DataProtector   prot = DataProtector.Instance;
 
