@@ -1,6 +1,6 @@
 // Stand-in for Photon PUN classic: the plain types that the game names (targets, regions, causes, [PunRPC],
 // players, rooms, room options, lobby, ExitGames Hashtable). The PUN enums and interfaces that already stand in
-// src/External/NCMB/Runtime/ (MatchmakingMode, LobbyType, ReceiverGroup …) are used from there, not defined here.
+// src/External/Photon/ (MatchmakingMode, LobbyType, ReceiverGroup …) are used from there, not defined here.
 using System;
 using System.Collections.Generic;
 
@@ -126,7 +126,7 @@ public class RoomOptions {
 public class TypedLobby {
 }
 
-// Named by IPunObservable (src/External/NCMB/Runtime); nothing in the game serializes views
+// Named by IPunObservable (src/External/Photon); nothing in the game serializes views
 public struct PhotonMessageInfo {
 }
 
