@@ -261,10 +261,9 @@ public class DuelDisplay : MonoBehaviour
 
 	public void SetPlayer(int index, string name, int level, int rating)
 	{
-        int idx = index;
-		m_PlayerNameObject[idx].text = name;
-		m_PlayerLevelObject[idx].text = "Lv" + level;
-		m_PlayerRatingObject[idx].text = rating.ToString();
+		m_PlayerNameObject[index].text = name;
+		m_PlayerLevelObject[index].text = "Lv" + level;
+		m_PlayerRatingObject[index].text = rating.ToString();
 	}
 
 	public void SetStartMessage(string message)
@@ -371,7 +370,7 @@ public class DuelDisplay : MonoBehaviour
 
 		for (int i = 0; i < 2; i++)
 		{
-			m_CepterObjectList[i] = Instantiate(m_HanimasterPrefab) as GameObject;
+			m_CepterObjectList[i] = Instantiate(m_HanimasterPrefab);
 			m_CepterObjectList[i].GetComponent<HanimasterObject>().StartObject(i);
 
 			var NullPlayerObject =
@@ -388,7 +387,7 @@ public class DuelDisplay : MonoBehaviour
 
 		for (int i = 0; i < 2; i++)
 		{
-			GameObject obj = Instantiate(m_SummonableAreaPrefab) as GameObject;
+			GameObject obj = Instantiate(m_SummonableAreaPrefab);
 			m_SummonableAreaObjectList[i] = obj;
 		}
 	}
@@ -524,24 +523,24 @@ public class DuelDisplay : MonoBehaviour
 
 	public void DuelEnd(ref EvviTor.World world, PlayerData.eResult result, bool determined)
 	{
-		int DuelEndEffectIndex = -1;
+		int endEffectIndex = -1;
 		switch (result)
 		{
 		case PlayerData.eResult.Win:
-			DuelEndEffectIndex = 0;
+			endEffectIndex = (int)EndEffectIndex.Won;
 			break;
 		case PlayerData.eResult.Lose:
-			DuelEndEffectIndex = 1;
+			endEffectIndex = (int)EndEffectIndex.Lost;
 			break;
 		case PlayerData.eResult.Draw:
-			DuelEndEffectIndex = 2;
+			endEffectIndex = (int)EndEffectIndex.Drawn;
 			break;
 		case PlayerData.eResult.None:
-			DuelEndEffectIndex = 3;
+			endEffectIndex = (int)EndEffectIndex.Invalid;
 			break;
 		}
 
-		m_DuelEndEffectIndex = DuelEndEffectIndex;
+		m_DuelEndEffectIndex = endEffectIndex;
 
 		if (!determined && world.IsTimeup())
 		{
@@ -560,7 +559,7 @@ public class DuelDisplay : MonoBehaviour
 
 	public bool IsDuelStart()
 	{
-		return (int)m_Phase >= (int)Phase.Duel;
+		return m_Phase >= Phase.Duel;
 	}
 
 	public void DuelForceStart()
@@ -593,7 +592,7 @@ public class DuelDisplay : MonoBehaviour
 			break;
 
 		case Phase.Message:
-			m_EffectStartMessage = Instantiate(m_EffectStartMessagePreafab) as GameObject;
+			m_EffectStartMessage = Instantiate(m_EffectStartMessagePreafab);
 			m_EffectStartMessage.GetComponent<DuelStartMessage>().SetMessage(m_StartMessage);
 			m_Phase = Phase.MessageWait;
 			break;
@@ -611,7 +610,7 @@ public class DuelDisplay : MonoBehaviour
 			break;
 
 		case Phase.DuelReady:
-			m_EffectDuelReady = Instantiate(m_EffectDuelReadyPrefab) as GameObject;
+			m_EffectDuelReady = Instantiate(m_EffectDuelReadyPrefab);
 			m_PrepareTime = 0f;
 			m_Phase = Phase.DuelReadyWait;
 			break;
@@ -637,7 +636,7 @@ public class DuelDisplay : MonoBehaviour
 			{
 				SetCreatureInfoActive(false);
 
-				m_EffectDuelResult = Instantiate(m_EffectDuelResultPrefab) as GameObject;
+				m_EffectDuelResult = Instantiate(m_EffectDuelResultPrefab);
 				DuelResultEffect effect = m_EffectDuelResult.GetComponent<DuelResultEffect>();
 				effect.SetRemainHp(m_TimeupHp0, m_TimeupHp1);
 				m_Phase = Phase.DuelResult;
@@ -903,7 +902,7 @@ public class DuelDisplay : MonoBehaviour
 					{
 						graphic = 0;
 					}
-					obj = Instantiate(m_BulletPrefab[graphic]) as GameObject;
+					obj = Instantiate(m_BulletPrefab[graphic]);
 					m_BulletObjectList[bulletIndex] = obj;
 				}
 				if (obj != null && bullet.m_CardId < 0)
@@ -976,7 +975,7 @@ public class DuelDisplay : MonoBehaviour
 			GameObject obj = m_HandButtonList[i];
 			if (obj == null)
 			{
-				obj = Instantiate(m_HandPrefab) as GameObject;
+				obj = Instantiate(m_HandPrefab);
 				m_HandButtonList[i] = obj;
 				obj.transform.SetParent(m_HandPanel.transform, false);
 
@@ -1048,8 +1047,8 @@ public class DuelDisplay : MonoBehaviour
 		if(m_CurrentSelHandPos != selectPosition)
 		{
 			m_CurrentSelHandPos = selectPosition;
-			SoundManager.SePlay( ( SoundId )( (selectPosition>=0)?
-					SoundId.SN_Button_Push: SoundId.SN_Button_CardCansel) );
+			SoundManager.SePlay( (selectPosition>=0)?
+					SoundId.SN_Button_Push: SoundId.SN_Button_CardCansel );
 		}
 
 		// creatuer area
@@ -1077,7 +1076,7 @@ public class DuelDisplay : MonoBehaviour
 			else {
 				c.a = 0.5f;
 			}
-			mat.SetColor( "_Color", c ); ;
+			mat.SetColor( "_Color", c );
 
 			// set
 			m_SummonableAreaObjectList[i].GetComponent<BoxFillEdgeMesh>().SetBox(ref min, ref max);
@@ -1160,8 +1159,7 @@ public class DuelDisplay : MonoBehaviour
                 }
 
 				Instantiate(prefab, pos, Quaternion.identity);
-				GameObject numObject = Instantiate(m_EffectDamageValue, pos, Quaternion.identity)
-					as GameObject;
+				GameObject numObject = Instantiate(m_EffectDamageValue, pos, Quaternion.identity);
 
 				numObject.transform.FindChild("Value").GetComponent<TextMesh>().text = value.ToString();
 			}
@@ -1295,10 +1293,10 @@ public class DuelDisplay : MonoBehaviour
 		if (creObj == null && cre.m_CardId >= 0)
 		{
 			// create
-			creObj = Instantiate(m_CreaturePrefab) as CreatureObject;
+			creObj = Instantiate(m_CreaturePrefab);
 			creObj.StartCreature( ref cre, owner, ref pellevio.m_CardData[ ( int )cre.m_CardId ], m_DisplayReverseScale );
 
-			creInfo = Instantiate(m_CreatureInfoPrefab) as CreatureInfo;
+			creInfo = Instantiate(m_CreatureInfoPrefab);
 		}
 		if (cre.m_CardId < 0)
 		{
@@ -1345,7 +1343,7 @@ public class DuelDisplay : MonoBehaviour
 			if (cardEffect.m_CardId == cardId && cardEffect.m_Type == type)
 			{
 				GameObject obj;
-				obj = Instantiate(cardEffect.m_Effect) as GameObject;
+				obj = Instantiate(cardEffect.m_Effect);
 
 				if (reverse != 0) {
 					Vector3 scale;
@@ -1424,11 +1422,11 @@ public class DuelDisplay : MonoBehaviour
 				if (spellTarget == (int)EvviTor.SpellTarget.Enemy ||
 					spellTarget == (int)EvviTor.SpellTarget.Self)
 				{
-					m_EffectUsetarget = Instantiate(m_EffectUsetargetPlayerPrefab) as GameObject;
+					m_EffectUsetarget = Instantiate(m_EffectUsetargetPlayerPrefab);
 				}
 				else
 				{
-					m_EffectUsetarget = Instantiate(m_EffectUsetargetPrefab) as GameObject;
+					m_EffectUsetarget = Instantiate(m_EffectUsetargetPrefab);
 				}
 			}
 			if (spellTarget == (int)EvviTor.SpellTarget.Twin)
@@ -1436,7 +1434,7 @@ public class DuelDisplay : MonoBehaviour
 				if (m_EffectUsetarget2 == null)
 				{
 
-					m_EffectUsetarget2 = Instantiate(m_EffectUsetargetPrefab) as GameObject; ;
+					m_EffectUsetarget2 = Instantiate(m_EffectUsetargetPrefab);
 				}
 			}
 			else
