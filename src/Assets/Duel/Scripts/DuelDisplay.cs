@@ -361,11 +361,11 @@ public class DuelDisplay : MonoBehaviour
 	private void CreateObject()
 	{
 		m_CepterObjectList = new GameObject[2];
-		m_CreatureObjectList = new CreatureObject[30 * 2];
-		m_CreatureInfoList = new CreatureInfo[30 * 2];
-		m_BulletObjectList = new GameObject[50 * 2];
-		m_EnchantObjectList = new GameObject[10 * 2];
-		m_HandButtonList = new GameObject[4];
+		m_CreatureObjectList = new CreatureObject[EvviTor.Base.CepterUnitMax * 2];
+		m_CreatureInfoList = new CreatureInfo[EvviTor.Base.CepterUnitMax * 2];
+		m_BulletObjectList = new GameObject[EvviTor.Base.CepterBulletMax * 2];
+		m_EnchantObjectList = new GameObject[EvviTor.Base.CepterEnchantMax * 2];
+		m_HandButtonList = new GameObject[EvviTor.Base.CepterHandsMax];
 		m_SummonableAreaObjectList = new GameObject[2];
 
 		for (int i = 0; i < 2; i++)
@@ -405,7 +405,7 @@ public class DuelDisplay : MonoBehaviour
 			}
 			m_CepterObjectList = null;
 
-			for (int i = 0; i < 30 * 2; i++)
+			for (int i = 0; i < EvviTor.Base.CepterUnitMax * 2; i++)
 			{
 				if (m_CreatureObjectList[i] != null)
 				{
@@ -419,7 +419,7 @@ public class DuelDisplay : MonoBehaviour
 			m_CreatureObjectList = null;
 			m_CreatureInfoList = null;
 
-			for (int i = 0; i < 50 * 2; i++)
+			for (int i = 0; i < EvviTor.Base.CepterBulletMax * 2; i++)
 			{
 				if (m_BulletObjectList[i] != null)
 				{
@@ -428,7 +428,7 @@ public class DuelDisplay : MonoBehaviour
 			}
 			m_BulletObjectList = null;
 
-			for (int i = 0; i < 10 * 2; i++)
+			for (int i = 0; i < EvviTor.Base.CepterEnchantMax * 2; i++)
 			{
 				if (m_EnchantObjectList[i] != null)
 				{
@@ -437,7 +437,7 @@ public class DuelDisplay : MonoBehaviour
 			}
 			m_EnchantObjectList = null;
 
-			for (int i = 0; i < 4; i++)
+			for (int i = 0; i < EvviTor.Base.CepterHandsMax; i++)
 			{
 				if (m_HandButtonList[i] != null)
 				{
@@ -827,8 +827,8 @@ public class DuelDisplay : MonoBehaviour
 		// offense personal
 		uint myCepterIndex = world.m_MyCepterIndex;
 		m_ManaObject.text = ((int)world.m_Cepter[myCepterIndex].m_Mana).ToString();
-		m_ManaMeterObject.GetComponent<HorizontalMeter>().UpdateValue(world.m_Cepter[myCepterIndex].m_Mana / 10f);
-		int manaAnim = world.m_Cepter[myCepterIndex].m_Mana < 10f ? 0 : 1;
+		m_ManaMeterObject.GetComponent<HorizontalMeter>().UpdateValue(world.m_Cepter[myCepterIndex].m_Mana / EvviTor.Base.ManaMax);
+		int manaAnim = world.m_Cepter[myCepterIndex].m_Mana < EvviTor.Base.ManaMax ? 0 : 1;
 		if(m_ManaAnim != manaAnim)
 		{
 			m_ManaAnim = manaAnim;
@@ -882,16 +882,16 @@ public class DuelDisplay : MonoBehaviour
 													.UpdateObject(ref world.m_Cepter[teamIndex].m_SelfCreature);
 
 			// creature
-			for (int i = 0; i < 30; i++)
+			for (int i = 0; i < EvviTor.Base.CepterUnitMax; i++)
 			{
-				int creatureIndex = teamIndex * 30 + i;
+				int creatureIndex = teamIndex * EvviTor.Base.CepterUnitMax + i;
 				UpdateCreature(teamIndex, displayIndex, ref m_CreatureObjectList[creatureIndex],
 							ref world.m_Cepter[teamIndex].m_Creature[i], ref m_CreatureInfoList[creatureIndex], evviTor);
 			}
 			// bullet
-			for (int i = 0; i < 50; i++)
+			for (int i = 0; i < EvviTor.Base.CepterBulletMax; i++)
 			{
-				int bulletIndex = teamIndex * 50 + i;
+				int bulletIndex = teamIndex * EvviTor.Base.CepterBulletMax + i;
 				GameObject obj = m_BulletObjectList[bulletIndex];
 				EvviTor.Bullet bullet = world.m_Cepter[teamIndex].m_Bullet[i];
 				if (obj == null && bullet.m_CardId >= 0)
@@ -929,9 +929,9 @@ public class DuelDisplay : MonoBehaviour
 			}
 
 			// enchant
-			for (int i = 0; i < 10; i++)
+			for (int i = 0; i < EvviTor.Base.CepterEnchantMax; i++)
 			{
-				int enchantIndex = teamIndex * 10 + i;
+				int enchantIndex = teamIndex * EvviTor.Base.CepterEnchantMax + i;
 				GameObject obj = m_EnchantObjectList[enchantIndex];
 				EvviTor.Enchant enchant = world.m_Cepter[teamIndex].m_Enchant[i];
 				if (obj == null && enchant.m_CardId >= 0)
@@ -970,7 +970,7 @@ public class DuelDisplay : MonoBehaviour
 		m_HandObjectManager.Refresh();
 
 		int selectPosition = -1;
-		for (int i = 0; i < 4; i++)
+		for (int i = 0; i < EvviTor.Base.CepterHandsMax; i++)
 		{
 			GameObject obj = m_HandButtonList[i];
 			if (obj == null)
@@ -991,7 +991,7 @@ public class DuelDisplay : MonoBehaviour
 
 			Toggle toggle = obj.GetComponent<Toggle>();
 
-			if (state <= 1 && cardId >=0 && cardId < 50)
+			if (state <= 1 && cardId >=0 && cardId < EvviTor.Base.CardMax)
 			{
 				obj.SetActive(true);
 
@@ -1070,7 +1070,7 @@ public class DuelDisplay : MonoBehaviour
 			// color
 			Material mat = m_SummonableAreaObjectList[i].GetComponent<Renderer>().material;
 			Color c = mat.GetColor("_Color");
-			if( summonPosition == 50f ) {
+			if( summonPosition == EvviTor.Base.RouteHalfLength ) {
 				c.a = 0.5f + Mathf.Sin(m_SummonableAreaCount * Mathf.Deg2Rad) * 0.25f;
 			}
 			else {
@@ -1274,9 +1274,9 @@ public class DuelDisplay : MonoBehaviour
 		m_DisplayCanvas.gameObject.SetActive(active);
 		for (int teamIndex = 0; teamIndex < 2; teamIndex++)
 		{
-			for (int i = 0; i < 30; i++)
+			for (int i = 0; i < EvviTor.Base.CepterUnitMax; i++)
 			{
-				int creatureIndex = teamIndex * 30 + i;
+				int creatureIndex = teamIndex * EvviTor.Base.CepterUnitMax + i;
 
 				if (m_CreatureInfoList[creatureIndex] != null)
 				{
@@ -1363,7 +1363,7 @@ public class DuelDisplay : MonoBehaviour
 	{
 		int position = -1;
 		uint myCepterIndex = world.m_MyCepterIndex;
-		for (int i = 0; i < 4; i++)
+		for (int i = 0; i < EvviTor.Base.CepterHandsMax; i++)
 		{
 			GameObject obj = m_HandButtonList[i];
 			if (obj != null)
@@ -1371,7 +1371,7 @@ public class DuelDisplay : MonoBehaviour
 				int cardId = world.m_Cepter[myCepterIndex].m_Hand[i].m_BaseId;
 				int state = world.m_MenuItemState[i];
 
-				if (state <= 1 && cardId >= 0 && cardId < 50)
+				if (state <= 1 && cardId >= 0 && cardId < EvviTor.Base.CardMax)
 				{
 					Toggle toggle = obj.GetComponent<Toggle>();
 					if (toggle.isOn && state == 0)
@@ -1387,7 +1387,7 @@ public class DuelDisplay : MonoBehaviour
 
 	public void ClearMenu()
 	{
-		for (int i = 0; i < 4; i++)
+		for (int i = 0; i < EvviTor.Base.CepterHandsMax; i++)
 		{
 			GameObject obj = m_HandButtonList[i];
 			if (obj != null)
