@@ -4,7 +4,7 @@
 public interface IPunObservable
 {
     /// <summary>
-    /// NCMBViewにより分類されたゲームオブジェクトを同期させます
+    /// PhotonViewにより分類されたゲームオブジェクトを同期させます
     /// </summary>
     /// <remarks>
     /// 何を転送して何を受け取るかは自由ですが、送信と受信は同一の順序で各値を処理する必要があります

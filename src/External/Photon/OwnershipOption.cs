@@ -1,5 +1,5 @@
 /// <summary>
-/// NCMBViewの所有権の取り扱い方法を提供します
+/// PhotonViewの所有権の取り扱い方法を提供します
 /// Inspectorで設定できます
 /// </summary>
 public enum OwnershipOption
