@@ -5,16 +5,16 @@ using UnityEngine.UI;
 public class DuelResultEffect : MonoBehaviour {
 	public Text[]		m_Damage;
 	public float	m_Sec;
-	private bool	m_Queue;
+	private bool	m_End;
 
 	private void Update() {
 		m_Sec -= Time.deltaTime;
 		if ( m_Sec <= 0 ) {
-			m_Queue = true;
+			m_End = true;
 		}
 	}
 	public bool  IsEnd() {
-		return m_Queue;
+		return m_End;
 	}
 	public void  Bye() {
 		Destroy(gameObject);

@@ -3,7 +3,7 @@ using UnityEngine.UI;
 
 //	対戦レディエフェクト
 public class EffectDuelReady : MonoBehaviour {
-	private bool	m_Queue;
+	private bool	m_End;
 	private float	m_Time;
 
 	private void Update() {
@@ -11,7 +11,7 @@ public class EffectDuelReady : MonoBehaviour {
 		int		sec = 3 - (int)m_Time;
 		if ( sec >= 0 ) {
 			if ( sec == 0 ) {
-				m_Queue = true;
+				m_End = true;
 			}
 		}
 		else {
@@ -19,7 +19,7 @@ public class EffectDuelReady : MonoBehaviour {
 		}
 	}
 	public bool  IsEnd() {
-		return m_Queue;
+		return m_End;
 	}
 	public void  Bye() {
 	}
