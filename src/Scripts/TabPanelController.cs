@@ -142,7 +142,7 @@ public class TabPanelController : LanguageBehaviour {
 			rtc = m_lvlCards3.transform as RectTransform;
 			m_mAncPos = rtc.anchoredPosition;
 			m_mAncPos.y *= eds;
-			rtc.anchoredPosition = m_mAncPos;;
+			rtc.anchoredPosition = m_mAncPos;
 
 			rtc = m_newImg.transform as RectTransform;
 			m_mAncPos = rtc.anchoredPosition;

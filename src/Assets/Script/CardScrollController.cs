@@ -73,8 +73,8 @@ public class CardScrollController : ScrollViewController<CardItemController>
     for (int i = 0; i < m_scards.Count; ++i)
     {
       Card card = m_scards[i];
-      CardItemController prefab = CreateItem(m_prefab, this);
-      if (!prefab.Setup(card))
+      CardItemController item = CreateItem(m_prefab, this);
+      if (!item.Setup(card))
       {
         m_edit.SetCheat();
         return;

@@ -156,7 +156,7 @@ public class ScrollViewController<T> : BlockScrollController where T:ScrollItem
 	//------------------------------------------------------------------------
 	protected T CreateItem( GameObject prefab, BlockScrollController sc)
 	{
-		GameObject obj = GameObject.Instantiate( prefab) as GameObject;
+		GameObject obj = GameObject.Instantiate( prefab);
 		var item = obj.GetComponent<T>();
 		m_items.Add( item);
 		item.SetParent( sc);
