@@ -30,9 +30,9 @@ public class NewsData : IComparable<NewsData>
 
 
 
-		eOS		tmp	= (eOS)mBaaSManager.GetInt(obj, "os", 3);
+		eOS		os	= (eOS)mBaaSManager.GetInt(obj, "os", (int)eOS.All);
 		// 対象外のos用通知を排除する
-		m_valid		= ResourceManager.IsValidOS(tmp);
+		m_valid		= ResourceManager.IsValidOS(os);
 
 		m_id		= mBaaSManager.GetInt(obj, "id", 0);
 		// 強制表示するか
