@@ -67,12 +67,12 @@ public class TabPanelController : LanguageBehaviour {
 		m_quest2 = base.transform.Find( "single_disable/boost").gameObject;
 		m_quest3 = base.transform.Find( "single_select/boost").gameObject;
 		
-		m_buttons[0].onClick.AddListener(() => OnNetDuel());
-		m_buttons[1].onClick.AddListener(() => OnQuest());
-		m_buttons[2].onClick.AddListener(() => OnBook());
-		m_buttons[3].onClick.AddListener(() => OnShop());
-		m_buttons[4].onClick.AddListener(() => OnPlayer());
-		m_buttons[5].onClick.AddListener(() => OnAnnounce());
+		m_buttons[(int)eMode.Arena].onClick.AddListener(() => OnNetDuel());
+		m_buttons[(int)eMode.Quest].onClick.AddListener(() => OnQuest());
+		m_buttons[(int)eMode.Book].onClick.AddListener(() => OnBook());
+		m_buttons[(int)eMode.Shop].onClick.AddListener(() => OnShop());
+		m_buttons[(int)eMode.Player].onClick.AddListener(() => OnPlayer());
+		m_buttons[(int)eMode.Announce].onClick.AddListener(() => OnAnnounce());
 
 		RectTransform rtns = base.transform as RectTransform;
 		float hh = rtns.rect.height;
