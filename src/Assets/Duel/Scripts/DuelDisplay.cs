@@ -261,10 +261,9 @@ public class DuelDisplay : MonoBehaviour
 
 	public void SetPlayer(int index, string name, int level, int rating)
 	{
-        int idx = index;
-		m_PlayerNameObject[idx].text = name;
-		m_PlayerLevelObject[idx].text = "Lv" + level;
-		m_PlayerRatingObject[idx].text = rating.ToString();
+		m_PlayerNameObject[index].text = name;
+		m_PlayerLevelObject[index].text = "Lv" + level;
+		m_PlayerRatingObject[index].text = rating.ToString();
 	}
 
 	public void SetStartMessage(string message)
@@ -362,16 +361,16 @@ public class DuelDisplay : MonoBehaviour
 	private void CreateObject()
 	{
 		m_CepterObjectList = new GameObject[2];
-		m_CreatureObjectList = new CreatureObject[30 * 2];
-		m_CreatureInfoList = new CreatureInfo[30 * 2];
-		m_BulletObjectList = new GameObject[50 * 2];
-		m_EnchantObjectList = new GameObject[10 * 2];
-		m_HandButtonList = new GameObject[4];
+		m_CreatureObjectList = new CreatureObject[EvviTor.Base.CepterUnitMax * 2];
+		m_CreatureInfoList = new CreatureInfo[EvviTor.Base.CepterUnitMax * 2];
+		m_BulletObjectList = new GameObject[EvviTor.Base.CepterBulletMax * 2];
+		m_EnchantObjectList = new GameObject[EvviTor.Base.CepterEnchantMax * 2];
+		m_HandButtonList = new GameObject[EvviTor.Base.CepterHandsMax];
 		m_SummonableAreaObjectList = new GameObject[2];
 
 		for (int i = 0; i < 2; i++)
 		{
-			m_CepterObjectList[i] = Instantiate(m_HanimasterPrefab) as GameObject;
+			m_CepterObjectList[i] = Instantiate(m_HanimasterPrefab);
 			m_CepterObjectList[i].GetComponent<HanimasterObject>().StartObject(i);
 
 			var NullPlayerObject =
@@ -388,7 +387,7 @@ public class DuelDisplay : MonoBehaviour
 
 		for (int i = 0; i < 2; i++)
 		{
-			GameObject obj = Instantiate(m_SummonableAreaPrefab) as GameObject;
+			GameObject obj = Instantiate(m_SummonableAreaPrefab);
 			m_SummonableAreaObjectList[i] = obj;
 		}
 	}
@@ -406,7 +405,7 @@ public class DuelDisplay : MonoBehaviour
 			}
 			m_CepterObjectList = null;
 
-			for (int i = 0; i < 30 * 2; i++)
+			for (int i = 0; i < EvviTor.Base.CepterUnitMax * 2; i++)
 			{
 				if (m_CreatureObjectList[i] != null)
 				{
@@ -420,7 +419,7 @@ public class DuelDisplay : MonoBehaviour
 			m_CreatureObjectList = null;
 			m_CreatureInfoList = null;
 
-			for (int i = 0; i < 50 * 2; i++)
+			for (int i = 0; i < EvviTor.Base.CepterBulletMax * 2; i++)
 			{
 				if (m_BulletObjectList[i] != null)
 				{
@@ -429,7 +428,7 @@ public class DuelDisplay : MonoBehaviour
 			}
 			m_BulletObjectList = null;
 
-			for (int i = 0; i < 10 * 2; i++)
+			for (int i = 0; i < EvviTor.Base.CepterEnchantMax * 2; i++)
 			{
 				if (m_EnchantObjectList[i] != null)
 				{
@@ -438,7 +437,7 @@ public class DuelDisplay : MonoBehaviour
 			}
 			m_EnchantObjectList = null;
 
-			for (int i = 0; i < 4; i++)
+			for (int i = 0; i < EvviTor.Base.CepterHandsMax; i++)
 			{
 				if (m_HandButtonList[i] != null)
 				{
@@ -524,24 +523,24 @@ public class DuelDisplay : MonoBehaviour
 
 	public void DuelEnd(ref EvviTor.World world, PlayerData.eResult result, bool determined)
 	{
-		int DuelEndEffectIndex = -1;
+		int endEffectIndex = -1;
 		switch (result)
 		{
 		case PlayerData.eResult.Win:
-			DuelEndEffectIndex = 0;
+			endEffectIndex = (int)EndEffectIndex.Won;
 			break;
 		case PlayerData.eResult.Lose:
-			DuelEndEffectIndex = 1;
+			endEffectIndex = (int)EndEffectIndex.Lost;
 			break;
 		case PlayerData.eResult.Draw:
-			DuelEndEffectIndex = 2;
+			endEffectIndex = (int)EndEffectIndex.Drawn;
 			break;
 		case PlayerData.eResult.None:
-			DuelEndEffectIndex = 3;
+			endEffectIndex = (int)EndEffectIndex.Invalid;
 			break;
 		}
 
-		m_DuelEndEffectIndex = DuelEndEffectIndex;
+		m_DuelEndEffectIndex = endEffectIndex;
 
 		if (!determined && world.IsTimeup())
 		{
@@ -560,7 +559,7 @@ public class DuelDisplay : MonoBehaviour
 
 	public bool IsDuelStart()
 	{
-		return (int)m_Phase >= (int)Phase.Duel;
+		return m_Phase >= Phase.Duel;
 	}
 
 	public void DuelForceStart()
@@ -593,7 +592,7 @@ public class DuelDisplay : MonoBehaviour
 			break;
 
 		case Phase.Message:
-			m_EffectStartMessage = Instantiate(m_EffectStartMessagePreafab) as GameObject;
+			m_EffectStartMessage = Instantiate(m_EffectStartMessagePreafab);
 			m_EffectStartMessage.GetComponent<DuelStartMessage>().SetMessage(m_StartMessage);
 			m_Phase = Phase.MessageWait;
 			break;
@@ -611,7 +610,7 @@ public class DuelDisplay : MonoBehaviour
 			break;
 
 		case Phase.DuelReady:
-			m_EffectDuelReady = Instantiate(m_EffectDuelReadyPrefab) as GameObject;
+			m_EffectDuelReady = Instantiate(m_EffectDuelReadyPrefab);
 			m_PrepareTime = 0f;
 			m_Phase = Phase.DuelReadyWait;
 			break;
@@ -637,7 +636,7 @@ public class DuelDisplay : MonoBehaviour
 			{
 				SetCreatureInfoActive(false);
 
-				m_EffectDuelResult = Instantiate(m_EffectDuelResultPrefab) as GameObject;
+				m_EffectDuelResult = Instantiate(m_EffectDuelResultPrefab);
 				DuelResultEffect effect = m_EffectDuelResult.GetComponent<DuelResultEffect>();
 				effect.SetRemainHp(m_TimeupHp0, m_TimeupHp1);
 				m_Phase = Phase.DuelResult;
@@ -828,8 +827,8 @@ public class DuelDisplay : MonoBehaviour
 		// offense personal
 		uint myCepterIndex = world.m_MyCepterIndex;
 		m_ManaObject.text = ((int)world.m_Cepter[myCepterIndex].m_Mana).ToString();
-		m_ManaMeterObject.GetComponent<HorizontalMeter>().UpdateValue(world.m_Cepter[myCepterIndex].m_Mana / 10f);
-		int manaAnim = world.m_Cepter[myCepterIndex].m_Mana < 10f ? 0 : 1;
+		m_ManaMeterObject.GetComponent<HorizontalMeter>().UpdateValue(world.m_Cepter[myCepterIndex].m_Mana / EvviTor.Base.ManaMax);
+		int manaAnim = world.m_Cepter[myCepterIndex].m_Mana < EvviTor.Base.ManaMax ? 0 : 1;
 		if(m_ManaAnim != manaAnim)
 		{
 			m_ManaAnim = manaAnim;
@@ -883,16 +882,16 @@ public class DuelDisplay : MonoBehaviour
 													.UpdateObject(ref world.m_Cepter[teamIndex].m_SelfCreature);
 
 			// creature
-			for (int i = 0; i < 30; i++)
+			for (int i = 0; i < EvviTor.Base.CepterUnitMax; i++)
 			{
-				int creatureIndex = teamIndex * 30 + i;
+				int creatureIndex = teamIndex * EvviTor.Base.CepterUnitMax + i;
 				UpdateCreature(teamIndex, displayIndex, ref m_CreatureObjectList[creatureIndex],
 							ref world.m_Cepter[teamIndex].m_Creature[i], ref m_CreatureInfoList[creatureIndex], evviTor);
 			}
 			// bullet
-			for (int i = 0; i < 50; i++)
+			for (int i = 0; i < EvviTor.Base.CepterBulletMax; i++)
 			{
-				int bulletIndex = teamIndex * 50 + i;
+				int bulletIndex = teamIndex * EvviTor.Base.CepterBulletMax + i;
 				GameObject obj = m_BulletObjectList[bulletIndex];
 				EvviTor.Bullet bullet = world.m_Cepter[teamIndex].m_Bullet[i];
 				if (obj == null && bullet.m_CardId >= 0)
@@ -903,7 +902,7 @@ public class DuelDisplay : MonoBehaviour
 					{
 						graphic = 0;
 					}
-					obj = Instantiate(m_BulletPrefab[graphic]) as GameObject;
+					obj = Instantiate(m_BulletPrefab[graphic]);
 					m_BulletObjectList[bulletIndex] = obj;
 				}
 				if (obj != null && bullet.m_CardId < 0)
@@ -930,9 +929,9 @@ public class DuelDisplay : MonoBehaviour
 			}
 
 			// enchant
-			for (int i = 0; i < 10; i++)
+			for (int i = 0; i < EvviTor.Base.CepterEnchantMax; i++)
 			{
-				int enchantIndex = teamIndex * 10 + i;
+				int enchantIndex = teamIndex * EvviTor.Base.CepterEnchantMax + i;
 				GameObject obj = m_EnchantObjectList[enchantIndex];
 				EvviTor.Enchant enchant = world.m_Cepter[teamIndex].m_Enchant[i];
 				if (obj == null && enchant.m_CardId >= 0)
@@ -971,12 +970,12 @@ public class DuelDisplay : MonoBehaviour
 		m_HandObjectManager.Refresh();
 
 		int selectPosition = -1;
-		for (int i = 0; i < 4; i++)
+		for (int i = 0; i < EvviTor.Base.CepterHandsMax; i++)
 		{
 			GameObject obj = m_HandButtonList[i];
 			if (obj == null)
 			{
-				obj = Instantiate(m_HandPrefab) as GameObject;
+				obj = Instantiate(m_HandPrefab);
 				m_HandButtonList[i] = obj;
 				obj.transform.SetParent(m_HandPanel.transform, false);
 
@@ -992,7 +991,7 @@ public class DuelDisplay : MonoBehaviour
 
 			Toggle toggle = obj.GetComponent<Toggle>();
 
-			if (state <= 1 && cardId >=0 && cardId < 50)
+			if (state <= 1 && cardId >=0 && cardId < EvviTor.Base.CardMax)
 			{
 				obj.SetActive(true);
 
@@ -1048,8 +1047,8 @@ public class DuelDisplay : MonoBehaviour
 		if(m_CurrentSelHandPos != selectPosition)
 		{
 			m_CurrentSelHandPos = selectPosition;
-			SoundManager.SePlay( ( SoundId )( (selectPosition>=0)?
-					SoundId.SN_Button_Push: SoundId.SN_Button_CardCansel) );
+			SoundManager.SePlay( (selectPosition>=0)?
+					SoundId.SN_Button_Push: SoundId.SN_Button_CardCansel );
 		}
 
 		// creatuer area
@@ -1071,13 +1070,13 @@ public class DuelDisplay : MonoBehaviour
 			// color
 			Material mat = m_SummonableAreaObjectList[i].GetComponent<Renderer>().material;
 			Color c = mat.GetColor("_Color");
-			if( summonPosition == 50f ) {
+			if( summonPosition == EvviTor.Base.RouteHalfLength ) {
 				c.a = 0.5f + Mathf.Sin(m_SummonableAreaCount * Mathf.Deg2Rad) * 0.25f;
 			}
 			else {
 				c.a = 0.5f;
 			}
-			mat.SetColor( "_Color", c ); ;
+			mat.SetColor( "_Color", c );
 
 			// set
 			m_SummonableAreaObjectList[i].GetComponent<BoxFillEdgeMesh>().SetBox(ref min, ref max);
@@ -1160,8 +1159,7 @@ public class DuelDisplay : MonoBehaviour
                 }
 
 				Instantiate(prefab, pos, Quaternion.identity);
-				GameObject numObject = Instantiate(m_EffectDamageValue, pos, Quaternion.identity)
-					as GameObject;
+				GameObject numObject = Instantiate(m_EffectDamageValue, pos, Quaternion.identity);
 
 				numObject.transform.FindChild("Value").GetComponent<TextMesh>().text = value.ToString();
 			}
@@ -1276,9 +1274,9 @@ public class DuelDisplay : MonoBehaviour
 		m_DisplayCanvas.gameObject.SetActive(active);
 		for (int teamIndex = 0; teamIndex < 2; teamIndex++)
 		{
-			for (int i = 0; i < 30; i++)
+			for (int i = 0; i < EvviTor.Base.CepterUnitMax; i++)
 			{
-				int creatureIndex = teamIndex * 30 + i;
+				int creatureIndex = teamIndex * EvviTor.Base.CepterUnitMax + i;
 
 				if (m_CreatureInfoList[creatureIndex] != null)
 				{
@@ -1295,10 +1293,10 @@ public class DuelDisplay : MonoBehaviour
 		if (creObj == null && cre.m_CardId >= 0)
 		{
 			// create
-			creObj = Instantiate(m_CreaturePrefab) as CreatureObject;
+			creObj = Instantiate(m_CreaturePrefab);
 			creObj.StartCreature( ref cre, owner, ref pellevio.m_CardData[ ( int )cre.m_CardId ], m_DisplayReverseScale );
 
-			creInfo = Instantiate(m_CreatureInfoPrefab) as CreatureInfo;
+			creInfo = Instantiate(m_CreatureInfoPrefab);
 		}
 		if (cre.m_CardId < 0)
 		{
@@ -1345,7 +1343,7 @@ public class DuelDisplay : MonoBehaviour
 			if (cardEffect.m_CardId == cardId && cardEffect.m_Type == type)
 			{
 				GameObject obj;
-				obj = Instantiate(cardEffect.m_Effect) as GameObject;
+				obj = Instantiate(cardEffect.m_Effect);
 
 				if (reverse != 0) {
 					Vector3 scale;
@@ -1365,7 +1363,7 @@ public class DuelDisplay : MonoBehaviour
 	{
 		int position = -1;
 		uint myCepterIndex = world.m_MyCepterIndex;
-		for (int i = 0; i < 4; i++)
+		for (int i = 0; i < EvviTor.Base.CepterHandsMax; i++)
 		{
 			GameObject obj = m_HandButtonList[i];
 			if (obj != null)
@@ -1373,7 +1371,7 @@ public class DuelDisplay : MonoBehaviour
 				int cardId = world.m_Cepter[myCepterIndex].m_Hand[i].m_BaseId;
 				int state = world.m_MenuItemState[i];
 
-				if (state <= 1 && cardId >= 0 && cardId < 50)
+				if (state <= 1 && cardId >= 0 && cardId < EvviTor.Base.CardMax)
 				{
 					Toggle toggle = obj.GetComponent<Toggle>();
 					if (toggle.isOn && state == 0)
@@ -1389,7 +1387,7 @@ public class DuelDisplay : MonoBehaviour
 
 	public void ClearMenu()
 	{
-		for (int i = 0; i < 4; i++)
+		for (int i = 0; i < EvviTor.Base.CepterHandsMax; i++)
 		{
 			GameObject obj = m_HandButtonList[i];
 			if (obj != null)
@@ -1424,11 +1422,11 @@ public class DuelDisplay : MonoBehaviour
 				if (spellTarget == (int)EvviTor.SpellTarget.Enemy ||
 					spellTarget == (int)EvviTor.SpellTarget.Self)
 				{
-					m_EffectUsetarget = Instantiate(m_EffectUsetargetPlayerPrefab) as GameObject;
+					m_EffectUsetarget = Instantiate(m_EffectUsetargetPlayerPrefab);
 				}
 				else
 				{
-					m_EffectUsetarget = Instantiate(m_EffectUsetargetPrefab) as GameObject;
+					m_EffectUsetarget = Instantiate(m_EffectUsetargetPrefab);
 				}
 			}
 			if (spellTarget == (int)EvviTor.SpellTarget.Twin)
@@ -1436,7 +1434,7 @@ public class DuelDisplay : MonoBehaviour
 				if (m_EffectUsetarget2 == null)
 				{
 
-					m_EffectUsetarget2 = Instantiate(m_EffectUsetargetPrefab) as GameObject; ;
+					m_EffectUsetarget2 = Instantiate(m_EffectUsetargetPrefab);
 				}
 			}
 			else
