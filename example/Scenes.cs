@@ -127,7 +127,6 @@ public static partial class Host
 	static void BuildMain()
 	{
 		GameObject area = Scene();
-		GameObject canvas = area.transform.parent.gameObject;
 		GameObject cam = GameObject.Find("Main Camera") ?? CameraObject();
 
 		area.AddComponent<DuelController>();
@@ -189,7 +188,7 @@ public static partial class Host
 		d.m_CreatureInfoPrefab = info;
 		d.m_BulletPrefab = Prefabs("bullet", 8);
 		d.m_MuzzleFlashPrefab = new GameObject[8];
-		for (int i = 0; i < 8; i++) {
+		for (int i = 0; i < d.m_MuzzleFlashPrefab.Length; i++) {
 			d.m_MuzzleFlashPrefab[i] = Timed("muzzle" + i, 0.5f);
 		}
 
@@ -257,8 +256,7 @@ public static partial class Host
 		d.m_EffectDuelEnd = new GameObject[] { Prefab("EffectWon"), Prefab("EffectLost"), Prefab("EffectDrawn"), Prefab("EffectInvalid") };
 		foreach (GameObject e in d.m_EffectDuelEnd) {
 			e.AddComponent<Canvas>();
-			e.AddComponent<AutoDestroyTime>();
-			Set(e.GetComponent<AutoDestroyTime>(), "m_Sec", 3f);
+			Set(e.AddComponent<AutoDestroyTime>(), "m_Sec", 3f);
 		}
 		d.m_EffectDuelEndWonSide = Prefab("EffectWonSide", false);
 		d.m_EffectDuelEndLostSide = Prefab("EffectLostSide", false);
@@ -653,7 +651,7 @@ public static partial class Host
 	static T Scroll<T>(GameObject parent, string path, string panel, bool vertical, GameObject prefab) where T : Component
 	{
 		GameObject go = Child(parent, path);
-		Size(go, vertical ? 1000 : 1000, vertical ? 1200 : 820);
+		Size(go, 1000, vertical ? 1200 : 820);
 		ScrollRect sr = Add<ScrollRect>(go);
 		sr.horizontal = !vertical;
 		sr.vertical = vertical;
