@@ -161,8 +161,7 @@ namespace UnityEngine.SceneManagement
 	public struct Scene
 	{
 		readonly string m_name;
-		readonly int m_buildIndex;
-		internal Scene(string name, int buildIndex) { m_name = name; m_buildIndex = buildIndex; }
+		internal Scene(string name) { m_name = name; }
 		public string name { get { return m_name ?? ""; } }
 		public static bool operator ==(Scene a, Scene b) { return a.m_name == b.m_name; }
 		public static bool operator !=(Scene a, Scene b) { return a.m_name != b.m_name; }
@@ -172,10 +171,7 @@ namespace UnityEngine.SceneManagement
 
 	public static class SceneManager
 	{
-		internal static Scene s_active = new Scene("", -1);
-
-		/// <summary>Scene names in build order, for LoadScene(int) and buildIndex (host-settable).</summary>
-		public static List<string> BuildScenes { get; } = new List<string>();
+		internal static Scene s_active = new Scene("");
 
 		public static event UnityEngine.Events.UnityAction<Scene, LoadSceneMode> sceneLoaded;
 
@@ -183,8 +179,6 @@ namespace UnityEngine.SceneManagement
 
 		/// <summary>Loads at the end of this frame: roots not kept by DontDestroyOnLoad are destroyed, then sceneLoaded is raised.</summary>
 		public static void LoadScene(string sceneName) { EngineLoop.RequestLoadScene(sceneName); }
-
-		internal static int BuildIndexOf(string name) { return BuildScenes.IndexOf(name); }
 
 		internal static void RaiseSceneLoaded(Scene scene, LoadSceneMode mode)
 		{

@@ -98,7 +98,7 @@ namespace UnityEngine
 			s_frame = 0;
 			s_time = s_unscaledTime = s_levelLoadTime = 0;
 			s_quit = false;
-			SceneManager.s_active = new Scene("", -1);
+			SceneManager.s_active = new Scene("");
 			Time.timeScale = 1f;
 			Random.InitState(Random.DefaultSeed);
 			Input.ResetState();
@@ -277,7 +277,7 @@ namespace UnityEngine
 			GameObject.Compact();
 			s_coroutines.RemoveAll(co => co.m_done);
 			s_levelLoadTime = s_time;
-			Scene scene = new Scene(name, SceneManager.BuildIndexOf(name));
+			Scene scene = new Scene(name);
 			SceneManager.s_active = scene;
 			SceneManager.RaiseSceneLoaded(scene, LoadSceneMode.Single);
 		}
