@@ -67,7 +67,6 @@ namespace UnityEngine
 		public TextAsset(string text) { m_bytes = Encoding.UTF8.GetBytes(text ?? ""); }
 		internal TextAsset(byte[] bytes) { m_bytes = bytes; }
 		public string text { get { return WWW.Decode(m_bytes); } }
-		public byte[] bytes { get { return (byte[])m_bytes.Clone(); } }
 		public override string ToString() { return text; }
 	}
 
@@ -134,7 +133,7 @@ namespace UnityEngine
 
 	/// <summary>Reads local files only: "file://path" and "jar:file://&lt;dataPath&gt;!/assets/&lt;f&gt;" (= dataPath/StreamingAssets/f).
 	/// Done on the next frame; any other URL fails with an error.</summary>
-	public class WWW : CustomYieldInstruction, IDisposable
+	public class WWW : CustomYieldInstruction
 	{
 		readonly string m_url;
 		readonly int m_frame;
@@ -179,7 +178,5 @@ namespace UnityEngine
 		public bool isDone { get { return EngineLoop.s_frame > m_frame; } }
 		public override bool keepWaiting { get { return !isDone; } }
 		public byte[] bytes { get { return isDone && m_bytes != null ? m_bytes : new byte[0]; } }
-		public string text { get { return isDone ? Decode(m_bytes) : ""; } }
-		public void Dispose() { }
 	}
 }

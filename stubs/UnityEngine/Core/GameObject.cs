@@ -117,8 +117,7 @@ namespace UnityEngine
 				return m_transform;
 			}
 			foreach (RequireComponent rc in type.GetCustomAttributes(typeof(RequireComponent), true))
-				foreach (Type req in new Type[] { rc.m_Type0, rc.m_Type1, rc.m_Type2 })
-					if (req != null && FindComponent(req) == null) AddComponent(req);
+				if (rc.m_Type0 != null && FindComponent(rc.m_Type0) == null) AddComponent(rc.m_Type0);
 
 			Component c;
 			try { c = (Component)Activator.CreateInstance(type, true); }

@@ -90,8 +90,8 @@ namespace UnityEngine
 		public static T FindObjectOfType<T>() where T : Object { return (T)FindObjectOfType(typeof(T)); }
 
 		// ---- Instantiate ----
-		public static Object Instantiate(Object original) { return CloneInto(original, null, false, null, null); }
-		public static Object Instantiate(Object original, Vector3 position, Quaternion rotation) { return CloneInto(original, null, false, position, rotation); }
+		public static Object Instantiate(Object original) { return CloneInto(original, null, null); }
+		public static Object Instantiate(Object original, Vector3 position, Quaternion rotation) { return CloneInto(original, position, rotation); }
 		public static T Instantiate<T>(T original) where T : Object { return (T)Instantiate((Object)original); }
 		public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object { return (T)Instantiate((Object)original, position, rotation); }
 
@@ -104,7 +104,7 @@ namespace UnityEngine
 			return o;
 		}
 
-		static Object CloneInto(Object original, Transform parent, bool worldStays, Vector3? pos, Quaternion? rot)
+		static Object CloneInto(Object original, Vector3? pos, Quaternion? rot)
 		{
 			if (IsNull(original)) throw new ArgumentException("The Object you want to instantiate is null.");
 			GameObject srcGo = original as GameObject;
@@ -133,11 +133,9 @@ namespace UnityEngine
 			Transform t = root.transform;
 			if (pos.HasValue)
 			{
-				if (parent != null) t.SetParent(parent, false);
 				t.position = pos.Value;
 				t.rotation = rot.Value;
 			}
-			else if (parent != null) t.SetParent(parent, worldStays);
 			foreach (GameObject go in copies) GameObject.Register(go);
 			EngineLoop.ActivateTree(root);
 

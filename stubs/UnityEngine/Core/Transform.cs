@@ -1,13 +1,12 @@
 // Part of the Unity stand-in (core): Transform (hierarchy, TRS, Find with placeholders) and RectTransform (Unity's rect formulas).
 using System;
-using System.Collections;
 using System.Collections.Generic;
 
 namespace UnityEngine
 {
 	public enum Space { World = 0, Self = 1 }
 
-	public partial class Transform : Component, IEnumerable
+	public partial class Transform : Component
 	{
 		internal Transform m_parent;
 		internal List<Transform> m_children = new List<Transform>();
@@ -62,7 +61,6 @@ namespace UnityEngine
 			l.Remove(this);
 			l.Insert(Math.Max(0, Math.Min(index, l.Count)), this);
 		}
-		public IEnumerator GetEnumerator() { return m_children.ToArray().GetEnumerator(); }
 
 		internal Transform FindChildNamed(string n)
 		{

@@ -115,7 +115,6 @@ namespace UnityEngine
 		Vector3 m_normal;
 		float m_distance;
 		public Plane(Vector3 inNormal, float d) { m_normal = inNormal.normalized; m_distance = d; }
-		public float distance { get { return m_distance; } set { m_distance = value; } }
 
 		/// <summary>As Unity: false when the ray is parallel (enter 0) or points away (enter negative).</summary>
 		public bool Raycast(Ray ray, out float enter)
@@ -163,13 +162,11 @@ namespace UnityEngine
 	{
 		internal const int DefaultSeed = 20170401;
 		static uint s_x, s_y, s_z, s_w;
-		static int s_seed;
 
 		static Random() { InitState(DefaultSeed); }
 
 		public static void InitState(int seed)
 		{
-			s_seed = seed;
 			s_x = (uint)seed;
 			s_y = s_x * 1812433253u + 1u;
 			s_z = s_y * 1812433253u + 1u;
