@@ -7,10 +7,8 @@ namespace UnityEngine
 {
 	public struct AnimatorStateInfo
 	{
-		internal int m_Hash;
 		internal float m_NormalizedTime;
 		internal float m_Length;
-		internal float m_Speed;
 
 		public float normalizedTime { get { return m_NormalizedTime; } }
 		public float length { get { return m_Length; } }
@@ -81,9 +79,7 @@ namespace UnityEngine
 		public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex)
 		{
 			AnimatorStateInfo info;
-			info.m_Hash = m_State;
 			info.m_Length = StateLength;
-			info.m_Speed = m_Speed;
 			info.m_NormalizedTime = CurrentTime() / StateLength;
 			return info;
 		}

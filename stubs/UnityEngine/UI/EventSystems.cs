@@ -40,11 +40,8 @@ namespace UnityEngine.EventSystems
 	{
 		public GameObject gameObject;
 		public float index;
-		public int depth;
-		public int sortingOrder;
 
 		public bool isValid { get { return gameObject != null; } }
-		public void Clear() { this = default(RaycastResult); }
 		public override string ToString() { return isValid ? "Name: " + gameObject.name + " index: " + index : ""; }
 	}
 
@@ -128,8 +125,6 @@ namespace UnityEngine.EventSystems
 				RaycastResult r = new RaycastResult();
 				r.gameObject = order[i];
 				r.index = raycastResults.Count;
-				r.depth = Depth(order[i].transform);
-				r.sortingOrder = SortingOrder(order[i]);
 				raycastResults.Add(r);
 			}
 		}
@@ -138,13 +133,6 @@ namespace UnityEngine.EventSystems
 		{
 			Canvas c = UIFind.InParents<Canvas>(go.transform);
 			return c != null ? c.sortingOrder : 0;
-		}
-
-		static int Depth(Transform t)
-		{
-			int d = 0;
-			for (t = t.parent; t != null; t = t.parent) d++;
-			return d;
 		}
 	}
 }

@@ -60,21 +60,19 @@ namespace UnityEngine.UI
 	public struct UIVertex
 	{
 		public Vector3 position;
-		public Vector3 normal;
 		public Color32 color;
 		public Vector2 uv0;
 
 		public static UIVertex simpleVert = new UIVertex
 		{
 			position = Vector3.zero,
-			normal = Vector3.back,
 			color = new Color32(255, 255, 255, 255),
 			uv0 = Vector2.zero,
 		};
 	}
 
 	/// <summary>The vertex and index lists a Graphic fills in OnPopulateMesh.</summary>
-	public class VertexHelper : System.IDisposable
+	public class VertexHelper
 	{
 		readonly List<UIVertex> m_Verts = new List<UIVertex>();
 		readonly List<int> m_Indices = new List<int>();
@@ -104,8 +102,6 @@ namespace UnityEngine.UI
 			AddTriangle(start, start + 1, start + 2);
 			AddTriangle(start + 2, start + 3, start);
 		}
-
-		public void Dispose() { Clear(); }
 	}
 
 	public abstract class Graphic : UIBehaviour

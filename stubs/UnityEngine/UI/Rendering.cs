@@ -18,24 +18,20 @@ namespace UnityEngine
 		}
 	}
 
-	/// <summary>Material properties by id: colours (and vectors) as Vector4, floats, textures.</summary>
+	/// <summary>Material properties by id: colours (and vectors) as Vector4, textures.</summary>
 	public class Material : Object
 	{
 		Dictionary<int, Vector4> m_Vectors = new Dictionary<int, Vector4>();
-		Dictionary<int, float> m_Floats = new Dictionary<int, float>();
 		Dictionary<int, Texture> m_Textures = new Dictionary<int, Texture>();
 
 		public Material() { SetColor("_Color", Color.white); }
 		public Material(Material source)
 		{
 			name = source.name;
-			shader = source.shader;
 			m_Vectors = new Dictionary<int, Vector4>(source.m_Vectors);
-			m_Floats = new Dictionary<int, float>(source.m_Floats);
 			m_Textures = new Dictionary<int, Texture>(source.m_Textures);
 		}
 
-		public Shader shader { get; set; }
 		public Color color { get { return GetColor("_Color"); } set { SetColor("_Color", value); } }
 		public Texture mainTexture { get { return GetTexture("_MainTex"); } set { SetTexture("_MainTex", value); } }
 
@@ -44,7 +40,6 @@ namespace UnityEngine
 		public Color GetColor(string name) { return GetColor(Shader.PropertyToID(name)); }
 		public Color GetColor(int id) { Vector4 v = GetVector(id); return new Color(v.x, v.y, v.z, v.w); }
 		public Vector4 GetVector(int id) { Vector4 v; return m_Vectors.TryGetValue(id, out v) ? v : Vector4.zero; }
-		public void SetFloat(string name, float value) { m_Floats[Shader.PropertyToID(name)] = value; }
 		public void SetTexture(string name, Texture value) { m_Textures[Shader.PropertyToID(name)] = value; }
 		public Texture GetTexture(string name) { Texture t; return m_Textures.TryGetValue(Shader.PropertyToID(name), out t) ? t : null; }
 	}
@@ -54,10 +49,8 @@ namespace UnityEngine
 		Dictionary<int, Vector4> m_Vectors = new Dictionary<int, Vector4>();
 
 		public void Clear() { m_Vectors.Clear(); }
-		public void SetColor(string name, Color value) { SetColor(Shader.PropertyToID(name), value); }
 		public void SetColor(int nameID, Color value) { m_Vectors[nameID] = new Vector4(value.r, value.g, value.b, value.a); }
 		public Vector4 GetVector(int nameID) { Vector4 v; return m_Vectors.TryGetValue(nameID, out v) ? v : Vector4.zero; }
-		public Color GetColor(int nameID) { Vector4 v = GetVector(nameID); return new Color(v.x, v.y, v.z, v.w); }
 
 		internal void CopyFrom(MaterialPropertyBlock other) { m_Vectors = new Dictionary<int, Vector4>(other.m_Vectors); }
 	}
@@ -67,8 +60,6 @@ namespace UnityEngine
 		Material m_Shared;
 		bool m_OwnCopy;
 		MaterialPropertyBlock m_Block;
-
-		public bool enabled { get; set; } = true;
 
 		/// <summary>The renderer's own copy of the shared material, made on first use (a new one if there is none).</summary>
 		public Material material
@@ -121,11 +112,6 @@ namespace UnityEngine
 			m.bounds = bounds;
 			return m;
 		}
-
-		public void Clear()
-		{
-			m_Vertices = new Vector3[0]; m_Uv = new Vector2[0]; m_Colors32 = new Color32[0]; m_Triangles = new int[0];
-		}
 	}
 
 	public sealed class MeshFilter : Component
@@ -156,25 +142,14 @@ namespace UnityEngine
 		RGBA4444 = 13
 	}
 
-	public class Texture : Object
-	{
-		protected int m_Width, m_Height;
-		public virtual int width { get { return m_Width; } }
-		public virtual int height { get { return m_Height; } }
-	}
+	public class Texture : Object { }
 
 	public sealed class Texture2D : Texture
 	{
 		byte[] m_Data = new byte[0];
 
-		public Texture2D(int width, int height, TextureFormat format, bool mipmap)
-		{
-			m_Width = width;
-			m_Height = height;
-			this.format = format;
-		}
+		public Texture2D(int width, int height, TextureFormat format, bool mipmap) { }
 
-		public TextureFormat format { get; private set; }
 		public void LoadRawTextureData(byte[] data) { m_Data = data != null ? (byte[])data.Clone() : new byte[0]; }
 		public void Apply() { }
 	}
@@ -185,6 +160,5 @@ namespace UnityEngine
 	{
 		string m_Text = "";
 		public string text { get { return m_Text; } set { m_Text = value ?? ""; } }
-		public Color color { get; set; } = Color.white;
 	}
 }

@@ -161,17 +161,14 @@ namespace UnityEngine.UI
 	public class InputField : Selectable
 	{
 		public delegate char OnValidateInput(string text, int charIndex, char addedChar);
-		public class OnChangeEvent : UnityEvent<string> { }
 
 		string m_Text = "";
 		OnValidateInput m_OnValidateInput;
-		OnChangeEvent m_OnValueChanged = new OnChangeEvent();
 
 		public OnValidateInput onValidateInput { get { return m_OnValidateInput; } set { m_OnValidateInput = value; } }
-		public OnChangeEvent onValueChanged { get { return m_OnValueChanged; } set { m_OnValueChanged = value; } }
 
 		/// <summary>As Unity's setter on a single-line field: line breaks dropped, each character passed through
-		/// onValidateInput (a '\0' answer drops it), then onValueChanged.</summary>
+		/// onValidateInput (a '\0' answer drops it).</summary>
 		public string text
 		{
 			get { return m_Text; }
@@ -191,32 +188,16 @@ namespace UnityEngine.UI
 					m_Text = result;
 				}
 				else m_Text = val;
-				m_OnValueChanged.Invoke(m_Text);
 			}
 		}
 	}
 
 	public class Scrollbar : Selectable
 	{
-		public class ScrollEvent : UnityEvent<float> { }
-
 		float m_Value;
 		float m_Size = 0.2f;
-		ScrollEvent m_OnValueChanged = new ScrollEvent();
 
 		public float size { get { return m_Size; } set { m_Size = Mathf.Clamp01(value); } }
-		public ScrollEvent onValueChanged { get { return m_OnValueChanged; } set { m_OnValueChanged = value; } }
-
-		public float value
-		{
-			get { return m_Value; }
-			set
-			{
-				float v = Mathf.Clamp01(value);
-				if (v == m_Value) return;
-				m_Value = v;
-				m_OnValueChanged.Invoke(v);
-			}
-		}
+		public float value { get { return m_Value; } set { m_Value = Mathf.Clamp01(value); } }
 	}
 }
