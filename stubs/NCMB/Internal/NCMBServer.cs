@@ -361,7 +361,7 @@ namespace NCMB.Internal
 				if (!IsDelete(kv.Value) && kv.Key != "objectId" && kv.Key != "acl")
 					row[kv.Key] = kv.Value == null ? null : kv.Value.DeepClone();
 			}
-			row["acl"] = acl != null ? acl.DeepClone() : new JsonObject { ["*"] = new JsonObject { ["read"] = true, ["write"] = true } };
+			row["acl"] = acl != null ? acl.DeepClone() : Acl("*", true);
 			Rows(className, true).Add(row);
 			m_dirty = true;
 			return row;
@@ -463,7 +463,7 @@ namespace NCMB.Internal
 			if (Files[name] != null)
 				throw Error(NCMBException.DUPPLICATION_ERROR, "File already exists: " + name);
 			Files[name] = new JsonObject { ["data"] = base64,
-				["acl"] = acl != null ? acl.DeepClone() : new JsonObject { ["*"] = new JsonObject { ["read"] = true, ["write"] = true } } };
+				["acl"] = acl != null ? acl.DeepClone() : Acl("*", true) };
 			m_dirty = true;
 		}
 
