@@ -20,11 +20,6 @@ public class ArenaTests
 		Play.ToScene(SceneChanger.eScene.Arena);
 	}
 
-	static string Text(string path)
-	{
-		return Host.Find(path).GetComponent<Text>().text;
-	}
-
 	static string State()
 	{
 		return "pm " + PmPhase() + " mode " + GameMode.Instance.GetMode() + " scene " + Host.SceneName + " t " + Time.realtimeSinceStartup + " " + string.Join("|", Host.ScreenTexts()) + "\n" + string.Join("\n", Host.Log.FindAll(l => !l.StartsWith("[Log]")));
@@ -60,12 +55,12 @@ public class ArenaTests
 	public void ArenaDuelFallsBackToTheAiAndShowsTheReward()
 	{
 		ToArena();
-		Assert.Equal("6", Text("panel_l/PowerText_n"));
+		Assert.Equal("6", Play.TextAt("panel_l/PowerText_n"));
 		Assert.True(PhotonManager.Instance.IsConnected());
 
 		DuelAgainstAiFallback("NormalButton", "AiDuel");
 		Assert.True(Play.Screen("ノーマルアリーナAI対戦"));
-		Assert.Equal("5", Text("panel_l/PowerText_n"));
+		Assert.Equal("5", Play.TextAt("panel_l/PowerText_n"));
 		Assert.Equal(5, PlayerData.Instance.GetNormalPower());
 		Assert.Equal("", Play.Errors());
 	}
@@ -74,7 +69,7 @@ public class ArenaTests
 	public void RankingDuelSpendsPowerCountsRankingPointsAndSavesTheRankRow()
 	{
 		ToArena();
-		Assert.Equal("3", Text("panel_r/PowerText"));
+		Assert.Equal("3", Play.TextAt("panel_r/PowerText"));
 		int rate = PlayerData.Instance.GetRate();
 		int points = PlayerData.Instance.GetRankPoint();
 
@@ -110,7 +105,7 @@ public class ArenaTests
 		// one ticket (as the shop credits it): asked first; cancel keeps it, OK spends it and match-making starts
 		Assert.True(PlayerData.Instance.GetItem(-1, 2, 1, false, out _));
 		Host.Run(30);
-		Assert.Equal("0", Text("panel_r/PowerText"));
+		Assert.Equal("0", Play.TextAt("panel_r/PowerText"));
 		Assert.True(Host.Click("RankingButton"));
 		Host.Run(30);
 		Assert.True(Play.Screen("回復薬を使用してパワーを回復しますか？"));
@@ -170,13 +165,12 @@ public class ArenaTests
 		Assert.Equal(2, PlayerData.Instance.GetPower());
 
 		// inputs both ways: B plays a card at a frame to come; A's own plays (its debug AI toggle) are sent as they are made
-		EvviTor ev = UnityEngine.Object.FindObjectOfType<EvviTor>();
 		Host.Run(600);
-		EvviTor.World w = Play.Field<EvviTor.World>(ev, "m_World");
+		EvviTor.World w = Play.World();
 		int hand = Array.FindIndex(w.m_Cepter[1].m_Hand, h => h.m_BaseId <= 30);	// a creature card
 		agent.RPCSend(w.m_Time + 30, hand, 0, 0);
 		Host.Run(120);
-		w = Play.Field<EvviTor.World>(ev, "m_World");
+		w = Play.World();
 		Assert.True(w.m_Cepter[1].m_CreatureNum[0] > 0, "B's creature " + hand + " " + w.m_Time + " mana " + w.m_Cepter[1].m_Mana);
 		UnityEngine.Object.FindObjectOfType<DuelDisplay>().m_AiToggle[0].GetComponent<Toggle>().isOn = true;
 
@@ -220,9 +214,9 @@ public class ArenaTests
 		Assert.True(Host.Click("arena_footer/ranking_Button"));
 		Assert.True(Host.Run(600, () => Play.Screen("ツヨイ")) < 600);
 		// the blocks by their class names, mine (this season) with my rank counted on the server: two have more points
-		Assert.Equal(ResourceManager.Instance.GetRankingData(block, out bool cheat).GetShortName(), Text("Rank" + (10 - block) + "/Rank" + (10 - block) + "Button/Text"));
+		Assert.Equal(ResourceManager.Instance.GetRankingData(block, out bool cheat).GetShortName(), Play.TextAt("Rank" + (10 - block) + "/Rank" + (10 - block) + "Button/Text"));
 		Assert.Equal(3, PlayerData.Instance.GetRank());
-		Assert.Equal("3位", Text("RankHeaderPanel/RankText"));
+		Assert.Equal("3位", Play.TextAt("RankHeaderPanel/RankText"));
 		List<string> texts = Host.ScreenTexts();
 		Assert.True(texts.IndexOf("ツヨイ") < texts.IndexOf("ソコソコ"));
 		Assert.False(Play.Screen("センパイ"));
@@ -261,7 +255,7 @@ public class ArenaTests
 		Assert.True(GameMode.Instance.IsReplay());
 		bool ended = false;
 		Assert.True(Host.Run(20000, () => {
-			EvviTor ev = UnityEngine.Object.FindObjectOfType<EvviTor>();
+			EvviTor ev = Play.Evvi();
 			ended |= ev != null && ev.IsGameOver();
 			return Host.SceneName == "Arena";
 		}) < 20000, State());

@@ -1,6 +1,5 @@
 using System;
 using UnityEngine;
-using UnityEngine.UI;
 using Xunit;
 
 public class DuelTests
@@ -31,9 +30,9 @@ public class DuelTests
 		Assert.True(Play.Screen("ハニオ"));
 		Assert.True(Play.Screen("ハニワ兵長"));
 		Assert.True(Play.Screen("3:00"));
-		Assert.Equal("5", Host.Find("ManaPanel/Mana").GetComponent<Text>().text);
-		Assert.Equal("300", Host.Find("Life0/LifeText").GetComponent<Text>().text);
-		Assert.Equal("150", Host.Find("Life1/LifeText").GetComponent<Text>().text);
+		Assert.Equal("5", Play.TextAt("ManaPanel/Mana"));
+		Assert.Equal("300", Play.TextAt("Life0/LifeText"));
+		Assert.Equal("150", Play.TextAt("Life1/LifeText"));
 		GameObject[] hand = Play.Field<GameObject[]>(Play.Evvi().GetComponent<DuelDisplay>(), "m_HandButtonList");
 		Assert.Equal(4, Array.FindAll(hand, h => h.activeInHierarchy).Length);
 
@@ -49,7 +48,7 @@ public class DuelTests
 			}
 			return slot >= 0;
 		}) < 600);
-		int mana = int.Parse(Host.Find("ManaPanel/Mana").GetComponent<Text>().text);
+		int mana = int.Parse(Play.TextAt("ManaPanel/Mana"));
 		Play.PlayCard(slot, 0, -30f);
 		Assert.True(Host.Run(60, () => Units(0) > 0) < 60);
 		Host.Touch();
@@ -57,7 +56,7 @@ public class DuelTests
 		Assert.Equal(0, Play.World().m_Cepter[0].m_Creature[0].m_Route);
 		Assert.True(Play.World().m_Cepter[0].m_Creature[0].m_PositionX < 0f);
 		Assert.True(ActiveCreatureObjects() >= 1);
-		Assert.True(int.Parse(Host.Find("ManaPanel/Mana").GetComponent<Text>().text) < mana);
+		Assert.True(int.Parse(Play.TextAt("ManaPanel/Mana")) < mana);
 		Assert.NotNull(Host.Find("NextHand"));
 		Assert.Equal(3, Array.FindAll(hand, h => h.activeInHierarchy).Length);
 

@@ -211,8 +211,7 @@ public class LoginTests
 		// the next day: ranking exp doubled by the admin
 		NCMBServer.PutAdminObject("Exp6", null, new Dictionary<string, object> { { "day", 10 }, { "times", 2 } });
 		Play.ServerClock(new DateTime(2030, 6, 10, 12, 0, 0));
-		Host.Start(dir);
-		Host.Run(3);
+		Play.Start(dir);
 		Play.BehindChecks();
 		var seen = new List<string>();
 		Play.LogInToTheGame(seen);

@@ -3,7 +3,10 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
+using System.Text.Json.Nodes;
+using NCMB.Internal;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -20,13 +23,13 @@ public static class Play
 		if (dir == null) {
 			string test = Path.Combine(Path.GetTempPath(), "haniworld-test-" + Guid.NewGuid().ToString("N"));
 			s_dirs.Add(test);
-			NCMB.Internal.NCMBServer.Folder = Path.Combine(test, "server");
+			NCMBServer.Folder = Path.Combine(test, "server");
 			dir = Path.Combine(test, "device");
 		}
 		// unless the test set it, the server's clock at noon (JST, the game's time) of today, away from the day change at 4:00
-		if (NCMB.Internal.NCMBServer.TimeOffset == TimeSpan.Zero) {
+		if (NCMBServer.TimeOffset == TimeSpan.Zero) {
 			DateTime jst = DateTime.UtcNow.AddHours(9);
-			NCMB.Internal.NCMBServer.TimeOffset = jst.Date.AddHours(12) - jst;
+			NCMBServer.TimeOffset = jst.Date.AddHours(12) - jst;
 		}
 		Host.Start(dir);
 		Host.Run(3);
@@ -40,7 +43,7 @@ public static class Play
 		{
 			s_dirs.ForEach(d => Directory.Delete(d, true));
 			s_dirs.Clear();
-			NCMB.Internal.NCMBServer.TimeOffset = TimeSpan.Zero;
+			NCMBServer.TimeOffset = TimeSpan.Zero;
 			Application.internetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
 		}
 	}
@@ -48,7 +51,7 @@ public static class Play
 	// the stand-in server's clock set to a JST wall-clock time (the game counts in JST)
 	public static void ServerClock(DateTime jst)
 	{
-		NCMB.Internal.NCMBServer.TimeOffset = jst.AddHours(-9) - DateTime.UtcNow;
+		NCMBServer.TimeOffset = jst.AddHours(-9) - DateTime.UtcNow;
 	}
 
 	public static T Field<T>(object o, string name)
@@ -114,10 +117,10 @@ public static class Play
 	}
 
 	// the rows of a class as the NCMB stand-in's server holds them
-	public static System.Text.Json.Nodes.JsonArray ServerRows(string className)
+	public static JsonArray ServerRows(string className)
 	{
-		var data = System.Text.Json.Nodes.JsonNode.Parse(File.ReadAllText(NCMB.Internal.NCMBServer.DataFile));
-		return data["classes"][className] as System.Text.Json.Nodes.JsonArray ?? new System.Text.Json.Nodes.JsonArray();
+		var data = JsonNode.Parse(File.ReadAllText(NCMBServer.DataFile));
+		return data["classes"][className] as JsonArray ?? new JsonArray();
 	}
 
 	// goes to a menu scene as the tab bar does
@@ -209,6 +212,12 @@ public static class Play
 		Host.Touch();
 		Assert.NotNull(end);
 		return end;
+	}
+
+	// the text of the Text at a path ("PlayerPanel/NameText")
+	public static string TextAt(string path)
+	{
+		return Host.Find(path).GetComponent<Text>().text;
 	}
 
 	public static bool Screen(string part)

@@ -55,15 +55,15 @@ public class PlayerTests
 		string dir = Play.Start();
 		Play.SignUp("ハニオ");
 		Play.ToScene(SceneChanger.eScene.Player);
-		Assert.Equal("ハニオ", Host.Find("PlayerPanel/NameText").GetComponent<Text>().text);
-		Assert.Equal("Lv.1", Host.Find("PlayerPanel/LevelText").GetComponent<Text>().text);
-		Assert.Equal("素焼き", Host.Find("PlayerPanel/RankText").GetComponent<Text>().text);
+		Assert.Equal("ハニオ", Play.TextAt("PlayerPanel/NameText"));
+		Assert.Equal("Lv.1", Play.TextAt("PlayerPanel/LevelText"));
+		Assert.Equal("素焼き", Play.TextAt("PlayerPanel/RankText"));
 		Assert.True(Host.Click("PlayerPanel/SettingButton"));
 		Host.Run(10);
 		Assert.Null(Host.Find("PlayerPanel"));
 		string id = mBaaSManager.Instance.GetUserID();
 		Assert.Equal(16, id.Length);
-		Assert.Equal(id, NoColor(Host.Find("SettingPanel/ItemId2Text").GetComponent<Text>().text));
+		Assert.Equal(id, NoColor(Play.TextAt("SettingPanel/ItemId2Text")));
 		Assert.True(Play.Screen("SE     ON") && Play.Screen("BGM    ON") && Play.Screen("アリーナAI  ON") && Play.Screen("Version 1.0.0"));
 
 		SetToggle("SettingPanel/SeToggle", false);

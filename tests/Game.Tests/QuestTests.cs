@@ -1,19 +1,13 @@
 using System;
-using System.IO;
-using System.Text.Json;
+using System.Text.Json.Nodes;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
 public class QuestTests
 {
-	static string TextAt(string path)
-	{
-		return Host.Find(path).GetComponent<Text>().text;
-	}
-
 	// the player's PlayerData row as the NCMB stand-in's server holds it
-	static System.Text.Json.Nodes.JsonNode ServerPlayerData()
+	static JsonNode ServerPlayerData()
 	{
 		return Assert.Single(Play.ServerRows("PlayerData"));
 	}
@@ -42,11 +36,11 @@ public class QuestTests
 		Assert.True(Play.Screen("敗北"));
 		int exp = PlayerData.Instance.GetExp();
 		Assert.True(exp > exp0);
-		Assert.Equal("+ " + (exp - exp0), TextAt("PlayerPanel/NewExpText"));
-		Assert.Equal("+ " + (PlayerData.Instance.GetGp() - gp0), TextAt("GpPanel/NewGpText"));
-		Assert.StartsWith("+ ", TextAt("CardPanel/expupText"));
+		Assert.Equal("+ " + (exp - exp0), Play.TextAt("PlayerPanel/NewExpText"));
+		Assert.Equal("+ " + (PlayerData.Instance.GetGp() - gp0), Play.TextAt("GpPanel/NewGpText"));
+		Assert.StartsWith("+ ", Play.TextAt("CardPanel/expupText"));
 		Assert.Equal(exp.ToString(), ServerPlayerData()["exp"].ToString());
-		Assert.Equal(exp.ToString(), TextAt("HeaderPanel/ExpText"));
+		Assert.Equal(exp.ToString(), Play.TextAt("HeaderPanel/ExpText"));
 
 		// the reward screen closes onto the quest list: the first quest open, the later ones locked
 		Assert.True(Host.Click("ExpPanel/NextButton"));
@@ -84,21 +78,21 @@ public class QuestTests
 		Assert.True(Play.Screen("初勝利"));
 		int exp = PlayerData.Instance.GetExp();
 		int gp = PlayerData.Instance.GetGp();
-		Assert.Equal("+ " + (exp - exp0), TextAt("PlayerPanel/NewExpText"));
-		Assert.Equal("+ " + (gp - gp0), TextAt("GpPanel/NewGpText"));
+		Assert.Equal("+ " + (exp - exp0), Play.TextAt("PlayerPanel/NewExpText"));
+		Assert.Equal("+ " + (gp - gp0), Play.TextAt("GpPanel/NewGpText"));
 		Assert.Equal(exp.ToString(), ServerPlayerData()["exp"].ToString());
 		Assert.Equal(gp.ToString(), ServerPlayerData()["gp"].ToString());
 
 		// the first-clear card (ハニワ槍兵)
 		Assert.True(Host.Click("ExpPanel/NextButton"));
 		Host.Run(60);
-		Assert.Equal("ハニワ槍兵", TextAt("CardPanel/RewardCardPanel/CardNameText"));
+		Assert.Equal("ハニワ槍兵", Play.TextAt("CardPanel/RewardCardPanel/CardNameText"));
 		// then the level-up (level 2: HP and attack up, saved) and its unlock, the daily quest
 		Assert.True(Host.Click("CardPanel/NextButton"));
 		Host.Run(60);
-		Assert.Equal("レベル2", TextAt("LevelUpPanel/LevelText"));
-		Assert.Equal("300 330 10 11", string.Join(" ", Array.ConvertAll(new string[] { "HpText", "HpNewText", "AtkText", "AtkNewText" }, t => TextAt("LevelUpPanel/" + t))));
-		Assert.Equal("レベル2", TextAt("HeaderPanel/LevelText"));
+		Assert.Equal("レベル2", Play.TextAt("LevelUpPanel/LevelText"));
+		Assert.Equal("300 330 10 11", string.Join(" ", Array.ConvertAll(new string[] { "HpText", "HpNewText", "AtkText", "AtkNewText" }, t => Play.TextAt("LevelUpPanel/" + t))));
+		Assert.Equal("レベル2", Play.TextAt("HeaderPanel/LevelText"));
 		Assert.Equal("2", ServerPlayerData()["lvl"].ToString());
 		Assert.True(Host.Click("LevelUpPanel/NextButton"));
 		Host.Run(60);
@@ -133,10 +127,10 @@ public class QuestTests
 		Play.Start();
 		Play.SignUp("ハニオ");
 		Play.ToScene(SceneChanger.eScene.Book);
-		Assert.Equal("ハニオ", TextAt("HeaderPanel/PlayerNameText"));
-		Assert.Equal("レベル" + PlayerData.Instance.GetLevel(), TextAt("HeaderPanel/LevelText"));
-		Assert.Equal(PlayerData.Instance.GetExp().ToString(), TextAt("HeaderPanel/ExpText"));
-		Assert.Equal(PlayerData.Instance.GetGp().ToString(), TextAt("HeaderPanel/GpText"));
+		Assert.Equal("ハニオ", Play.TextAt("HeaderPanel/PlayerNameText"));
+		Assert.Equal("レベル" + PlayerData.Instance.GetLevel(), Play.TextAt("HeaderPanel/LevelText"));
+		Assert.Equal(PlayerData.Instance.GetExp().ToString(), Play.TextAt("HeaderPanel/ExpText"));
+		Assert.Equal(PlayerData.Instance.GetGp().ToString(), Play.TextAt("HeaderPanel/GpText"));
 		// a new player: Arena and Shop stay locked, the current tab is shown selected
 		Assert.Null(Host.Find("TabPanel/DuelButton"));
 		Assert.NotNull(Host.Find("TabPanel/duel_disable"));

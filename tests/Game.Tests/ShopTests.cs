@@ -100,8 +100,8 @@ public class ShopTests
 		Assert.True(Host.Click("BottomBg/RecordButton"));
 		Host.Run(120);
 		Assert.True(Play.Screen("GP 500"));
-		Assert.Equal("500", Host.Find("payment_label/payment_Text").GetComponent<Text>().text);
-		Assert.Equal("50", Host.Find("free_label/free_Text").GetComponent<Text>().text);
+		Assert.Equal("500", Play.TextAt("payment_label/payment_Text"));
+		Assert.Equal("50", Play.TextAt("free_label/free_Text"));
 		Assert.Equal("", Play.Errors());
 	}
 
