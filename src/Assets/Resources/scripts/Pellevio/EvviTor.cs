@@ -44,7 +44,7 @@ public class EvviTor : MonoBehaviour
 		Joy			= 4,		//喜び
 	};
 
-	//------------------------------------------------------------------------[4]
+	//------------------------------------------------------------------------[]
 	public struct CardData
 	{
 		public string		m_Name;				//カード名（学名）
@@ -93,7 +93,7 @@ public class EvviTor : MonoBehaviour
 		public float m_UnitSearchMinDistFly;																					//クリーチャーが発生する時の最小サーチ距離空中
 	};
 
-	//------------------------------------------------------------------------[6]
+	//------------------------------------------------------------------------[]
 	public enum DisplayState
 	{
 		Empty,												//表示なし
@@ -616,7 +616,7 @@ public class EvviTor : MonoBehaviour
 								
 				//デュエルランダムシードの取得
 				UInt32 seed = GetDuelSeed();
-				SetupDuel(m_Duel, (int)PlayerData.Instance.GetLevel(), ref mybook, 0, lvl, ref book, mhp, seed, 0/*boardGraphic*/, true);
+				SetupDuel(m_Duel, PlayerData.Instance.GetLevel(), ref mybook, 0, lvl, ref book, mhp, seed, 0/*boardGraphic*/, true);
 
 				//見た目更新
 				m_Display.SetPlayer( 0, PlayerData.Instance.GetDisplayName(), PlayerData.Instance.GetLevel(), PlayerData.Instance.GetRate());
@@ -659,7 +659,7 @@ public class EvviTor : MonoBehaviour
 		}
 
 		//見た目更新
-		m_Display.SetPlayer( 0,  PlayerData.Instance.GetDisplayName(), (int)PlayerData.Instance.GetLevel(), PlayerData.Instance.GetRate());
+		m_Display.SetPlayer( 0,  PlayerData.Instance.GetDisplayName(), PlayerData.Instance.GetLevel(), PlayerData.Instance.GetRate());
 		m_Display.SetPlayer( 1, name, elvl, erate);
 		m_Display.SetStartMessage(null);
 		m_DuelSetup = true;
@@ -682,11 +682,11 @@ public class EvviTor : MonoBehaviour
 							
 			//デュエルランダムシードの取得
 			UInt32 seed = GetDuelSeed();
-			SetupDuel(m_Duel, (int)PlayerData.Instance.GetLevel(), ref mybook, 0, lvl, ref book, mhp, seed,
+			SetupDuel(m_Duel, PlayerData.Instance.GetLevel(), ref mybook, 0, lvl, ref book, mhp, seed,
 			                       m_Display.GetBoardGraphic(), true);
 
 			//見た目更新
-			m_Display.SetPlayer( 0, PlayerData.Instance.GetDisplayName(), (int)PlayerData.Instance.GetLevel(), PlayerData.Instance.GetRate());
+			m_Display.SetPlayer( 0, PlayerData.Instance.GetDisplayName(), PlayerData.Instance.GetLevel(), PlayerData.Instance.GetRate());
 			m_Display.SetPlayer( 1, name, lvl, rate);
 			m_Display.SetStartMessage(null);
 			m_DuelSetup = true;
