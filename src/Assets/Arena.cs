@@ -218,7 +218,7 @@ public class Arena : LanguageBehaviour
         int hour, minute, second;
 
         int power = UpdatePower();
-        if ( power >= 3 )
+        if ( power >= Const.PowerMax )
         {
             hour = minute = second = 0;
         }
@@ -245,7 +245,7 @@ public class Arena : LanguageBehaviour
 
 
         power = UpdateNormalPower();
-        if ( power >= 6 )
+        if ( power >= Const.NormalPowerMax )
         {
             hour = minute = second = 0;
         }
@@ -633,9 +633,9 @@ public class Arena : LanguageBehaviour
     public void UpdateTicket()
     {
         int ticket = PlayerData.Instance.GetTicket();
-        if ( ticket >= 999 )
+        if ( ticket >= Const.TicketMax )
         {
-            ticket = 999;
+            ticket = Const.TicketMax;
         }
         m_ticket.text = ticket.ToString();
     }

@@ -19,8 +19,8 @@ public class BookPanel : MonoBehaviour
 
   RectTransform m_bookPanel;
 
-  GameObject[] m_cards = new GameObject[8];
-  CardInBook[] m_cardsInBook = new CardInBook[8];
+  GameObject[] m_cards = new GameObject[Const.CardMaxInBook];
+  CardInBook[] m_cardsInBook = new CardInBook[Const.CardMaxInBook];
 
   CardScrollController m_sc; // 拡大が必要なのでここで調整する
 

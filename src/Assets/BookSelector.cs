@@ -9,9 +9,9 @@ public class BookSelector : MonoBehaviour
   ToggleGroup m_toggle;
   bool m_enable;
 
-  Toggle[] m_toggles = new Toggle[3];
+  Toggle[] m_toggles = new Toggle[Const.BookMax];
   // トグル色変更用
-  ToggleColor[] m_toggleColors = new ToggleColor[3];
+  ToggleColor[] m_toggleColors = new ToggleColor[Const.BookMax];
   string[] m_toggleName = new string[]
   {
     "Book1Toggle", "Book2Toggle", "Book3Toggle"

@@ -165,7 +165,7 @@ public class AccountInputPanelController : LanguageBehaviour
 				else
 				{
 					m_net.On(m_mbaas.GetResult());
-					if(++m_retryCnt >= 3)
+					if(++m_retryCnt >= Const.RetryMax)
 					{
 						m_phase = ePhase.DeleteFileError;
 						Error(m_mbaas.GetResult());
@@ -213,7 +213,7 @@ public class AccountInputPanelController : LanguageBehaviour
 				else
 				{
 					m_net.On(m_mbaas.GetResult());
-					if(++m_retryCnt >= 3)
+					if(++m_retryCnt >= Const.RetryMax)
 					{
 						m_phase = ePhase.CreateFileError;
 						Error(m_mbaas.GetResult());
@@ -280,7 +280,7 @@ public class AccountInputPanelController : LanguageBehaviour
 				else
 				{
 					m_net.On(m_mbaas.GetResult());
-					if(++m_retryCnt >= 3)
+					if(++m_retryCnt >= Const.RetryMax)
 					{
 						m_phase = ePhase.RegistUserError;
 						Error(m_mbaas.GetResult());

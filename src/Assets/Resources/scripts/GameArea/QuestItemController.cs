@@ -71,7 +71,7 @@ public class QuestItemController : ScrollItem {
         }
         if (m_clearF) {
             int n = PlayerData.Instance.GetQuestRetry();
-            if (10 <= n) {
+            if (Const.QuestRetryMax <= n) {
                 scroll.Retry(m_id);
                 return;
             }

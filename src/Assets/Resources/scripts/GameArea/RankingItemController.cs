@@ -26,13 +26,13 @@ public class RankingItemController : ScrollItem {
         m_name.text = rd.GetName();
         m_lvl.text = "レベル" + rd.GetLevel().ToString();
         int n = rd.GetRate();
-        if(n > 999999) {
-            n = 999999;
+        if(n > Const.RateMax) {
+            n = Const.RateMax;
         }
         m_rate.text = n.ToString();
         n = rd.GetScore();
-        if(n > 999999) {
-            n = 999999;
+        if(n > Const.RankPtMax) {
+            n = Const.RankPtMax;
         }
         m_score.text = n.ToString();
     }
