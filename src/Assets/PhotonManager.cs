@@ -209,7 +209,7 @@ public class PhotonManager : Photon.MonoBehaviour {
 
 		if (m_maxCcu) {
 			float wait = Time.realtimeSinceStartup - m_ccuTime;
-			if (wait >= 180f) {
+			if (wait >= Const.CcuTime) {
 				m_maxCcu = false;
 			}
 		}
@@ -521,7 +521,7 @@ public class PhotonManager : Photon.MonoBehaviour {
 
 	private bool CheckCancel() {
 		float wait = Time.realtimeSinceStartup - m_cancelTime;
-		return( wait >= 3f );
+		return( wait >= Const.CancelTime );
 	}
 
 	private void CheckGameOver(int time) {
@@ -801,9 +801,9 @@ public class PhotonManager : Photon.MonoBehaviour {
 		for (int i = 0; i < 32; ++i) {
 			book.m_Name[ i ] = 0;
 		}
-		book.m_CardNum = 8;
+		book.m_CardNum = EvviTor.Base.BookCardMax;
 		book.m_Flag = 0;
-		book.m_CardList = new EvviTor.DuelCard[ 8 ];
+		book.m_CardList = new EvviTor.DuelCard[ EvviTor.Base.BookCardMax ];
 	}
 
 	public static void SetupBook(ref EvviTor.PlayerBook book, Book bk) {

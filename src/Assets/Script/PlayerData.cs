@@ -1100,7 +1100,7 @@ public class PlayerData : MonoBehaviour {
 		m_oldNewData.m_reward = false;
 		// Aiプレイヤーはレート-200.
 		if( (mode == GameMode.eMode.AiDuel) || (mode == GameMode.eMode.AiRankingDuel) ){
-			erate = m_oldNewData.m_oldRating - 200;
+			erate = m_oldNewData.m_oldRating - Const.AiRate;
 			if( erate < 0 ){
 				erate = 0;
 			}
@@ -1127,7 +1127,7 @@ public class PlayerData : MonoBehaviour {
 			bool isClear = IsClearStage( -1 );
 			if( isClear ){
 				// プレイ済み.
-				if( GetQuestRetry() > 10 ){
+				if( GetQuestRetry() > Const.QuestRetryMax ){
 					pexp = 0;
 					cexp = 0;
 					gp = 0;
@@ -1337,7 +1337,7 @@ public class PlayerData : MonoBehaviour {
 	public bool CheckLevelUp( out bool cheat ){
 		cheat = false;
 		int lvl = GetLevel();
-		if( lvl >= 10 ){
+		if( lvl >= Const.CepterMaxLevel ){
 			return false;
 		}
 		CepterData cd = ResourceManager.Instance.GetCepterData( lvl, out cheat );
@@ -1491,7 +1491,7 @@ public class PlayerData : MonoBehaviour {
 		lvl = GetLevel();
 		mhp = 0;
 		name = string.Empty;
-		rate = GetRate() - 200;
+		rate = GetRate() - Const.AiRate;
 		if( rate < 0 ){
 			rate = 0;
 		}
@@ -1999,7 +1999,7 @@ public class PlayerData : MonoBehaviour {
 	public void SetupAiReplay( string name ){
 		int lvl = SetLeftPlayer();
 		m_right.m_name = name;
-		m_right.m_rate = GetRate() - 200;
+		m_right.m_rate = GetRate() - Const.AiRate;
 		if( m_right.m_rate < 0 ){
 			m_right.m_rate = 0;
 		}
@@ -2047,7 +2047,7 @@ public class PlayerData : MonoBehaviour {
 		public string m_secret;
 		public bool m_dirty = true;
 		public SortedList<int, Card> m_cards = new SortedList<int, Card>();
-		public Book[] m_books = new Book[3];
+		public Book[] m_books = new Book[Const.BookMax];
 	}
 	private BackUpData m_backUp = new BackUpData();
 	#endregion
@@ -2077,7 +2077,7 @@ public class PlayerData : MonoBehaviour {
 	private string m_keyMatchWeak = "weak";
 	private string m_keyMatchTop = "limit";
 	private SortedList<int, Card> m_cards = new SortedList<int, Card>();
-	private Book[] m_books = new Book[3];
+	private Book[] m_books = new Book[Const.BookMax];
 	private SerializableCard m_sCard = new SerializableCard();
 	private SerializableBook m_sBook = new SerializableBook();
 	private bool m_dirty = true;

@@ -1007,7 +1007,7 @@ public class ResourceManager : MonoBehaviour, IValidater
 				}
 			}
 		}
-		if(this.m_cards.Count != 50)
+		if(this.m_cards.Count != EvviTor.Base.CardMax)
 		{
 			this.m_cards.Clear();
 			this.m_error = true;
@@ -1160,7 +1160,7 @@ public class ResourceManager : MonoBehaviour, IValidater
 			for(int i = 0;i < edlist.Count; ++i){
 				EnemyData ed = edlist[i];
 				int min = ed.GetLevel();
-				for(int j = min;j <= 10; ++j){
+				for(int j = min;j <= Const.CepterMaxLevel; ++j){
 					List<EnemyData> elist = null;
 					if(!m_enemy.TryGetValue(j, out elist)){
 						elist = new List<EnemyData>();
