@@ -1353,14 +1353,14 @@ public class PlayerData : MonoBehaviour {
 		pexp = 0;
 		cexp = 0;
 		gp = 0;
-		int[] pades;
-		int[] padds;
+		int[] pexpT;
+		int[] cexpT;
 		int addGp;
-		if( !ResourceManager.Instance.GetQuestExp( stage, out pades, out padds, out addGp ) ){
+		if( !ResourceManager.Instance.GetQuestExp( stage, out pexpT, out cexpT, out addGp ) ){
 			return false;
 		}
-		pexp = pades[(int)result];
-		cexp = padds[(int)result];
+		pexp = pexpT[(int)result];
+		cexp = cexpT[(int)result];
 		if( result == eResult.Win ){
 			try {
 				gp = addGp;
@@ -1381,17 +1381,17 @@ public class PlayerData : MonoBehaviour {
 		}
 		DataProtector io = DataProtector.Instance;
 		bool p0 = io.Mask( m_normalPower0 );
-		int[] pades;
-		int[] padds;
-		int[] pagds;
+		int[] pexpT;
+		int[] cexpT;
+		int[] gpT;
 		if( p0 ){
-			ResourceManager.Instance.GetNormal0Exp( out pades, out padds, out pagds );
+			ResourceManager.Instance.GetNormal0Exp( out pexpT, out cexpT, out gpT );
 		} else {
-			ResourceManager.Instance.GetNormalExp( out pades, out padds, out pagds );
+			ResourceManager.Instance.GetNormalExp( out pexpT, out cexpT, out gpT );
 		}
-		pexp = pades[(int)result];
-		cexp = padds[(int)result];
-		gp = pagds[(int)result];
+		pexp = pexpT[(int)result];
+		cexp = cexpT[(int)result];
+		gp = gpT[(int)result];
 		if( !p0 ){
 			if( result == eResult.Win ){
 				// プレイヤーレート分加算.
@@ -1408,13 +1408,13 @@ public class PlayerData : MonoBehaviour {
 			gp = 0;
 			return;
 		}
-		int[] pades;
-		int[] padds;
-		int[] pagds;
-		ResourceManager.Instance.GetRankingExp( out pades, out padds, out pagds );
-		pexp = pades[(int)result] * GetRankingExp();
-		cexp = padds[(int)result];
-		gp = pagds[(int)result];
+		int[] pexpT;
+		int[] cexpT;
+		int[] gpT;
+		ResourceManager.Instance.GetRankingExp( out pexpT, out cexpT, out gpT );
+		pexp = pexpT[(int)result] * GetRankingExp();
+		cexp = cexpT[(int)result];
+		gp = gpT[(int)result];
 		if( result == eResult.Win ){
 			// プレイヤーレート分加算.
 			gp += GetRate() / 20;

@@ -617,20 +617,20 @@ public class ResourceManager : MonoBehaviour, IValidater
 	}
 	private string ConvertBytes(byte[] bytes)
 	{
-		byte[] m_buffer;
+		byte[] buffer;
 		if(bytes.Length >= 3){
 			if(bytes[0] == 0xef && bytes[1] == 0xbb && bytes[2] == 0xbf){
-				m_buffer = new byte[bytes.Length-3];
-				Array.Copy(bytes, 3, m_buffer, 0, bytes.Length-3);
+				buffer = new byte[bytes.Length-3];
+				Array.Copy(bytes, 3, buffer, 0, bytes.Length-3);
 			}
 			else{
-				m_buffer = bytes;
+				buffer = bytes;
 			}
 		}
 		else{
-			m_buffer = bytes;
+			buffer = bytes;
 		}
-		  return System.Text.Encoding.GetEncoding("utf-8").GetString(m_buffer);
+		  return System.Text.Encoding.GetEncoding("utf-8").GetString(buffer);
 	}
 	private void EraseSpace(string[] sv)
 	{
@@ -1070,14 +1070,14 @@ public class ResourceManager : MonoBehaviour, IValidater
 						continue;
 					}
 					
-					int exp = StringConverter.GetInt(sv, lvlIdx, -1);
+					int lvl = StringConverter.GetInt(sv, lvlIdx, -1);
 					int cexp = StringConverter.GetInt(sv, expIdx, -1);
 					int cgp = StringConverter.GetInt(sv, gpIdx, -1);
-					if(exp < 0 || cexp < 0 || cgp < 0){
+					if(lvl < 0 || cexp < 0 || cgp < 0){
 						continue;
 					}
 					
-					m_cardLvl.Add(exp, new CardLevel(exp, cexp, cgp));
+					m_cardLvl.Add(lvl, new CardLevel(lvl, cexp, cgp));
 				}
 			}
 		}
