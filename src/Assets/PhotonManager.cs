@@ -324,8 +324,8 @@ public class PhotonManager : Photon.MonoBehaviour {
 				}
 				GameMode.Instance.SetAiMode();
 
-				string form = m_clib.SetupAiDuel();
-				PlayerData.Instance.SetupAiReplay(form);
+				string enemyName = m_clib.SetupAiDuel();
+				PlayerData.Instance.SetupAiReplay(enemyName);
 
                 int bonus = PlayerData.Instance.GetLevel() * 100;
 
@@ -538,12 +538,12 @@ public class PhotonManager : Photon.MonoBehaviour {
 				m_gameEndTime2 = time;
 			}
 
-			PlayerData.eResult rss = PlayerData.eResult.Draw;
+			PlayerData.eResult result = PlayerData.eResult.Draw;
 			if (m_clib.IsGameOver()) {
-				rss = GetGameResult(m_clib.GetResult());
+				result = GetGameResult(m_clib.GetResult());
 			}
 
-			bool setGameOver = m_myResult.Set(time, rss);
+			bool setGameOver = m_myResult.Set(time, result);
 
 			if (m_enemyResult.IsOver()) {
 				switch (m_gameOverPhase) {
@@ -704,8 +704,7 @@ public class PhotonManager : Photon.MonoBehaviour {
 		if (gt < 1f) {
 			return 1;
 		}
-		int ret = (int)Mathf.Round(gt / (1f / 60f));
-		return ret;
+		return (int)Mathf.Round(gt / (1f / 60f));
 	}
 
 	//-----

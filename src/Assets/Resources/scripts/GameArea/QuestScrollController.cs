@@ -81,9 +81,9 @@ public class QuestScrollController : ScrollViewController<QuestItemController>{
                 continue;
             }
             var item = CreateItem(m_prefab,this);
-            bool unlock_ = unlock;
+            bool itemUnlock = unlock;
             unlock = PlayerData.Instance.IsClearStage(i);
-            item.Setup(data.GetId(), data.GetName(), unlock_, unlock, m_tc, data.IsDaily());
+            item.Setup(data.GetId(), data.GetName(), itemUnlock, unlock, m_tc, data.IsDaily());
         }
         UpdateLayout();
         // 遊んだ次のステージをゲージの目安にする

@@ -32,9 +32,9 @@ public class RankingBlockController : LanguageBehaviour {
 
     private void Init(int block) {
         // リプレイ
-        var tmp = transform.Find("GameObject/ReplayButton");
-        if (tmp != null) {
-            m_replay = tmp.GetComponent<Button>();
+        var replayT = transform.Find("GameObject/ReplayButton");
+        if (replayT != null) {
+            m_replay = replayT.GetComponent<Button>();
             if (m_parent.IsReplay()) {
                 m_replayC = (ReplayPanelController)m_parent;
                 m_replay.onClick.AddListener(() => {
