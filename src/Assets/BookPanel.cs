@@ -132,7 +132,7 @@ public class BookPanel : MonoBehaviour
   public void ResetBooks()
   {
     // デッキビルダーで一時的な情報が残っているので初期化
-    if ((bool)m_bookSelector)
+    if (m_bookSelector)
     {
       m_bookSelector.Init();
     }
@@ -152,7 +152,7 @@ public class BookPanel : MonoBehaviour
   /// <param name="act"></param>
   public void SetActive(bool act)
   {
-    if ((bool)m_bookSelector)
+    if (m_bookSelector)
     {
       // ブックスイッチ
       m_bookSelector.Enable(act);
