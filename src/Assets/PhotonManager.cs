@@ -209,7 +209,7 @@ public class PhotonManager : Photon.MonoBehaviour {
 
 		if (m_maxCcu) {
 			float wait = Time.realtimeSinceStartup - m_ccuTime;
-			if (wait >= 180f) {
+			if (wait >= Const.CcuTime) {
 				m_maxCcu = false;
 			}
 		}
@@ -324,8 +324,8 @@ public class PhotonManager : Photon.MonoBehaviour {
 				}
 				GameMode.Instance.SetAiMode();
 
-				string form = m_clib.SetupAiDuel();
-				PlayerData.Instance.SetupAiReplay(form);
+				string enemyName = m_clib.SetupAiDuel();
+				PlayerData.Instance.SetupAiReplay(enemyName);
 
                 int bonus = PlayerData.Instance.GetLevel() * 100;
 
@@ -521,7 +521,7 @@ public class PhotonManager : Photon.MonoBehaviour {
 
 	private bool CheckCancel() {
 		float wait = Time.realtimeSinceStartup - m_cancelTime;
-		return( wait >= 3f );
+		return( wait >= Const.CancelTime );
 	}
 
 	private void CheckGameOver(int time) {
@@ -538,12 +538,12 @@ public class PhotonManager : Photon.MonoBehaviour {
 				m_gameEndTime2 = time;
 			}
 
-			PlayerData.eResult rss = PlayerData.eResult.Draw;
+			PlayerData.eResult result = PlayerData.eResult.Draw;
 			if (m_clib.IsGameOver()) {
-				rss = GetGameResult(m_clib.GetResult());
+				result = GetGameResult(m_clib.GetResult());
 			}
 
-			bool setGameOver = m_myResult.Set(time, rss);
+			bool setGameOver = m_myResult.Set(time, result);
 
 			if (m_enemyResult.IsOver()) {
 				switch (m_gameOverPhase) {
@@ -704,8 +704,7 @@ public class PhotonManager : Photon.MonoBehaviour {
 		if (gt < 1f) {
 			return 1;
 		}
-		int ret = (int)Mathf.Round(gt / (1f / 60f));
-		return ret;
+		return (int)Mathf.Round(gt / (1f / 60f));
 	}
 
 	//-----
@@ -801,9 +800,9 @@ public class PhotonManager : Photon.MonoBehaviour {
 		for (int i = 0; i < 32; ++i) {
 			book.m_Name[ i ] = 0;
 		}
-		book.m_CardNum = 8;
+		book.m_CardNum = EvviTor.Base.BookCardMax;
 		book.m_Flag = 0;
-		book.m_CardList = new EvviTor.DuelCard[ 8 ];
+		book.m_CardList = new EvviTor.DuelCard[ EvviTor.Base.BookCardMax ];
 	}
 
 	public static void SetupBook(ref EvviTor.PlayerBook book, Book bk) {
